@@ -216,7 +216,7 @@ namespace Server
                 excel_app.DisplayAlerts = false;
 
                 // Save:
-                if (File.Exists(file_path + "\\" + file_name) && !override_file)
+                if (File.Exists(file_path + "/" + file_name) && !override_file)
                 {
                     // Without overwrite, the character just before ".xlsx" must be a digit and is
                     // raised by one. "debug file 1.xlsx" becomes "debug file 2.xlsx". A non-digit
@@ -230,7 +230,7 @@ namespace Server
 
                 Microsoft.Office.Interop.Excel.Range range = (Microsoft.Office.Interop.Excel.Range)excel_worksheet_focus.Range["A1", "A1"];
                 ((Microsoft.Office.Interop.Excel.Worksheet)excel_app.ActiveWorkbook.Sheets[excel_worksheet_focus.Name]).Select(Type.Missing);
-                excel_workbook.SaveAs(file_path + "\\" + file_name, Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlExclusive, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
+                excel_workbook.SaveAs(file_path + "/" + file_name, Microsoft.Office.Interop.Excel.XlFileFormat.xlOpenXMLWorkbook, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlExclusive, Type.Missing, Type.Missing, Type.Missing, Type.Missing, Type.Missing);
 
             }
             catch (Exception ex)
