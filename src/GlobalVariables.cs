@@ -744,29 +744,29 @@ namespace Server
         #endregion Wamp Server Properties
 
         #region Local files properties
-        public const string ROBOTOOLS_LOCAL_FOLDER = @"C:\RenbeLio\Robotools\Project\Files\";
-        public const string ROBOTESTS_LOCAL_FOLDER = @"C:\RenbeLio\Robotests\Project\Files\";
-        public const string RNDTOOLS_LOCAL_FOLDER = @"C:\RenbeLio\RndTools\Project\Files\";
+        public const string ROBOTOOLS_LOCAL_FOLDER = @"C:/RenbeLio/Robotools/Project/Files/";
+        public const string ROBOTESTS_LOCAL_FOLDER = @"C:/RenbeLio/Robotests/Project/Files/";
+        public const string RNDTOOLS_LOCAL_FOLDER = @"C:/RenbeLio/RndTools/Project/Files/";
 
-        public const string SETTINGS_FOLDER_NAME = @"Robot Settings\";
-        public const string COMPANY_SETTING = @"Company Settings\";
-        public const string SOFTWARE_VERSIONS_FOLDER_NAME = @"Software Versions\";
-        public const string TESTS_IMAGES_FOLDER_NAME = @"Test Images\";
-        public const string BUTTONS_ICON_FOLDER_NAME = @"Buttons Icon\";
-        public const string DEBUG_FILES_FOLDER_NAME = @"Debug Files\";
-        public const string TEMP_FOLDER_NAME = @"Temp\";
-        public const string LOGS_FOLDER_NAME = @"Logs\";
-        public const string LOCAL_DB_FOLDER_NAME = @"Local DB\";
-        public const string USER_SETTINGS_FOLDER_NAME = @"User Settings\";
-        public const string SOFTWARE_PROGRAMER_FOLDER = @"C:\RenbeLio\STM Software Programmer\";
+        public const string SETTINGS_FOLDER_NAME = @"Robot Settings/";
+        public const string COMPANY_SETTING = @"Company Settings/";
+        public const string SOFTWARE_VERSIONS_FOLDER_NAME = @"Software Versions/";
+        public const string TESTS_IMAGES_FOLDER_NAME = @"Test Images/";
+        public const string BUTTONS_ICON_FOLDER_NAME = @"Buttons Icon/";
+        public const string DEBUG_FILES_FOLDER_NAME = @"Debug Files/";
+        public const string TEMP_FOLDER_NAME = @"Temp/";
+        public const string LOGS_FOLDER_NAME = @"Logs/";
+        public const string LOCAL_DB_FOLDER_NAME = @"Local DB/";
+        public const string USER_SETTINGS_FOLDER_NAME = @"User Settings/";
+        public const string SOFTWARE_PROGRAMER_FOLDER = @"C:/RenbeLio/STM Software Programmer/";
 
 
         #endregion Local files properties
 
         #region Local DB Server properties
-        public const string LOCAL_ROBOTOOLS_SQL_SERVER_PATH = @"C:\RenbeLio\Robotools\Project\Files\Local DB";
-        public const string LOCAL_ROBOTESTS_SQL_SERVER_PATH = @"C:\RenbeLio\Robotests\Project\Files\Local DB";
-        public const string LOCAL_RNDTOOLS_SQL_SERVER_PATH = @"C:\RenbeLio\RndTools\Project\Files\Local DB";
+        public const string LOCAL_ROBOTOOLS_SQL_SERVER_PATH = @"C:/RenbeLio/Robotools/Project/Files/Local DB";
+        public const string LOCAL_ROBOTESTS_SQL_SERVER_PATH = @"C:/RenbeLio/Robotests/Project/Files/Local DB";
+        public const string LOCAL_RNDTOOLS_SQL_SERVER_PATH = @"C:/RenbeLio/RndTools/Project/Files/Local DB";
         #endregion Local DB Server properties
 
         #region SQL Server properties
@@ -1362,7 +1362,7 @@ namespace Server
             public int Sampling_number;
             public int Sampling_delay;
             public int? Sampling_timeout;
-            public object Result_values;
+            public dynamic Result_values;
             public TestState Result_state;
             public TestResultFunctions Result_function;
             #endregion Public params
@@ -1736,7 +1736,9 @@ namespace Server
             RS_robot,
             RC_robot,
             RX_robot,
-            RK_robot
+            RK_robot,
+            CR_robot,
+            AAC_C99
         }
 
         public enum ResultType
@@ -1804,7 +1806,58 @@ namespace Server
         public enum DealerDetails
         {
             logo_path = 0,
+            Is_set,
         };
+
+        /// <summary>
+        /// Byte 2 of a frame: the device type a frame is sent to or comes from.
+        /// </summary>
+        public enum Device_types
+        {
+            Debug = API_MSG_TYPE_DEBUG_STR,
+            Debug_data = API_MSG_TYPE_DEBUG_DATA,
+            Robot = API_MSG_TYPE_UART,
+            Robot_wifi = API_MSG_TYPE_MOBILE_APPLICATION,
+            Robot_ble = API_MSG_TYPE_BLUETOOTH,
+            Eth_eeprom_simulator = 33
+        }
+
+        /// <summary>
+        /// Byte 3 of a debug data frame: the size of each value, in bytes.
+        /// </summary>
+        public enum DebugTypeIndex
+        {
+            Signed_byte = 1,
+            Signed_short = 2,
+            Signed_long = 4
+        }
+
+        /// <summary>
+        /// Remote control direction, sent as the second packet id byte.
+        /// </summary>
+        public enum DirectionControlBitmap
+        {
+            bitmap_direction_forward = 0x01,
+            bitmap_direction_backward = 0x02,
+            bitmap_direction_right = 0x04,
+            bitmap_direction_left = 0x08,
+            bitmap_direction_forward_right = 0x05,
+            bitmap_direction_forward_left = 0x09,
+            bitmap_direction_backward_right = 0x06,
+            bitmap_direction_backward_left = 0x0A
+        }
+
+        /// <summary>
+        /// Bit positions in the remote control parameter bitmap (first packet id byte); the safety
+        /// counter takes bits 2..7 and wraps at drive_safety_counter_reset.
+        /// </summary>
+        public enum ParameterRemoteControlBitmapIndex
+        {
+            mow_motor = 0,
+            dynamic_watchdog = 1,
+            drive_safety_counter = 2,
+            drive_safety_counter_reset = 64
+        }
 
         public enum SearchRobotComPortMode
         {

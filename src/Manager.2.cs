@@ -1,5 +1,4 @@
-using RLE_host_tools;
-using RobotAPI;
+using static Server.RobotAPI;
 using Server.API;
 using Server.Events;
 using System;
@@ -11,8 +10,7 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using System.Windows;
-using static GlobalVariables;
+using static Server.GlobalVariables;
 
 namespace Server
 {
@@ -52,8 +50,8 @@ namespace Server
             }
             // The temp text files are cleared whether or not Excel output is on, so a new session
             // never appends to the previous one.
-            File.Delete(GlobalVariables.Application_local_folder_path + "Temp\\" + Debug_file_name + ".txt");
-            File.Delete(GlobalVariables.Application_local_folder_path + "Temp\\unfiltered_" + Debug_file_name + ".txt");
+            File.Delete(Manager.Application_local_folder_path + "Temp/" + Debug_file_name + ".txt");
+            File.Delete(Manager.Application_local_folder_path + "Temp/unfiltered_" + Debug_file_name + ".txt");
         }
 
         public static void Save_debug_file(string file_path, string file_name, bool override_file)
@@ -64,13 +62,13 @@ namespace Server
             string result = string.Empty;
             try
             {
-                if (File.Exists(GlobalVariables.Application_local_folder_path + "Temp\\" + Debug_file_name + ".txt"))
+                if (File.Exists(Manager.Application_local_folder_path + "Temp/" + Debug_file_name + ".txt"))
                 {
                     // The filtered and unfiltered files are moved as a pair, and only when the
                     // filtered temp file exists. Any exception from either move reports that the
                     // text file was not saved.
-                    Move_File(GlobalVariables.Application_local_folder_path + "Temp\\" + Debug_file_name + ".txt", file_path + "\\" + file_name + ".txt", false);
-                    Move_File(GlobalVariables.Application_local_folder_path + "Temp\\unfiltered_" + Debug_file_name + ".txt", file_path + "\\" + file_name + "_unfiltered.txt", false);
+                    Move_File(Manager.Application_local_folder_path + "Temp/" + Debug_file_name + ".txt", file_path + "/" + file_name + ".txt", false);
+                    Move_File(Manager.Application_local_folder_path + "Temp/unfiltered_" + Debug_file_name + ".txt", file_path + "/" + file_name + "_unfiltered.txt", false);
                     result = "Text File Saved";
                 }
                 else
@@ -92,7 +90,7 @@ namespace Server
                     Publish(new UpdateProgressBarEvent(ProccesState.in_proccess, Double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
                 }
                 Debug_excel.Add_table(Debug_user_selection_table, Sheets_name["User Selection"], "User Selection", true, 0);
-                Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "\\" + file_name), Path.GetFileName(file_path + "\\" + file_name), override_file);
+                Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "/" + file_name), Path.GetFileName(file_path + "/" + file_name), override_file);
                 Debug_excel.Release_excel();
 
                 // Re-initialising releases this workbook and starts a fresh one with an empty
@@ -120,7 +118,7 @@ namespace Server
         {
             // Only entries for the connected robot's type and the requested debug id are used, and
             // their parameter names are flattened into one list.
-            return Debug_info_Table.FindAll(selected_debug => selected_debug.Robot_type == GlobalVariables.Robot_info.Robot_type && selected_debug.Debug_id == debug_type).SelectMany(debug_data => debug_data.Debug_data.Select(names => names.Name)).ToList();
+            return Debug_info_Table.FindAll(selected_debug => selected_debug.Robot_type == Manager.Robot_info.Robot_type && selected_debug.Debug_id == debug_type).SelectMany(debug_data => debug_data.Debug_data.Select(names => names.Name)).ToList();
         }
 
         public static List<DebugInfoType> Get_robot_debug_setting(int debug_type)
@@ -130,8 +128,8 @@ namespace Server
 
         public static void Add_debug_row_to_text_file(string row_data, string unfiltered_raw_data)
         {
-            File.AppendAllText(GlobalVariables.Application_local_folder_path + "Temp\\" + Debug_file_name + ".txt", row_data);
-            File.AppendAllText(GlobalVariables.Application_local_folder_path + "Temp\\unfiltered_" + Debug_file_name + ".txt", unfiltered_raw_data);
+            File.AppendAllText(Manager.Application_local_folder_path + "Temp/" + Debug_file_name + ".txt", row_data);
+            File.AppendAllText(Manager.Application_local_folder_path + "Temp/unfiltered_" + Debug_file_name + ".txt", unfiltered_raw_data);
         }
 
         public static void Add_debug_row_to_excel(DebugInfoType debug_info_type)
@@ -489,7 +487,7 @@ namespace Server
             if (path == null)
             {
                 string software_version_file_name = Path.GetFileName(Robot_info.Software_update_version_path);
-                software_version_local_full_path = GlobalVariables.Application_local_folder_path + @"Software Versions\" + software_version_file_name;
+                software_version_local_full_path = Manager.Application_local_folder_path + @"Software Versions/" + software_version_file_name;
                 if (!File.Exists(software_version_local_full_path))
                 {
                     long server_software_version_size = 0;
@@ -546,7 +544,7 @@ namespace Server
             // the check ends with "No Connection to Robot".
             for (int i = 0; i < 3; i++)
             {
-                if (Robot_api.Robot_get_rom_crc(curr_eror: true, keep_alive_timeout: ROBOT_CONNRCTOR_KEEP_ALIVE_DEFAULT_TIME))
+                if (Robot_api.Robot_get_rom_crc(wait_for_ack: true, max_waiting_time: ROBOT_CONNRCTOR_KEEP_ALIVE_DEFAULT_TIME))
                 {
                     connection = true;
                     break;
@@ -668,13 +666,13 @@ namespace Server
 
         private static bool Find_robot_configuration()
         {
-            if ((GlobalVariables.Software_version_table != null) && (GlobalVariables.Robot_info.Is_connected == true))
+            if ((GlobalVariables.Software_version_table != null) && (Manager.Robot_info.Is_connected == true))
             {
                 try
                 {
                     // If no table entry matches the robot type and mainboard version, Find returns
                     // null, so reading Configuration throws and the method returns false.
-                    GlobalVariables.Robot_info.Robot_configuration = GlobalVariables.Software_version_table.Find(software_version => ((software_version.Robot_type == (int)GlobalVariables.Robot_info.Robot_type) && software_version.Mainboard_versions.Contains(GlobalVariables.Robot_info.Mainboard_version))).Configuration;
+                    Manager.Robot_info.Robot_configuration = GlobalVariables.Software_version_table.Find(software_version => ((software_version.Robot_type == (int)Manager.Robot_info.Robot_type) && software_version.Mainboard_versions.Contains(Manager.Robot_info.Mainboard_version))).Configuration;
                     Publish(new RobotConfigurationEvent(Robot_info.Robot_type, Robot_info.Robot_configuration));
                     return true;
                 }
@@ -757,13 +755,13 @@ namespace Server
                                         System.Threading.Thread.Sleep(30);
                                         Get_robot_settings(2000, 2000);
                                         Robot_get_setting_enable = false;
-                                        Publish(new EepromParameterResponseEvent((short)GlobalVariables.Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)(GlobalVariables.robot_debug_bitmap), "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
-                                        GlobalVariables.check_connection_stopwatch.Start();
-                                        GlobalVariables.keep_alive_connector_connection_stopwatch.Start();
-                                        GlobalVariables.telemetry_connection_stopwatch.Start();
-                                        GlobalVariables.analog_reading_connection_stopwatch.Start();
-                                        GlobalVariables.reset_sleep_counter_stopwatch.Start();
-                                        GlobalVariables.get_robot_messages_stopwatch.Start();
+                                        Publish(new EepromParameterResponseEvent((short)Manager.Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"), (int)(Manager.robot_debug_bitmap), "API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP"));
+                                        Manager.check_connection_stopwatch.Start();
+                                        Manager.keep_alive_connector_connection_stopwatch.Start();
+                                        Manager.telemetry_connection_stopwatch.Start();
+                                        Manager.analog_reading_connection_stopwatch.Start();
+                                        Manager.reset_sleep_counter_stopwatch.Start();
+                                        Manager.get_robot_messages_stopwatch.Start();
                                     }
                                 }
                                 catch (Exception e)
@@ -784,20 +782,20 @@ namespace Server
                     // Each periodic task runs only when enabled and when its stopwatch has reached
                     // its period. The stopwatch is restarted before the work, so the period is
                     // measured from start to start.
-                    if ((Robot_telemetry_enable == true) && !(GlobalVariables.telemetry_connection_stopwatch.ElapsedMilliseconds < Robot_telemetry_time))
+                    if ((Robot_telemetry_enable == true) && !(Manager.telemetry_connection_stopwatch.ElapsedMilliseconds < Robot_telemetry_time))
                     {
-                        GlobalVariables.telemetry_connection_stopwatch.Restart();
+                        Manager.telemetry_connection_stopwatch.Restart();
                         Get_robot_telemetry();
                     }
-                    if ((Robot_analog_data_enable == true) && !(GlobalVariables.analog_reading_connection_stopwatch.ElapsedMilliseconds < Robot_analog_data_time))
+                    if ((Robot_analog_data_enable == true) && !(Manager.analog_reading_connection_stopwatch.ElapsedMilliseconds < Robot_analog_data_time))
                     {
-                        GlobalVariables.analog_reading_connection_stopwatch.Restart();
+                        Manager.analog_reading_connection_stopwatch.Restart();
                         Get_robot_analog_data();
                     }
 
-                    if ((Robot_connection_enable == true) && !(GlobalVariables.check_connection_stopwatch.ElapsedMilliseconds < Robot_Check_connection_time))
+                    if ((Robot_connection_enable == true) && !(Manager.check_connection_stopwatch.ElapsedMilliseconds < Robot_Check_connection_time))
                     {
-                        GlobalVariables.check_connection_stopwatch.Restart();
+                        Manager.check_connection_stopwatch.Restart();
                         // The configuration request waits up to the check period for an ack. No
                         // answer is treated as a lost connection.
                         if (Robot_api.Robot_get_configuration(true, Robot_Check_connection_time) == RobotType.None)
@@ -806,28 +804,28 @@ namespace Server
                         }
                     }
 
-                    if ((Robot_connector_keep_alive_enable == true) && !(GlobalVariables.keep_alive_connector_connection_stopwatch.ElapsedMilliseconds < Robot_connector_keep_alive_time))
+                    if ((Robot_connector_keep_alive_enable == true) && !(Manager.keep_alive_connector_connection_stopwatch.ElapsedMilliseconds < Robot_connector_keep_alive_time))
                     {
-                        GlobalVariables.keep_alive_connector_connection_stopwatch.Restart();
+                        Manager.keep_alive_connector_connection_stopwatch.Restart();
                         Robot_api.Robot_connector_keep_alive(0);
                     }
-                    if ((Robot_reset_sleep_counter_enable == true) && !(GlobalVariables.reset_sleep_counter_stopwatch.ElapsedMilliseconds < Robot_reset_sleep_counter_time))
+                    if ((Robot_reset_sleep_counter_enable == true) && !(Manager.reset_sleep_counter_stopwatch.ElapsedMilliseconds < Robot_reset_sleep_counter_time))
                     {
-                        GlobalVariables.reset_sleep_counter_stopwatch.Restart();
+                        Manager.reset_sleep_counter_stopwatch.Restart();
                         Robot_api.Robot_reset_sleep_counter(0);
-                        Add_line_to_log_file("Reset Sleep Counter", "Sleep Counter - " + Robot_reset_sleep_counter_time + ", battery State - " + Get_robot_telemetry_by_index(GlobalVariables.Get_index_of_enum_value("TelemetryIndex", "battery_state"), true));
+                        Add_line_to_log_file("Reset Sleep Counter", "Sleep Counter - " + Robot_reset_sleep_counter_time + ", battery State - " + Get_robot_telemetry_by_index(Manager.Get_index_of_enum_value("TelemetryIndex", "battery_state"), true));
                     }
 
-                    if ((Robot_get_messages_enable == true) && !(GlobalVariables.get_robot_messages_stopwatch.ElapsedMilliseconds < Robot_get_messages_time))
+                    if ((Robot_get_messages_enable == true) && !(Manager.get_robot_messages_stopwatch.ElapsedMilliseconds < Robot_get_messages_time))
                     {
-                        GlobalVariables.get_robot_messages_stopwatch.Restart();
+                        Manager.get_robot_messages_stopwatch.Restart();
                         Robot_api.Robot_get_user_messages();
                     }
                 }
 
                 // While offline and without a network, the network connection is rechecked at most
                 // once every 30000 ms, in both search and connected modes.
-                if ((GlobalVariables.Network_connection == false) && (GlobalVariables.Work_offline == true) && !(GlobalVariables.Renew_network_communication_stopwatch.ElapsedMilliseconds < 30000))
+                if ((Manager.Network_connection == false) && (Manager.Work_offline == true) && !(Manager.Renew_network_communication_stopwatch.ElapsedMilliseconds < 30000))
                 {
                     Renew_network_communication_stopwatch.Restart();
                     Check_network_connection();

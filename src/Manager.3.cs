@@ -6,13 +6,9 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Reflection;
 using Server.API;
-using Server.Log;
 using Server.Events;
-using Server.CustomizeException;
-using Server.Testings;
 using System.Collections.Specialized;
 using System.Timers;
-using FW_Upgrade;
 
 namespace Server
 {

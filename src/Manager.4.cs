@@ -7,9 +7,8 @@ namespace Server
     using System.Linq;
     using System.Text;
     using Server.API;
-    using GlobalVariables;
+    using static GlobalVariables;
     using System.Diagnostics;
-    using System.Management;
     using System.Collections;
     using System.Collections.Specialized;
     using System.Configuration;
@@ -493,12 +492,12 @@ namespace Server
                         }
 
                         //check if file not exsist in local folder
-                        if (!File.Exists(Application_local_folder_path + item.Path.Replace('/', '\\')))
+                        if (!File.Exists(Application_local_folder_path + item.Path.Replace('/', '/')))
                         {
                             // Dictionary.Add throws on a duplicate key. This jumps to the catch,
                             // which marks the network connection as lost.
                             Remote_server_files_to_download.Add(Http_server_folder_path + item.Path,
-                                Application_local_folder_path + item.Path.Replace('/', '\\'));
+                                Application_local_folder_path + item.Path.Replace('/', '/'));
                         }
                         // check if file on remote server was modifyed or file lenth has changed
                         else if ((fi.LastWriteTime < item.Date_time) ||
@@ -507,12 +506,12 @@ namespace Server
                             // The outdated local file is removed before it is downloaded again.
                             fi.Delete();
                             Remote_server_files_to_download.Add(Http_server_folder_path + item.Path,
-                                Application_local_folder_path + item.Path.Replace('/', '\\'));
+                                Application_local_folder_path + item.Path.Replace('/', '/'));
 
                             //cleanup the local db folder
                             if (item.Path == "Local DB Tamplate.zip")
                             {
-                                Delete_all_files(Application_local_folder_path + "Local DB\\");
+                                Delete_all_files(Application_local_folder_path + "Local DB/");
                             }
                         }
                     }
@@ -522,20 +521,20 @@ namespace Server
                         remote_file_date_time_list = ftp.Get_all_files(Ftp_server_folder_path + folder + "/");
                         foreach (FtpFileInfoType item in remote_file_date_time_list)
                         {
-                            FileInfo fi = new FileInfo(Application_local_folder_path + folder + "\\" + item.Path.Trim('/'));
-                            if (File.Exists(Application_local_folder_path + folder + "\\" + item.Path.Trim('/')))
+                            FileInfo fi = new FileInfo(Application_local_folder_path + folder + "/" + item.Path.Trim('/'));
+                            if (File.Exists(Application_local_folder_path + folder + "/" + item.Path.Trim('/')))
                             {
                                 if (fi.LastWriteTime < item.Date_time ||
                                     fi.Length != item.Size)
                                 {
                                     Remote_server_files_to_download.Add(Http_server_folder_path + folder + "/" + item.Path,
-                                    Application_local_folder_path + folder + "\\" + item.Path.Replace('/', '\\'));
+                                    Application_local_folder_path + folder + "/" + item.Path.Replace('/', '/'));
                                 }
                             }
                             else
                             {
                                 Remote_server_files_to_download.Add(Http_server_folder_path + folder + "/" + item.Path,
-                                Application_local_folder_path + folder + "\\" + item.Path.Replace('/', '\\'));
+                                Application_local_folder_path + folder + "/" + item.Path.Replace('/', '/'));
                             }
                         }
                     }

@@ -2,7 +2,8 @@ namespace Server
 {
     #region Using Directives.
 
-    using Server.Events;
+    using Server.API;
+using Server.Events;
     using System;
     using System.Collections.Generic;
     using System.IO;
@@ -43,8 +44,8 @@ namespace Server
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL Connection OK" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:\RenbeLio\Robotools\Project\Files\Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_ROBOTOOLS");
-                    Application_local_folder_path = @"C:\RenbeLio\Robotools\Project\Files\";
+                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:/RenbeLio/Robotools/Project/Files/Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_ROBOTOOLS");
+                    Application_local_folder_path = @"C:/RenbeLio/Robotools/Project/Files/";
 
                     // Removing the last character strips the trailing backslash, so "Test
                     // Images\\" (12 characters) becomes "Test Images" (11 characters). The stored
@@ -72,8 +73,8 @@ namespace Server
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL connection error" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTESTS"));
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:\RenbeLio\Robotests\Project\Files\Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_ROBOTESTS");
-                    Application_local_folder_path = @"C:\RenbeLio\Robotests\Project\Files\";
+                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:/RenbeLio/Robotests/Project/Files/Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_ROBOTESTS");
+                    Application_local_folder_path = @"C:/RenbeLio/Robotests/Project/Files/";
 
                     Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTESTS", "[Test Types]", (data) => { Insert_tests_type_table_to_list(data); }));
                     Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTESTS", "[Test Commands]", (data) => { Insert_test_commands_table_to_list(data); }));
@@ -90,13 +91,13 @@ namespace Server
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL connection error" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTESTS"));
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
                     Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:\RenbeLio\RndTools\Project\Files\Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_RNDTOOLS");
+                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:/RenbeLio/RndTools/Project/Files/Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_RNDTOOLS");
 
                     Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Software Versions]", (data) => { Insert_software_versions_table_to_list(data); }));
                     Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Test Input Param]", (data) => { Insert_bit_input_param_table_to_list(data); }));
                     Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Output Param Name]", (data) => { Insert_bit_output_param_table_to_list(data); }));
                     Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Tests Error Messages]", (data) => { Insert_bit_error_messages_table_to_list(data); }));
-                    Application_local_folder_path = @"C:\RenbeLio\RndTools\Project\Files\";
+                    Application_local_folder_path = @"C:/RenbeLio/RndTools/Project/Files/";
                     break;
             }
         }
@@ -360,7 +361,7 @@ namespace Server
                 // The name is the serial, " - ", and a timestamp to the second, using the pattern
                 // yyyy.MM.dd_HH.mm.ss with ".csv" added. Two saves within the same second append
                 // to the same file.
-                string full_file_path = Application_local_folder_path + @"Temp\" + Robot_info.Robot_serial_number + " - " + DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + ".csv";
+                string full_file_path = Application_local_folder_path + @"Temp/" + Robot_info.Robot_serial_number + " - " + DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + ".csv";
                 string data = string.Empty;
 
                 foreach (GlobalVariables.APIEepromParameterType i in GlobalVariables.Eeprom_param_values)
@@ -385,7 +386,7 @@ namespace Server
         {
             try
             {
-                string full_file_path = Application_local_folder_path + "User Settings\\" + Robot_info.Robot_serial_number + " - " + DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + ".csv";
+                string full_file_path = Application_local_folder_path + "User Settings/" + Robot_info.Robot_serial_number + " - " + DateTime.Now.ToString("yyyy.MM.dd_HH.mm.ss") + ".csv";
                 string data = string.Empty;
                 foreach (GlobalVariables.UserSettingType i in GlobalVariables.User_settings_dictionary)
                 {
@@ -410,7 +411,7 @@ namespace Server
         public static Dictionary<string, string> Get_robot_settings_List(bool get_dates_only = true)
         {
             Dictionary<string, string> list = new Dictionary<string, string>();
-            DirectoryInfo dir = new DirectoryInfo(Application_local_folder_path + "User Settings\\");
+            DirectoryInfo dir = new DirectoryInfo(Application_local_folder_path + "User Settings/");
             FileInfo[] fileInfos = dir.GetFiles();
             foreach (FileInfo fileInfo in fileInfos)
             {
@@ -419,9 +420,9 @@ namespace Server
                 if (fileInfo.Name.StartsWith(Robot_info.Robot_serial_number))
                 {
                     if (get_dates_only)
-                        list.Add(fileInfo.Name.Replace(Robot_info.Robot_serial_number + " - ", "").Replace(".csv", ""), Application_local_folder_path + "User Settings\\" + fileInfo.Name);
+                        list.Add(fileInfo.Name.Replace(Robot_info.Robot_serial_number + " - ", "").Replace(".csv", ""), Application_local_folder_path + "User Settings/" + fileInfo.Name);
                     else
-                        list.Add(fileInfo.Name.Replace(".csv", ""), Application_local_folder_path + "User Settings\\" + fileInfo.Name);
+                        list.Add(fileInfo.Name.Replace(".csv", ""), Application_local_folder_path + "User Settings/" + fileInfo.Name);
                 }
             }
             return list;
@@ -485,7 +486,7 @@ namespace Server
             Dealer_info = new GlobalVariables.DealerInfoType();
             // This is the default logo path, relative to the application. Set_dealer_info
             // overwrites it.
-            Dealer_info.Logo_image_path = "\\Icons\\Veltevex Logo.png";
+            Dealer_info.Logo_image_path = "/Icons/Veltevex Logo.png";
         }
 
         public static void Set_dealer_info(GlobalVariables.DealerDetails dealer_detail, string dealer_logo_path)
@@ -497,8 +498,8 @@ namespace Server
                     // The logo is copied into Company Settings only when the path has a file name
                     // and no file with that name is there yet. An existing file with the same name
                     // is kept as it is.
-                    if (logo_file_name != string.Empty && !File.Exists(Application_local_folder_path + @"Company Settings\" + logo_file_name))
-                        File.Copy(dealer_logo_path, Application_local_folder_path + @"Company Settings\" + logo_file_name);
+                    if (logo_file_name != string.Empty && !File.Exists(Application_local_folder_path + @"Company Settings/" + logo_file_name))
+                        File.Copy(dealer_logo_path, Application_local_folder_path + @"Company Settings/" + logo_file_name);
                     // The stored path is the original source path, not the copy made in Company
                     // Settings.
                     Dealer_info.Logo_image_path = dealer_logo_path;

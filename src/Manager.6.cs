@@ -6,12 +6,11 @@ using System.Linq;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using static Server.GlobalVariables;
-using Microsoft.Win32;
 using Server.Events;
 using System.Data;
 using System.Net.Sockets;
 using Server.API;
-using Server.Programmers;
+using Rk_api = Server.RkAPI;
 using System.Runtime.CompilerServices;
 using System.IO.Compression;
 using System.Net.Mail;
@@ -23,67 +22,67 @@ namespace Server
     {
         public static void Validate_local_Folders()
         {
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Robot Settings\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Robot Settings\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Company Settings\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Company Settings\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Software Versions\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Software Versions\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Test Images\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Test Images\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Buttons Icon\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Buttons Icon\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Debug Files\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Debug Files\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Local DB\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Local DB\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Temp\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Temp\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\Logs\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\Logs\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotools\\Project\\Files\\User Settings\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotools\\Project\\Files\\User Settings\\");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Robot Settings/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Robot Settings/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Company Settings/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Company Settings/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Software Versions/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Software Versions/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Test Images/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Test Images/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Buttons Icon/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Buttons Icon/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Debug Files/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Debug Files/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Local DB/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Local DB/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Temp/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Temp/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/Logs/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/Logs/");
+            if (!Directory.Exists("C:/RenbeLio/Robotools/Project/Files/User Settings/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotools/Project/Files/User Settings/");
 
 
 
-            if (!Directory.Exists("C:\\RenbeLio\\Robotests\\Project\\Files\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotests\\Project\\Files\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotests\\Project\\Files\\Local DB\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotests\\Project\\Files\\Local DB\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotests\\Project\\Files\\Logs\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotests\\Project\\Files\\Logs\\");
-            if (!Directory.Exists("C:\\RenbeLio\\Robotests\\Project\\Files\\Temp\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\Robotests\\Project\\Files\\Temp\\");
+            if (!Directory.Exists("C:/RenbeLio/Robotests/Project/Files/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotests/Project/Files/");
+            if (!Directory.Exists("C:/RenbeLio/Robotests/Project/Files/Local DB/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotests/Project/Files/Local DB/");
+            if (!Directory.Exists("C:/RenbeLio/Robotests/Project/Files/Logs/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotests/Project/Files/Logs/");
+            if (!Directory.Exists("C:/RenbeLio/Robotests/Project/Files/Temp/"))
+                Directory.CreateDirectory("C:/RenbeLio/Robotests/Project/Files/Temp/");
 
-            if (!Directory.Exists("C:\\RenbeLio\\RndTools\\Project\\Files\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\RndTools\\Project\\Files\\");
-            if (!Directory.Exists("C:\\RenbeLio\\RndTools\\Project\\Files\\Temp\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\RndTools\\Project\\Files\\Temp\\");
-            if (!Directory.Exists("C:\\RenbeLio\\RndTools\\Project\\Files\\Logs\\"))
-                Directory.CreateDirectory("C:\\RenbeLio\\RndTools\\Project\\Files\\Logs\\");
+            if (!Directory.Exists("C:/RenbeLio/RndTools/Project/Files/"))
+                Directory.CreateDirectory("C:/RenbeLio/RndTools/Project/Files/");
+            if (!Directory.Exists("C:/RenbeLio/RndTools/Project/Files/Temp/"))
+                Directory.CreateDirectory("C:/RenbeLio/RndTools/Project/Files/Temp/");
+            if (!Directory.Exists("C:/RenbeLio/RndTools/Project/Files/Logs/"))
+                Directory.CreateDirectory("C:/RenbeLio/RndTools/Project/Files/Logs/");
         }
 
         public static void Check_for_local_files()
         {
-            if (!Directory.Exists("C:\\RenbeLio\\STM Software Programmer\\"))
+            if (!Directory.Exists("C:/RenbeLio/STM Software Programmer/"))
                 Stm_files_exist = false;
             else
-                if (Directory.GetFiles("C:\\RenbeLio\\STM Software Programmer\\", "*", SearchOption.AllDirectories).Sum(t => new FileInfo(t).Length) != 7352572)
+                if (Directory.GetFiles("C:/RenbeLio/STM Software Programmer/", "*", SearchOption.AllDirectories).Sum(t => new FileInfo(t).Length) != 7352572)
             {
                 Stm_files_exist = false;
                 // ForceDeleteDirectory clears read-only and other attributes first, so files that
                 // a plain recursive delete would refuse are removed too.
-                ForceDeleteDirectory("C:\\RenbeLio\\STM Software Programmer\\");
+                ForceDeleteDirectory("C:/RenbeLio/STM Software Programmer/");
 
             }
             // Stm_files_exist and Local_db_tamplates_exist are only ever set to false here, so a
             // false from an earlier run stays false.
-            if (!Directory.Exists(Application_local_folder_path + "Local DB\\"))
+            if (!Directory.Exists(Application_local_folder_path + "Local DB/"))
                 Local_db_tamplates_exist = false;
             else
-                if (Directory.GetFiles(Application_local_folder_path + "Local DB\\", "*", SearchOption.AllDirectories).Sum(t => new FileInfo(t).Length) < 3)
+                if (Directory.GetFiles(Application_local_folder_path + "Local DB/", "*", SearchOption.AllDirectories).Sum(t => new FileInfo(t).Length) < 3)
                 Local_db_tamplates_exist = false;
 
         }
@@ -168,7 +167,7 @@ namespace Server
                 // Logging can run before Application_local_folder_path is set, so it falls back to
                 // the Robotools files folder.
                 if (Application_local_folder_path == null)
-                    Application_local_folder_path = "C:\\RenbeLio\\Robotools\\Project\\Files\\";
+                    Application_local_folder_path = "C:/RenbeLio/Robotools/Project/Files/";
 
                 // The timestamp has hour, minute, second, ten-thousandths and the day of month,
                 // for example "14.05.09.1234 - 07", and no month or year.
@@ -180,7 +179,7 @@ namespace Server
                 {
                     // All lines of one application run go into one file named after
                     // Start_application_date_time.
-                    System.IO.File.AppendAllText(Application_local_folder_path + "Logs\\" + Start_application_date_time + ".txt", Log_file_messages[i]);
+                    System.IO.File.AppendAllText(Application_local_folder_path + "Logs/" + Start_application_date_time + ".txt", Log_file_messages[i]);
                     Log_file_messages.Remove(Log_file_messages[i]);
                 }
             }
@@ -212,13 +211,13 @@ namespace Server
                     // zip log file + system file
                     List<string> logs_files = new List<string>();
 
-                    var dir = new DirectoryInfo(@"C:\RenbeLio\Robotools\Project\Files\Logs\");
+                    var dir = new DirectoryInfo(@"C:/RenbeLio/Robotools/Project/Files/Logs/");
                     // Only the 10 most recently written log files are attached, newest first.
                     logs_files.AddRange(dir.GetFiles().OrderByDescending(fi => fi.LastWriteTime).Take(10).Select(n => n.FullName));
                     Extract_files_to_zip(logs_files);
                     // The current time is written first, then one "name: value" line per telemetry
                     // index from the last Telemetry response.
-                    File.AppendAllText(Application_local_folder_path + "Temp\\system_view.txt", DateTime.Now.ToString() + Environment.NewLine);
+                    File.AppendAllText(Application_local_folder_path + "Temp/system_view.txt", DateTime.Now.ToString() + Environment.NewLine);
                     // Passing true reads the enum even when no robot is connected, so the last
                     // connected robot's telemetry layout is used.
                     List<string> telemetrey_data_string = Get_enum_as_list(nameof(Rk_api.TelemetryIndex), true);
@@ -228,12 +227,12 @@ namespace Server
                         // inner index picks the parameter; both come from enum values, so they
                         // must match the order of those lists.
                         string s2 = Response_info[Get_index_of_enum_value(nameof(Rk_api.ApiMessageId), Rk_api.ApiMessageId.Telemetry.ToString())].api_parameters[Get_index_of_enum_value(nameof(Rk_api.TelemetryIndex), s)].parameter.ToString();
-                        File.AppendAllText(Application_local_folder_path + "Temp\\system_view.txt", s + ": " + s2 + Environment.NewLine);
+                        File.AppendAllText(Application_local_folder_path + "Temp/system_view.txt", s + ": " + s2 + Environment.NewLine);
                     }
                     // The attachment paths must match the ones Extract_files_to_zip and the lines
                     // above write.
-                    attached_files.AddRange(new string[]{@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp.zip",
-                         Application_local_folder_path + "Temp\\system_view.txt" });
+                    attached_files.AddRange(new string[]{@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp.zip",
+                         Application_local_folder_path + "Temp/system_view.txt" });
                 }
 
                 List<string> mail_address = new List<string>();
@@ -251,9 +250,9 @@ namespace Server
                 // the mail is sent, so the attachments still exist while sending.
                 if (attach_logs)
                 {
-                    Directory.Delete(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp", true);
-                    System.IO.File.Delete(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp.zip");
-                    System.IO.File.Delete(@"C:\RenbeLio\Robotools\Project\Files\Temp\system_view.txt");
+                    Directory.Delete(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp", true);
+                    System.IO.File.Delete(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp.zip");
+                    System.IO.File.Delete(@"C:/RenbeLio/Robotools/Project/Files/Temp/system_view.txt");
                 }
 
                 Publish(new SendFeedbackResponseEvent(true));
@@ -286,25 +285,25 @@ namespace Server
             {
                 // The staging folder is emptied first so files from an earlier feedback do not end
                 // up in this zip.
-                if (Directory.Exists(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp"))
+                if (Directory.Exists(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp"))
                 {
-                    Directory.Delete(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp", true);
+                    Directory.Delete(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp", true);
                 }
-                Directory.CreateDirectory(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp");
+                Directory.CreateDirectory(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp");
                 foreach (string s in files_to_attach)
                 {
                     // File.Copy without overwrite throws on a repeated file name, and the catch
                     // below then leaves no new zip.
-                    File.Copy(s, @"C:\RenbeLio\Robotools\Project\Files\Temp\\zip temp\" + Path.GetFileName(s));
+                    File.Copy(s, @"C:/RenbeLio/Robotools/Project/Files/Temp//zip temp/" + Path.GetFileName(s));
                 }
                 // CreateFromDirectory throws if the target zip exists, so the old one is deleted
                 // first.
-                if (File.Exists(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp.zip"))
+                if (File.Exists(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp.zip"))
                 {
-                    File.Delete(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp.zip");
+                    File.Delete(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp.zip");
                 }
-                ZipFile.CreateFromDirectory(@"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp",
-               @"C:\RenbeLio\Robotools\Project\Files\Temp\zip temp.zip");
+                ZipFile.CreateFromDirectory(@"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp",
+               @"C:/RenbeLio/Robotools/Project/Files/Temp/zip temp.zip");
             }
             catch (Exception)
             {
@@ -600,7 +599,7 @@ namespace Server
         private static void Download_software_verion()
         {
             string file_name = Path.GetFileName(Robot_info.Software_update_version_path);
-            software_version_local_full_path = Application_local_folder_path + "Software Versions\\" + file_name;
+            software_version_local_full_path = Application_local_folder_path + "Software Versions/" + file_name;
             int retry = 0;
             int ftp_file_size = 0;
             int local_file_size = 0;
@@ -736,7 +735,7 @@ namespace Server
             int ftp_file_size = 0;
             int local_file_size = 0;
             // The local file keeps the remote file name inside destination_path.
-            string temp_local_path = destination_path + "\\" + Path.GetFileName(ftp_file_path);
+            string temp_local_path = destination_path + "/" + Path.GetFileName(ftp_file_path);
 
             if (!Directory.Exists(destination_path))
                 Directory.CreateDirectory(destination_path);
@@ -745,7 +744,7 @@ namespace Server
             do
             {
                 connection_test.File_download(ftp_file_path, temp_local_path, true, ftp_file_size);
-                local_file_size = (int)new FileInfo(destination_path + "\\" + Path.GetFileName(ftp_file_path)).Length;
+                local_file_size = (int)new FileInfo(destination_path + "/" + Path.GetFileName(ftp_file_path)).Length;
                 retry++;
             } while (local_file_size != ftp_file_size && retry <= 3);
         }

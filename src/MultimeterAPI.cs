@@ -1,3 +1,4 @@
+using Server.API;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,9 +34,8 @@ namespace Server
             Incoming_byte_auto_reset_event = new AutoResetEvent(true);
             Multimeter_communication_device = ComPort.Instance(ref Incoming_byte_auto_reset_event);
             Multimeter_communication_device.Dtr_enable(true);
-            // Only one reader thread is kept; creating a new instance aborts the previous
-            // instance's thread first.
-            if (incoming_communication_buffer_handler_thread != null) incoming_communication_buffer_handler_thread.Abort();
+            // Only one reader thread is kept; the previous instance's thread leaves its loop once
+            // this one replaces it.
             incoming_communication_buffer_handler_thread = new System.Threading.Thread(Incoming_communication_handler)
             { IsBackground = true, Name = "Multimeter Api Incomming thread" };
             incoming_communication_buffer_handler_thread.Start();
@@ -61,7 +61,7 @@ namespace Server
             bool packet_valid = false;
             List<byte> _Incoming_communication_buffer = new List<byte> { };
 
-            while (true)
+            while (incoming_communication_buffer_handler_thread == System.Threading.Thread.CurrentThread)
             {
                 while (Multimeter_communication_device.Bytes_to_read() > 0)
                 {

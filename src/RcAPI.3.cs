@@ -287,9 +287,9 @@ namespace Server
         /// </summary>
         public override void Erase_operation_log()
         {
-            // The connection is checked before the writes and checked again with true after them,
-            // around the batch of thirty-plus updates.
-            Manager.Robot_check_connection();
+            // The periodic connection check is paused for the batch of thirty-plus updates and
+            // turned on again after them.
+            Manager.Robot_check_connection(false);
 
             for (int i = 0; i < 10; i++)
             {

@@ -3,11 +3,8 @@ using System;
 using System.Linq;
 using System.Threading;
 using System.Collections.Generic;
-using System.Management;
 using System.IO.Compression;
 using System.Runtime.CompilerServices;
-using Server.API.RC;
-using SPU;
 
 
 

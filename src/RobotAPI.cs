@@ -1,3 +1,4 @@
+using Server.API;
 using Server.Interfaces;
 using System;
 using System.Collections.Generic;
@@ -5,7 +6,7 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using System.Threading;
-using static GlobalVariables;
+using static Server.GlobalVariables;
 
 namespace Server
 {
@@ -120,15 +121,14 @@ namespace Server
             if (outgoing_packets_queue == null) outgoing_packets_queue = new OutgoingPacketsQueue();
             Bit_test_id = 0;
 
-            // The parser and sender threads are static. Constructing another instance aborts the
-            // previous instance's threads, so only the newest RobotAPI is serviced.
-            if (incoming_communication_buffer_handler_thread != null) incoming_communication_buffer_handler_thread.Abort();
+            // The parser and sender threads are static. Constructing another instance replaces
+            // them; the previous instance's threads leave their loops, so only the newest RobotAPI
+            // is serviced.
             incoming_communication_buffer_handler_thread = new System.Threading.Thread(new ThreadStart(Incoming_communication_handler));
             incoming_communication_buffer_handler_thread.IsBackground = true;
             incoming_communication_buffer_handler_thread.Name = "Robot Api Incomming thread";
             incoming_communication_buffer_handler_thread.Start();
 
-            if (outgoing_communication_handler_thread != null) outgoing_communication_handler_thread.Abort();
             outgoing_communication_handler_thread = new System.Threading.Thread(new ThreadStart(Outgoing_communication_handler));
             outgoing_communication_handler_thread.IsBackground = true;
             outgoing_communication_handler_thread.Name = "Robot Api Outgoing thread";
@@ -186,12 +186,12 @@ namespace Server
             byte[] incoming_packet = new byte[255];
             byte incoming_packet_state = 0;
             byte index = 0;
-            while (true)
+            while (incoming_communication_buffer_handler_thread == Thread.CurrentThread)
             {
                 if (Robot_communication_device.Incoming_byte_auto_reset_event != null)
                 {
                     Robot_communication_device.Incoming_byte_auto_reset_event.WaitOne();
-                    while (Robot_communication_device.Receive_buffer_cyclic_index != receive_buffer_read_index)
+                    while (incoming_communication_buffer_handler_thread == Thread.CurrentThread && Robot_communication_device.Receive_buffer_cyclic_index != receive_buffer_read_index)
                     {
                         new_byte = Robot_communication_device.Incomming_buffer[receive_buffer_read_index++];
                         // Wraps the read index to match the device's 1024-byte cyclic buffer. For
@@ -276,6 +276,7 @@ namespace Server
 
                 }
             }
+            Robot_communication_device.Incoming_byte_auto_reset_event.Set();
         }
 
         /// <summary>
@@ -285,7 +286,7 @@ namespace Server
         /// </summary>
         public override void Outgoing_communication_handler()
         {
-            while (true)
+            while (outgoing_communication_handler_thread == Thread.CurrentThread)
             {
                 outgoing_packets_queue.m_outgoing_communication_auto_reset_event.WaitOne();
                 int count = outgoing_packets_queue.Count;
@@ -326,6 +327,7 @@ namespace Server
                     count = outgoing_packets_queue.Count;
                 }
             }
+            outgoing_packets_queue.m_outgoing_communication_auto_reset_event.Set();
         }
 
         /// <summary>
@@ -535,7 +537,7 @@ namespace Server
 
             catch (Exception ex)
             {
-                Manager.Catch_exception(ex, "Analyze_incoming_communication_packet", "Analyze incoming communication packet ");
+                Manager.Catch_exception(ex, "Analyze_incoming_communication_packet", error_description: "Analyze incoming communication packet ");
             }
         }
 
@@ -1395,6 +1397,13 @@ namespace Server
 
         public virtual void Erase_operation_log()
         {
+        }
+        /// <summary>
+        /// Asks for the ROM memory test; a robot family without one answers false.
+        /// </summary>
+        public virtual bool Robot_get_rom_crc(bool wait_for_ack = false, int max_waiting_time = 500)
+        {
+            return false;
         }
         public virtual void Erase_battery_run_time_log()
         {

@@ -1,5 +1,3 @@
-using Digital_savings;
-using Digital_savings.Extensions;
 using Server.API;
 using Server.Events;
 using System;
@@ -7,7 +5,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
-using static Digital_savings.Extensions.GlobalVariables;
+using static Server.GlobalVariables;
 
 namespace Server
 {
@@ -202,7 +200,7 @@ namespace Server
 								}
 							}
 							await Check_for_internal_command(command);
-							var packet = Robot_api.Robot_prepare_packet_to_send(command.Api_message_id, command_parameters: command_parameters);
+							var packet = Robot_api.Robot_prepare_packet_to_send(command.Api_message_id, parameters: command_parameters);
 							Robot_api.Robot_packet_send(packet);
 							break;
 					}
@@ -224,7 +222,7 @@ namespace Server
 		}
 		private static long Get_configuration_param_value(TestCommandType command)
 		{
-			return Manager.Get_robot_eeprom_parameter_value_by_index((short)Manager.Get_index_of_enum_value(nameof(EepromParameterId), command.Parameters_to_change));
+			return Manager.Get_robot_eeprom_parameter_value_by_index((short)Manager.Get_index_of_enum_value(nameof(RsAPI.EepromParameterId), command.Parameters_to_change));
 		}
 		/// <summary>
 		/// For each result, samples the value until it falls inside

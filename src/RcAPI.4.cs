@@ -1,0 +1,253 @@
+namespace Server
+{
+    public partial class RcAPI : RobotAPI
+    {
+        /// <summary>
+        /// Telemetry fields; each value is the field's byte offset in the telemetry frame and its slot in Response_info.
+        /// </summary>
+        public enum TelemetryType
+        {
+            front_wheel_dropoff_state = 4,
+            front_wheel_dropoff_reading = 5,
+            remote_control_buttons = 6,
+            robot_buttons = 10,
+            software_version = 11,
+            software_version_release_id = 12,
+            hardware_version_id = 14,
+            drive_left_pwm = 15,
+            drive_right_pwm = 16,
+            drive_left_current = 17,
+            drive_right_current = 19,
+            drive_left_speed = 21,
+            drive_right_speed = 22,
+            drive_overcurrent = 23,
+            mow_pwm = 24,
+            mow_speed = 25,
+            mow_current = 27,
+            mow_temperature = 29,
+            mow_overcurrent = 30,
+            accelerometer_x = 31,
+            accelerometer_y = 33,
+            accelerometer_z = 35,
+            wire_state = 37,
+            wire_left_amplitude = 38,
+            wire_right_amplitude = 39,
+            wire_gain = 40,
+            wire_signal_detect = 41,
+            wire_left_in_out_count = 42,
+            wire_right_in_out_count = 44,
+            drive_odo_robot_heading_direction = 46,
+            drive_odo_accumulate_distance = 48,
+            drive_odo_left_ticks = 52,
+            drive_odo_right_ticks = 56,
+            humidity_reading = 60,
+            front_wheel_odo_ticks = 61,
+            battery_capacity_max = 65,
+            battery_volt = 66,
+            battery_cell_1_volt = 68,
+            battery_cell_2_volt = 70,
+            battery_cell_3_volt = 72,
+            battery_cell_4_volt = 74,
+            battery_cell_5_volt = 76,
+            battery_cell_6_volt = 78,
+            battery_cell_7_volt = 80,
+            battery_cell_8_volt = 82,
+            battery_temperature = 84,
+            battery_capacity = 85,
+            battery_current = 87,
+            battery_state = 91,
+            charge_volt = 92,
+            charge_current = 94,
+            charge_pwm = 96,
+            charge_stage = 97,
+            charge_source = 98,
+            tilt_state = 99,
+            tilt_angle_vertical = 100,
+            tilt_angle_horizontal = 102,
+            slope_state = 104,
+            system_switch_state = 105,
+            mainboard_temperature = 106,
+            bumper_state = 107,
+            motors_direction = 108,
+            system_switch_voltage = 109,
+            system_time = 111,
+            wire_left_relative_amplitude = 112,
+            wire_right_relative_amplitude = 113,
+            mow_odometer_ticks = 114,
+            battery_current_charge = 118,
+            charge_battery_cell_volt_balance = 120,
+            software_version_test_id = 121,
+            wire_left_linear_amplitude = 122,
+            wire_right_linear_amplitude = 126,
+            wire_left_frequency_magnitude = 130,
+            wire_right_frequency_magnitude = 132,
+            wire_left_double_frequency_magnitude = 134,
+            wire_right_double_frequency_magnitude = 136,
+            wire_left_phase_shift = 138,
+            wire_right_phase_shift = 140,
+            wire_left_sensor_gain = 142,
+            wire_right_sensor_gain = 144,
+            battery_cell_1_absolute_volt = 146,
+            battery_cell_2_absolute_volt = 148,
+            battery_cell_3_absolute_volt = 150,
+            battery_cell_4_absolute_volt = 152,
+            battery_cell_5_absolute_volt = 154,
+            battery_cell_6_absolute_volt = 156,
+            battery_cell_7_absolute_volt = 158,
+            battery_cell_8_absolute_volt = 160
+        }
+
+        /// <summary>
+        /// Telemetry fields; each value is the field's byte offset in the telemetry frame and its slot in Response_info.
+        /// </summary>
+        public enum TelemetryIndex
+        {
+            front_wheel_dropoff_state = 4,
+            front_wheel_dropoff_reading = 5,
+            remote_control_buttons = 6,
+            robot_buttons = 10,
+            software_version = 11,
+            software_version_release_id = 12,
+            hardware_version_id = 14,
+            drive_left_pwm = 15,
+            drive_right_pwm = 16,
+            drive_left_current = 17,
+            drive_right_current = 19,
+            drive_left_speed = 21,
+            drive_right_speed = 22,
+            drive_overcurrent = 23,
+            mow_pwm = 24,
+            mow_speed = 25,
+            mow_current = 27,
+            mow_temperature = 29,
+            mow_overcurrent = 30,
+            accelerometer_x = 31,
+            accelerometer_y = 33,
+            accelerometer_z = 35,
+            wire_state = 37,
+            wire_left_amplitude = 38,
+            wire_right_amplitude = 39,
+            wire_gain = 40,
+            wire_signal_detect = 41,
+            wire_left_in_out_count = 42,
+            wire_right_in_out_count = 44,
+            drive_odo_robot_heading_direction = 46,
+            drive_odo_accumulate_distance = 48,
+            drive_odo_left_ticks = 52,
+            drive_odo_right_ticks = 56,
+            humidity_reading = 60,
+            front_wheel_odo_ticks = 61,
+            battery_capacity_max = 65,
+            battery_volt = 66,
+            battery_cell_1_volt = 68,
+            battery_cell_2_volt = 70,
+            battery_cell_3_volt = 72,
+            battery_cell_4_volt = 74,
+            battery_cell_5_volt = 76,
+            battery_cell_6_volt = 78,
+            battery_cell_7_volt = 80,
+            battery_cell_8_volt = 82,
+            battery_temperature = 84,
+            battery_capacity = 85,
+            battery_current = 87,
+            battery_state = 91,
+            charge_volt = 92,
+            charge_current = 94,
+            charge_pwm = 96,
+            charge_stage = 97,
+            charge_source = 98,
+            tilt_state = 99,
+            tilt_angle_vertical = 100,
+            tilt_angle_horizontal = 102,
+            slope_state = 104,
+            system_switch_state = 105,
+            mainboard_temperature = 106,
+            bumper_state = 107,
+            motors_direction = 108,
+            system_switch_voltage = 109,
+            system_time = 111,
+            wire_left_relative_amplitude = 112,
+            wire_right_relative_amplitude = 113,
+            mow_odometer_ticks = 114,
+            battery_current_charge = 118,
+            charge_battery_cell_volt_balance = 120,
+            software_version_test_id = 121,
+            wire_left_linear_amplitude = 122,
+            wire_right_linear_amplitude = 126,
+            wire_left_frequency_magnitude = 130,
+            wire_right_frequency_magnitude = 132,
+            wire_left_double_frequency_magnitude = 134,
+            wire_right_double_frequency_magnitude = 136,
+            wire_left_phase_shift = 138,
+            wire_right_phase_shift = 140,
+            wire_left_sensor_gain = 142,
+            wire_right_sensor_gain = 144,
+            battery_cell_1_absolute_volt = 146,
+            battery_cell_2_absolute_volt = 148,
+            battery_cell_3_absolute_volt = 150,
+            battery_cell_4_absolute_volt = 152,
+            battery_cell_5_absolute_volt = 154,
+            battery_cell_6_absolute_volt = 156,
+            battery_cell_7_absolute_volt = 158,
+            battery_cell_8_absolute_volt = 160
+        }
+
+        /// <summary>
+        /// EEPROM strings; 0 is the mainboard version name.
+        /// </summary>
+        public enum EepromStringId
+        {
+            API_EEPROM_STRING_ID_MAINBOARD_VERSION_NAME = 0,
+            API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER = 1,
+            API_EEPROM_STRING_ID_MAINBOARD_SERIAL_NUMBER = 2,
+            API_EEPROM_STRING_ID_ROBOT_NAME = 3
+        }
+
+        /// <summary>
+        /// EEPROM parameters; 0 holds the debug misc bitmap.
+        /// </summary>
+        public enum EepromParameterId
+        {
+            API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = 0,
+            API_EEPROM_PARAM_ID_SOFTWARE_VERSION = 1,
+            API_EEPROM_PARAM_ID_ENABLE_GSM = 2
+        }
+
+        /// <summary>
+        /// The EEPROM parameters kept in a user-settings file; each value is an EepromParameterId.
+        /// </summary>
+        public enum UserSettingEepromNames
+        {
+            API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP = EepromParameterId.API_EEPROM_PARAM_ID_DEBUG_MISC_BITMAP,
+            API_EEPROM_PARAM_ID_ENABLE_GSM = EepromParameterId.API_EEPROM_PARAM_ID_ENABLE_GSM
+        }
+
+        /// <summary>
+        /// Robot Miscellaneous subtypes, sent as the parameter id.
+        /// </summary>
+        public enum MiscellaneousType
+        {
+            eeprom_param_id_number = 1,
+            bluetooth_mainboard_serial_number = 2,
+            bluetooth_device_name = 3
+        }
+
+        /// <summary>
+        /// Slots of a Miscellaneous reply in Response_info: 0 is the subtype.
+        /// </summary>
+        public enum MiscellaneousEepromParameterType
+        {
+            eeprom_param_number = 1
+        }
+
+        public enum ExternalDataType
+        {
+            current_date_and_time = 1
+        }
+
+        public enum RobotButtonsIndex
+        {
+            button_stop_cancel = 4
+        }
+    }
+}
