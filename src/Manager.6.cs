@@ -175,7 +175,7 @@ namespace Server
                 // Messages are queued in Log_file_messages and written in order; an entry is
                 // removed only after its append returns, so a message whose write throws stays
                 // queued for the next call.
-                for (int i = 0; i < Log_file_messages.Count(); i++)
+                for (int i = 0; i < Log_file_messages.Count();)
                 {
                     // All lines of one application run go into one file named after
                     // Start_application_date_time.

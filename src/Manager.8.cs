@@ -32,7 +32,10 @@ namespace Server
                 }
                 if (Background_thread_state == GlobalVariables.BackgroundThreadState.Finish)
                 {
-                    Robot_background_thread_pause_event.WaitOne();
+                    // Without network or local database the connection is tried again after
+                    // RENEW_COMMUNICATION_TIME_INTERVAL, at most RENEW_COMMUNICATION_RETRY_MAX times.
+                    bool renew = !Network_connection && !Work_offline && Renew_communication_retry <= RENEW_COMMUNICATION_RETRY_MAX;
+                    Robot_background_thread_pause_event.WaitOne(renew ? RENEW_COMMUNICATION_TIME_INTERVAL : Timeout.Infinite);
                     Robot_background_thread_pause_event.Reset();
                     Background_thread_state = GlobalVariables.BackgroundThreadState.Search_robot_configuration;
                 }
@@ -48,9 +51,13 @@ namespace Server
         {
             switch (state)
             {
+                case GlobalVariables.BackgroundThreadState.Start:
+                    // The pause event is created set; this first pass is the start-up run.
+                    Robot_background_thread_pause_event.Reset();
+                    break;
                 case GlobalVariables.BackgroundThreadState.Renew_network_connection:
                     // The first pass connects to the servers; later passes retry while there is
-                    // neither network nor a local database, at most RENEW_COMMUNICATION_RETRY_MAX times.
+                    // neither network nor a local database.
                     if (Renew_communication_retry == 0 || (!Network_connection && !Work_offline && Renew_communication_retry <= RENEW_COMMUNICATION_RETRY_MAX))
                     {
                         Renew_communication_retry++;
