@@ -94,12 +94,21 @@ namespace Server.API
         private const int MULTIMETER_BAUD_RATE = 2400;
         private static readonly object lockObj = new object();
         private static ComPort instance;
-        private readonly SerialPort serial_port;
+        private SerialPort serial_port;
         private readonly List<string> locked_ports = new List<string>();
 
         private ComPort()
         {
-            serial_port = new SerialPort { BaudRate = ROBOT_BAUD_RATE, DataBits = 8, Parity = Parity.None, StopBits = StopBits.One };
+            Replace_serial_port("COM1", ROBOT_BAUD_RATE);
+        }
+
+        /// <summary>
+        /// A port whose device went away (unplugged, powered off) cannot be used or closed again,
+        /// so it is left behind and a new, closed port with the same settings takes its place.
+        /// </summary>
+        private void Replace_serial_port(string port_name, int baud_rate)
+        {
+            serial_port = new SerialPort(port_name, baud_rate, Parity.None, 8, StopBits.One);
             serial_port.DataReceived += Serial_port_data_received;
             Communication_port = serial_port;
         }
@@ -119,11 +128,12 @@ namespace Server.API
         {
             try
             {
-                int count = serial_port.BytesToRead;
+                SerialPort port = (SerialPort)sender;
+                int count = port.BytesToRead;
                 if (count <= 0)
                     return;
                 byte[] data = new byte[count];
-                count = serial_port.Read(data, 0, count);
+                count = port.Read(data, 0, count);
                 Add_received_bytes(data, count);
             }
             catch (Exception ex)
@@ -193,6 +203,8 @@ namespace Server.API
             catch (Exception ex)
             {
                 Manager.Catch_exception(ex, "Write");
+                lock (lockObj)
+                    Replace_serial_port(serial_port.PortName, serial_port.BaudRate);
             }
         }
 

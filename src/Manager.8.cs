@@ -55,6 +55,17 @@ namespace Server
                     // The pause event is created set; this first pass is the start-up run.
                     Robot_background_thread_pause_event.Reset();
                     break;
+                case GlobalVariables.BackgroundThreadState.Search_robot_configuration:
+                    // Set_robot_type looks the configuration up once, possibly before the tables
+                    // were loaded.
+                    if (Robot_info.Is_connected && !Robot_info.Robot_configuration_recived)
+                        Robot_info.Robot_configuration_recived = Find_robot_configuration();
+                    break;
+                case GlobalVariables.BackgroundThreadState.Get_settings:
+                    // Get_robot_settings clears the request once every string and parameter arrived.
+                    if (Robot_get_setting_enable && Robot_info.Is_connected)
+                        Get_robot_settings();
+                    break;
                 case GlobalVariables.BackgroundThreadState.Renew_network_connection:
                     // The first pass connects to the servers; later passes retry while there is
                     // neither network nor a local database.

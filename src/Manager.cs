@@ -549,8 +549,7 @@ namespace Server
             }
 
             // The return value is true when every parameter arrived and false when some are
-            // missing, despite the variable's name. Get_robot_settings relies on true meaning
-            // complete.
+            // missing; Get_robot_settings relies on true meaning complete.
             if (number_of_params_received > total_number_of_params_received - first_param_index)
                 any_params_missing = false;
             else
@@ -558,7 +557,7 @@ namespace Server
 
             Add_line_to_log_file("Get EEprom String", "Get Param Finish - " + any_params_missing.ToString());
 
-            return any_params_missing;
+            return !any_params_missing;
         }
 
         private static void Get_robot_settings(int wait_for_param_recive = TIME_FOR_ROBOT_RESPONSE, int wait_for_string_recive = LONG_TIME_FOR_ROBOT_RESPONSE)

@@ -622,9 +622,17 @@ namespace Server
             }
         }
 
+        /// <summary>
+        /// A robot's Miscellaneous reply: the subtype (u16 at 6) goes to slot 0 and its value
+        /// (u16 at 8, e.g. the last EEPROM parameter id) to slot eeprom_param_number.
+        /// </summary>
         public virtual void Analyze_incoming_miscellaneous_message(byte[] incoming_packet)
         {
-
+            if (incoming_packet[1] < 11)
+                return;
+            var parameters = Response_info[Manager.Get_robot_api_message_id("Miscellaneous")].api_parameters;
+            parameters[0].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 6);
+            parameters[Manager.Get_index_of_enum_value("MiscellaneousEepromParameterType", "eeprom_param_number")].parameter = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
         }
 
         public virtual void Analyze_incoming_special_information_message(byte[] incoming_packet)
@@ -1371,19 +1379,31 @@ namespace Server
         }
         public virtual Dictionary<int, string> Get_eeprom_param_names()
         {
-            return new Dictionary<int, string>();
+            return Get_nested_enum_names("EepromParameterId");
         }
         public virtual Dictionary<int, string> Get_eeprom_string_names()
         {
-            return new Dictionary<int, string>();
+            return Get_nested_enum_names("EepromStringId");
         }
         public virtual Dictionary<int, string> Get_miscellaneous_names()
         {
-            return new Dictionary<int, string>();
+            return Get_nested_enum_names("MiscellaneousType");
         }
         public virtual Dictionary<int, string> Get_api_messages_names()
         {
-            return new Dictionary<int, string>();
+            return Get_nested_enum_names("ApiMessageId");
+        }
+        /// <summary>
+        /// The members of the robot family's nested enum by value; empty when the family has none.
+        /// </summary>
+        private Dictionary<int, string> Get_nested_enum_names(string enum_name)
+        {
+            var names = new Dictionary<int, string>();
+            Type enum_type = GetType().GetNestedType(enum_name);
+            if (enum_type != null)
+                foreach (object value in Enum.GetValues(enum_type))
+                    names[(int)value] = value.ToString();
+            return names;
         }
         public bool Update_eeprom(int parameter_id, long new_value)
         {
