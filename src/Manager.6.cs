@@ -381,21 +381,21 @@ namespace Server
 
         public static List<string> Get_all_api_messages(DeviceType deviceType, RobotType robot_type)
         {
-            DeviceTypeAPI device_api;
+            Type device_api;
             switch (deviceType)
             {
                 case DeviceType.Robot:
                     switch (robot_type)
                     {
                         case RobotType.RS_robot:
-                            device_api = new RsAPI(ConnectionType.Serial_port);
+                            device_api = typeof(RsAPI);
                             break;
                         case RobotType.RC_robot:
                         // RC, RX and RK robots all use RcAPI's enum here, while
                         // Get_api_name_of_device maps RX and RK to their own API names.
                         case RobotType.RX_robot:
                         case RobotType.RK_robot:
-                            device_api = new RcAPI(ConnectionType.Serial_port);
+                            device_api = typeof(RcAPI);
                             break;
                         default:
                             return new List<string>();
@@ -404,9 +404,9 @@ namespace Server
                 default:
                     return new List<string>();
             }
-            // The nested enum is found by name as "<API class full name>+ApiMessageId"; the API
-            // object is created only to get that type name.
-            Type enum_object = Type.GetType(device_api.GetType().ToString() + "+ApiMessageId");
+            // The nested enum is found by name as "<API class full name>+ApiMessageId"; no API
+            // object is built, because a new one would take the robot link over.
+            Type enum_object = Type.GetType(device_api.ToString() + "+ApiMessageId");
             List<string> messages_list = new List<string>();
             foreach (var enumValue in Enum.GetValues(enum_object))
             {
@@ -417,19 +417,19 @@ namespace Server
 
         public static List<string> Get_api_message_details(DeviceType deviceType, RobotType robot_type, string enum_name)
         {
-            DeviceTypeAPI device_api;
+            Type device_api;
             switch (deviceType)
             {
                 case DeviceType.Robot:
                     switch (robot_type)
                     {
                         case RobotType.RS_robot:
-                            device_api = new RsAPI(ConnectionType.Serial_port);
+                            device_api = typeof(RsAPI);
                             break;
                         case RobotType.RC_robot:
                         case RobotType.RX_robot:
                         case RobotType.RK_robot:
-                            device_api = new RcAPI(ConnectionType.Serial_port);
+                            device_api = typeof(RcAPI);
                             break;
                         default:
                             return new List<string>();
@@ -444,7 +444,7 @@ namespace Server
                 default:
                     return new List<string>();
             }
-            Type enum_object = Type.GetType(device_api.GetType().ToString() + "+" + enum_name);
+            Type enum_object = Type.GetType(device_api.ToString() + "+" + enum_name);
             List<string> details_list = new List<string>();
             foreach (var enumValue in Enum.GetValues(enum_object))
             {
@@ -580,7 +580,7 @@ namespace Server
                 case DeviceType.ATE:
                     return "Server.AteAPI";
                 case DeviceType.DockingStation:
-                    return "Server.DockingStationApi";
+                    return "Server.DockingStationAPI";
                 case DeviceType.Gsm:
                     break;
             }

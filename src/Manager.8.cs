@@ -1,11 +1,14 @@
 using System;
 using System.Threading;
+using Server.API;
 
 namespace Server
 {
     public static partial class Manager
     {
         #region Background tasks
+
+        private static bool Renew_network_connection_due;
 
         /// <summary>
         /// The background thread. It waits for Client_up, then runs the states of
@@ -35,7 +38,7 @@ namespace Server
                     // Without network or local database the connection is tried again after
                     // RENEW_COMMUNICATION_TIME_INTERVAL, at most RENEW_COMMUNICATION_RETRY_MAX times.
                     bool renew = !Network_connection && !Work_offline && Renew_communication_retry <= RENEW_COMMUNICATION_RETRY_MAX;
-                    Robot_background_thread_pause_event.WaitOne(renew ? RENEW_COMMUNICATION_TIME_INTERVAL : Timeout.Infinite);
+                    Renew_network_connection_due = !Robot_background_thread_pause_event.WaitOne(renew ? RENEW_COMMUNICATION_TIME_INTERVAL : Timeout.Infinite);
                     Robot_background_thread_pause_event.Reset();
                     Background_thread_state = GlobalVariables.BackgroundThreadState.Search_robot_configuration;
                 }
@@ -67,13 +70,37 @@ namespace Server
                         Get_robot_settings();
                     break;
                 case GlobalVariables.BackgroundThreadState.Renew_network_connection:
-                    // The first pass connects to the servers; later passes retry while there is
-                    // neither network nor a local database.
-                    if (Renew_communication_retry == 0 || (!Network_connection && !Work_offline && Renew_communication_retry <= RENEW_COMMUNICATION_RETRY_MAX))
+                    // The first pass connects to the servers; a retry is due when the wait after
+                    // a pass without network or local database ran out.
+                    if (Renew_communication_retry == 0 || Renew_network_connection_due)
                     {
-                        Renew_communication_retry++;
-                        Check_network_connection();
+                        try
+                        {
+                            Check_network_connection();
+                        }
+                        finally
+                        {
+                            Renew_communication_retry++;
+                        }
                     }
+                    break;
+                case GlobalVariables.BackgroundThreadState.Download_loacl_db:
+                    // The tables just loaded from SQL Server are copied into the local database,
+                    // which the station falls back to when no SQL server answers.
+                    if (Remote_sql_server_connection)
+                    {
+                        foreach (var table in Remote_sql_server_tables_to_backup)
+                        {
+                            new AccessOleDbAPI
+                            {
+                                Database_path = Local_sql_server_path.Dns_path,
+                                Database_username = Local_sql_server_path.User_name,
+                                Database_password = Local_sql_server_path.Password,
+                                Database_initial_catalog = table.Database_initial_catalog
+                            }.Backup_sql_table_to_mdb_files(table.Table, table.Table_name, true);
+                        }
+                    }
+                    Remote_sql_server_tables_to_backup.Clear();
                     break;
                 default:
                     break;

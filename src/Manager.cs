@@ -492,8 +492,8 @@ namespace Server
             }
 
 
-            //While did not recived all the eeproms
-            while (number_of_params_received < total_number_of_params_received - first_param_index+1 && local_max_retries != 0)
+            //While did not recived all the eeproms; a robot that went away ends the unlimited retries
+            while (number_of_params_received < total_number_of_params_received - first_param_index+1 && local_max_retries != 0 && Robot_info.Is_connected)
             {
                 // Requests go out in batches of at most 36 ids: for example with 100 parameters
                 // and 70 already received, last_param is Math.Min(105, 100) = 100.

@@ -602,18 +602,18 @@ namespace Server
 
         public virtual void Analyze_incoming_eeprom_string_get_message(byte[] incoming_packet)
         {
-            // The received id is taken from byte 5, but the string is stored under
-            // Requested_string_id. The two can differ when replies come out of order.
+            // The string is stored under the id the robot names in byte 5, so a reply to another
+            // request (another thread reads strings too) lands in its own slot.
             Received_string_id = incoming_packet[5];
             try
             {
-                Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[Requested_string_id].parameter_string = string.Empty;
+                Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[Received_string_id].parameter_string = string.Empty;
                 // Seven bytes of overhead, so the text starts at offset 6. For example, a length
                 // of 12 yields 5 characters, read from bytes 6 to 10.
                 int complate_string_size = incoming_packet[1] - 7;//- 7 refer to : start byte, length, dst, src, message id ,attachment if exists and chack sum
                 for (int i = 0; i < complate_string_size; i++)
                 {
-                    Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[Requested_string_id].parameter_string += Convert.ToChar(incoming_packet[6 + i]);
+                    Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[Received_string_id].parameter_string += Convert.ToChar(incoming_packet[6 + i]);
                 }
             }
             catch (Exception ex)

@@ -7,9 +7,12 @@ ROBOT_TYPE="${1:-RC}"
 PROJECT_TYPE="${2:-Robotools}"
 LINK=/tmp/robot
 
+bash stubs/hosts.sh
+python3 stubs/sqlserver/sqlserver.py &
+SQL_PID=$!
 python3 stubs/robot/robot.py --type "$ROBOT_TYPE" --serial "${ROBOT_TYPE}0001234" --link "$LINK" &
 ROBOT_PID=$!
-trap 'kill $ROBOT_PID 2>/dev/null || true' EXIT
+trap 'kill $ROBOT_PID $SQL_PID 2>/dev/null || true' EXIT
 for _ in $(seq 50); do [ -L "$LINK" ] && break; sleep 0.1; done
 
 dotnet run --project example/Station -- "$PROJECT_TYPE" "$LINK"

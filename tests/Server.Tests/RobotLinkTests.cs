@@ -111,8 +111,9 @@ namespace Server.Tests
         public void Frame_with_a_bad_checksum_is_ignored()
         {
             int string_get = Manager.Get_robot_api_message_id("Eeprom_string_get");
-            var slot = Manager.Response_info[string_get].api_parameters[Manager.Robot_api.Requested_string_id];
-            byte[] frame = { 0xAA, 9, (byte)GlobalVariables.Device_types.Robot, (byte)string_get, 0x46, 1, (byte)'X', (byte)'Y', 0 };
+            int name = Manager.Get_index_of_enum_value("EepromStringId", "API_EEPROM_STRING_ID_ROBOT_NAME");
+            var slot = Manager.Response_info[string_get].api_parameters[name];
+            byte[] frame = { 0xAA, 9, (byte)GlobalVariables.Device_types.Robot, (byte)string_get, 0x46, (byte)name, (byte)'X', (byte)'Y', 0 };
             frame[8] = (byte)(GlobalFunctions.Check_sum(frame, 9) + 1);
             string before = slot.parameter_string;
 
