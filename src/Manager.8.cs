@@ -108,5 +108,33 @@ namespace Server
         }
 
         #endregion Background tasks
+
+        #region Robot EEPROM reads
+
+        /// <summary>
+        /// The connection thread and the background thread both read the robot's EEPROM; their
+        /// requests share the reply events, so one read runs at a time.
+        /// </summary>
+        private static readonly object Robot_eeprom_read_lock = new object();
+
+        public static bool Get_robot_eeprom_parameter_by_index(short param_index, int max_retries = 2)
+        {
+            lock (Robot_eeprom_read_lock)
+                return Get_robot_eeprom_parameter_by_index_unlocked(param_index, max_retries);
+        }
+
+        public static bool Get_robot_eeprom_parameters(bool get_default_params = false, short first_param_index = 0, short last_param_index = -1, int max_retries = 20, int wait_for_param_recive = TIME_FOR_ROBOT_RESPONSE)
+        {
+            lock (Robot_eeprom_read_lock)
+                return Get_robot_eeprom_parameters_unlocked(get_default_params, first_param_index, last_param_index, max_retries, wait_for_param_recive);
+        }
+
+        private static bool Get_robot_eeprom_strings(int first_string_index = 0, int last_string_index = -1, int wait_for_string_recive = LONG_TIME_FOR_ROBOT_RESPONSE)
+        {
+            lock (Robot_eeprom_read_lock)
+                return Get_robot_eeprom_strings_unlocked(first_string_index, last_string_index, wait_for_string_recive);
+        }
+
+        #endregion Robot EEPROM reads
     }
 }

@@ -438,7 +438,7 @@ namespace Server
                 return -1;
         }
 
-        public static bool Get_robot_eeprom_parameter_by_index(short param_index, int max_retries = 2)
+        private static bool Get_robot_eeprom_parameter_by_index_unlocked(short param_index, int max_retries)
         {
             bool eeprom_response_recived = false;
             // Each attempt sends the request and then resets the event before waiting. A reply
@@ -458,7 +458,7 @@ namespace Server
             return eeprom_response_recived;
         }
 
-        public static bool Get_robot_eeprom_parameters(bool get_default_params = false, short first_param_index = 0, short last_param_index = -1, int max_retries = 20, int wait_for_param_recive = TIME_FOR_ROBOT_RESPONSE)
+        private static bool Get_robot_eeprom_parameters_unlocked(bool get_default_params, short first_param_index, short last_param_index, int max_retries, int wait_for_param_recive)
         {
             bool any_params_missing = true;
             short number_of_params_received = 0;
@@ -654,7 +654,7 @@ namespace Server
                 return false;
         }
 
-        private static bool Get_robot_eeprom_strings(int first_string_index = 0, int last_string_index = -1, int wait_for_string_recive = LONG_TIME_FOR_ROBOT_RESPONSE)
+        private static bool Get_robot_eeprom_strings_unlocked(int first_string_index, int last_string_index, int wait_for_string_recive)
         {
             Add_line_to_log_file("Get EEprom String", "Start");
             bool any_strings_missing = true;

@@ -577,8 +577,32 @@ namespace Server
 
         }
 
+        /// <summary>
+        /// A telemetry frame: each field of Telemetry_data_dictionary starts at the frame offset the
+        /// dictionary gives and runs to the next field (the last one to the checksum), big-endian.
+        /// Headings, accelerometer, tilt angles and phase shifts are signed, as are 4-byte fields.
+        /// Fields beyond a shorter frame (older firmware) keep their last value.
+        /// </summary>
         public virtual void Analyze_incoming_telemetry_message(byte[] incoming_packet)
         {
+            var parameters = Response_info[Manager.Get_robot_api_message_id("Telemetry")].api_parameters;
+            var fields = GlobalVariables.Telemetry_data_dictionary.OrderBy(field => field.Value).ToList();
+            int checksum_index = incoming_packet[1] - 1;
+            for (int i = 0; i < fields.Count; i++)
+            {
+                int offset = fields[i].Value;
+                int width = (i + 1 < fields.Count ? fields[i + 1].Value : checksum_index) - offset;
+                if (offset + width > checksum_index || width <= 0)
+                    continue;
+                string name = fields[i].Key;
+                bool signed = name.Contains("heading") || name.Contains("accelerometer") || name.Contains("tilt_angle") || name.Contains("phase_shift");
+                if (width == 1)
+                    parameters[offset].parameter = incoming_packet[offset];
+                else if (width == 2)
+                    parameters[offset].parameter = signed ? GlobalFunctions.Convert_ushort_to_short(GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, offset)) : GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, offset);
+                else
+                    parameters[offset].parameter = GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, offset);
+            }
         }
         public virtual void Analyze_incoming_acknowledge_message(byte[] incoming_packet)
         {
@@ -1163,6 +1187,8 @@ namespace Server
         {
             byte[] string_id_array = GlobalFunctions.Convert_short_value_to_byte_array((short)string_id);
             Requested_string_id = string_id;
+            // The id of an earlier reply must not pass for this one's.
+            Received_string_id = -1;
             // send get eeprom string
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("Eeprom_string_get"), 70, string_id_array[1], null, string_id, 0xfe));
             if (wait_for_ack)
@@ -1288,14 +1314,25 @@ namespace Server
             Response_info[Manager.Get_robot_api_message_id("Acknowledge")].api_parameters[1].parameter = 0x0000;
         }
 
+        /// <summary>
+        /// Runs the blade motors for time seconds: time (2 bytes), then left direction, left pwm,
+        /// right direction, right pwm, as the drive command orders them. No acknowledgement is awaited.
+        /// </summary>
         public virtual void Mow_motors_enable(Int16 time, byte left_pwm, byte right_pwm, byte left_direction, byte right_direction)
         {
-
+            List<byte> data_list = GlobalFunctions.Convert_short_value_to_byte_array(time).ToList();
+            data_list.AddRange(new List<byte> { left_direction, left_pwm, right_direction, right_pwm });
+            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("Mow_motor"), 0, 0, data_list));
         }
 
+        /// <summary>
+        /// Wire order is left direction, left pwm, right direction, right pwm. No acknowledgement is
+        /// awaited.
+        /// </summary>
         public virtual void Drive_motors_enable(byte left_direction, byte right_direction, byte left_pwm, byte right_pwm)
         {
-
+            List<byte> data_list = new List<byte> { left_direction, left_pwm, right_direction, right_pwm };
+            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("drive_motor"), 0, 0, data_list));
         }
 
         /// <summary>
@@ -1419,11 +1456,16 @@ namespace Server
         {
         }
         /// <summary>
-        /// Asks for the ROM memory test; a robot family without one answers false.
+        /// Asks the robot to run its ROM memory test; with wait_for_ack, false when its CRC does not
+        /// arrive within max_waiting_time milliseconds.
         /// </summary>
         public virtual bool Robot_get_rom_crc(bool wait_for_ack = false, int max_waiting_time = 500)
         {
-            return false;
+            Get_rom_crc_reset_event.Reset();
+            Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("rom_memory_test"), 0, 0, null));
+            if (wait_for_ack && !Get_rom_crc_reset_event.WaitOne(max_waiting_time))
+                return false;
+            return true;
         }
         public virtual void Erase_battery_run_time_log()
         {

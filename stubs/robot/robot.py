@@ -4,15 +4,34 @@
 It opens a pseudo-terminal, links its path to --link (e.g. /tmp/robot), and answers the station's
 frames (AA L D ID P1 P2 payload C, C = 8-bit sum of bytes 0..L-2, values big-endian) from its own
 state: configuration, acknowledges echoing the packet ids, EEPROM parameters and defaults (single,
-batch and count), strings, writes it keeps, keep-alive and sleep counter, user messages.
+batch and count), strings, writes it keeps, keep-alive and sleep counter, user messages, telemetry
+and A2D readings that follow its motors, factory default and reset, buttons, date and time, remote
+control and the ROM memory test.
+Lines on its standard input change it: "message BITMAP USER_ID STOP_ID FAILURE_ID" raises user
+messages, "battery STATE" sets the battery state.
 Stop it with SIGTERM or Ctrl-C; start it again with the same --link to come back on that path.
 """
-import argparse, os, select, signal, sys, time, tty
+import argparse, os, random, select, signal, sys, threading, time, tty
 
 ROBOT_TYPES = {"RS": 1, "RC": 2, "RX": 3, "RK": 4}
 ACK, DUMMY, EEPROM_GET, EEPROM_SET, FACTORY, STRING_GET = 4, 5, 6, 7, 8, 9
 GET_DEFAULT, RESET, CONFIGURATION, BIT, MISC, STRING_SET = 12, 14, 15, 3, 22, 23
 USER_MESSAGE, PARAMS_GET, DEFAULT_PARAMS_GET, PARAMS_GET_1 = 25, 29, 30, 32
+A2D, TELEMETRY, FAKE_BUTTON, FINAL_TEST, MOW_MOTOR, AUTOMATIC = 1, 2, 11, 13, 19, 21
+DRIVE_MOTOR, REMOTE_CONTROL, EXTERNAL_DATA, ROM_TEST = 24, 26, 28, 34
+A2D_CHANNELS = 27
+# Telemetry layout (field: frame offset, width) of the fields this robot fills, and the data size.
+TELEMETRY_LAYOUT = {
+    "RS": ({"software_version": (14, 1), "software_version_release_id": (15, 2), "drive_left_current": (20, 2),
+            "drive_right_current": (22, 2), "drive_left_speed": (24, 1), "drive_right_speed": (25, 1),
+            "mow_left_current": (33, 2), "mow_right_current": (35, 2), "drive_odo_left_ticks": (61, 4),
+            "drive_odo_right_ticks": (65, 4), "battery_volt": (77, 2), "battery_state": (102, 1),
+            "software_version_test_id": (136, 1)}, 181),
+    "RC": ({"software_version": (11, 1), "software_version_release_id": (12, 2), "drive_left_current": (17, 2),
+            "drive_right_current": (19, 2), "drive_left_speed": (21, 1), "drive_right_speed": (22, 1),
+            "mow_current": (27, 2), "drive_odo_left_ticks": (52, 4), "drive_odo_right_ticks": (56, 4),
+            "battery_volt": (66, 2), "battery_state": (91, 1), "software_version_test_id": (121, 1)}, 162),
+}
 MISC_KEEP_ALIVE, MISC_PARAM_ID_NUMBER = 0, 1
 REPLY_DELAY = 0.005
 
@@ -31,7 +50,8 @@ def s32(value):
 
 
 class Robot:
-    def __init__(self, kind, serial):
+    def __init__(self, kind, serial, rom_crc):
+        self.kind = kind
         self.type = ROBOT_TYPES[kind]
         self.release_id = 0x0105
         self.configuration_id = 3
@@ -46,15 +66,117 @@ class Robot:
         self.keep_alive_count = 0
         self.sleep_counter_resets = 0
         self.user_message = (0, 0, 0, 0)  # bitmap, user message id, stop reason id, failure id
+        self.rom_crc = rom_crc
+        self.test_id = 7
+        self.battery_state = 2
+        self.mow_until, self.mow_pwm = 0.0, 0
+        self.drive_pwm = (0, 0)
+        self.odometer = [0.0, 0.0]
+        self.odometer_time = time.time()
+        self.asleep_until = 0.0
+        self.final_test = False
+        self.buttons = []
+        self.clock = None
+        self.remote_control = None
+        self.automatic_operation = None
+
+    def update_odometer(self):
+        now = time.time()
+        for side in (0, 1):
+            self.odometer[side] += self.drive_pwm[side] * 10 * (now - self.odometer_time)
+        self.odometer_time = now
+
+    def readings(self):
+        """The robot's current readings; motor currents follow the motors, with some noise."""
+        self.update_odometer()
+        mowing = time.time() < self.mow_until
+        noise = lambda: random.randint(0, 9)
+        return {
+            "software_version": self.release_id & 0xFF, "software_version_release_id": self.release_id,
+            "drive_left_current": 300 + 5 * self.drive_pwm[0] + noise() if self.drive_pwm[0] else 0,
+            "drive_right_current": 300 + 5 * self.drive_pwm[1] + noise() if self.drive_pwm[1] else 0,
+            "drive_left_speed": self.drive_pwm[0] // 2, "drive_right_speed": self.drive_pwm[1] // 2,
+            "mow_current": 800 + 3 * self.mow_pwm + noise() if mowing else 0,
+            "mow_left_current": 800 + 3 * self.mow_pwm + noise() if mowing else 0,
+            "mow_right_current": 800 + 3 * self.mow_pwm + noise() if mowing else 0,
+            "drive_odo_left_ticks": int(self.odometer[0]), "drive_odo_right_ticks": int(self.odometer[1]),
+            "battery_volt": 25200 + noise(), "battery_state": self.battery_state,
+            "software_version_test_id": self.test_id,
+        }
+
+    def telemetry(self):
+        layout, size = TELEMETRY_LAYOUT["RS" if self.kind == "RS" else "RC"]
+        data = bytearray(size)
+        values = self.readings()
+        for name, (offset, width) in layout.items():
+            data[offset:offset + width] = (values[name] & ((1 << (8 * width)) - 1)).to_bytes(width, "big")
+        return [TELEMETRY] + list(data[4:])
+
+    def a2d(self, p1, p2):
+        values = self.readings()
+        channels = [100 + 10 * i for i in range(A2D_CHANNELS)]
+        channels[13] = values["mow_current"]
+        channels[14], channels[15] = values["drive_left_current"], values["drive_right_current"]
+        body = [A2D, p1, p2, A2D_CHANNELS]
+        for value in channels:
+            body += u16(value)
+        return body
+
+    def command(self, line):
+        """A line of the standard input."""
+        words = line.split()
+        if words and words[0] == "message":
+            self.user_message = tuple(int(w) for w in words[1:5])
+        elif words and words[0] == "battery":
+            self.battery_state = int(words[1])
+
 
     def answer(self, frame):
         """The reply frames (payloads after the device byte) for one frame from the station."""
         device, message, p1, p2 = frame[2], frame[3], frame[4], frame[5]
         data = frame[6:-1]
         ack = [ACK, p1, p2]
+        if time.time() < self.asleep_until:
+            return device, []
+        if message == TELEMETRY:
+            return device, [self.telemetry()]
+        if message == A2D:
+            return device, [self.a2d(p1, p2)]
+        if message == ROM_TEST:
+            return device, [[ROM_TEST, p1, p2] + u16(self.rom_crc)]
+        if message == FACTORY:
+            self.parameters = dict(self.defaults)
+            return device, [ack]
+        if message == RESET:
+            # The robot restarts: motors stop and it does not answer for a moment.
+            self.mow_until, self.drive_pwm = 0.0, (0, 0)
+            self.asleep_until = time.time() + 0.3
+            return device, [ack]
+        if message == FINAL_TEST:
+            self.final_test = True
+            return device, [ack]
+        if message == FAKE_BUTTON:
+            self.buttons.append(data[0])
+            return device, [ack]
+        if message == MOW_MOTOR:
+            self.mow_until, self.mow_pwm = time.time() + ((data[0] << 8) | data[1]), data[3]
+            return device, [ack]
+        if message == DRIVE_MOTOR:
+            self.update_odometer()
+            self.drive_pwm = (data[1], data[3])
+            return device, [ack]
+        if message == REMOTE_CONTROL:
+            self.remote_control = (p1, p2, data[0])
+            return device, []
+        if message == EXTERNAL_DATA:
+            self.clock = list(data[2:])
+            return device, []
+        if message == AUTOMATIC:
+            self.automatic_operation = list(data)
+            return device, [ack]
         if message == CONFIGURATION:
             return device, [[CONFIGURATION, self.type, self.configuration_id] + u16(self.release_id) + [self.mainboard_version]]
-        if message in (DUMMY, RESET, FACTORY, BIT):
+        if message in (DUMMY, BIT):
             return device, [ack]
         if message == EEPROM_SET:
             self.parameters[(data[0] << 8) | data[1]] = int.from_bytes(bytes(data[3:7]), "big", signed=True)
@@ -97,6 +219,11 @@ def frame_of(device, body):
     return bytes(frame + [checksum(frame)])
 
 
+def read_commands(robot):
+    for line in sys.stdin:
+        robot.command(line)
+
+
 def serve(robot, master, log):
     buffer = bytearray()
     while True:
@@ -122,7 +249,7 @@ def serve(robot, master, log):
                 log("bad frame " + bytes(frame).hex())
                 continue
             device, replies = robot.answer(frame)
-            log("got id %d, %d replies" % (frame[3], len(replies)))
+            log("got id %d data %s" % (frame[3], bytes(frame[6:-1]).hex()))
             for body in replies:
                 time.sleep(REPLY_DELAY)
                 os.write(master, frame_of(device, body))
@@ -133,6 +260,7 @@ def main():
     parser.add_argument("--type", default="RC", choices=sorted(ROBOT_TYPES))
     parser.add_argument("--link", default="/tmp/robot", help="symlink made to the pseudo-terminal")
     parser.add_argument("--serial", default="RC0001234", help="robot serial number (string 1)")
+    parser.add_argument("--rom-crc", type=int, default=0x1234, help="CRC of its firmware (ROM memory test)")
     parser.add_argument("--verbose", action="store_true")
     args = parser.parse_args()
 
@@ -147,8 +275,10 @@ def main():
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     print("robot %s on %s -> %s" % (args.type, args.link, path), flush=True)
     log = (lambda text: print(text, flush=True)) if args.verbose else (lambda text: None)
+    robot = Robot(args.type, args.serial, args.rom_crc)
+    threading.Thread(target=read_commands, args=(robot,), daemon=True).start()
     try:
-        serve(Robot(args.type, args.serial), master, log)
+        serve(robot, master, log)
     except KeyboardInterrupt:
         pass
 

@@ -17,9 +17,9 @@ namespace Server.Tests
 
         public ConnectedRobot()
         {
-            Robot = new StandIn("stubs/robot/robot.py", "--type RC --serial " + SERIAL, "/tmp/server-tests-robot");
+            Robot = new StandIn("stubs/robot/robot.py", "--type RC --verbose --serial " + SERIAL, "/tmp/server-tests-robot");
             Published.Clear();
-            Manager.Client_up(GlobalVariables.ProjectType.Robotest, "test");
+            Manager.Client_up(GlobalVariables.ProjectType.Robotools, "test");
             Manager.Add_new_device(GlobalVariables.DeviceType.Robot, GlobalVariables.ConnectionType.Serial_port);
             Manager.Find_robot(true, Robot.Link);
             Wait_until_connected();
@@ -31,6 +31,16 @@ namespace Server.Tests
         public static void Wait_until_connected()
         {
             for (int i = 0; i < 300 && !(Manager.Robot_info.Is_connected && GlobalVariables.Received_all_robot_settings); i++)
+                Thread.Sleep(50);
+        }
+
+        /// <summary>
+        /// Reads the robot's strings and parameters again, as after a connect.
+        /// </summary>
+        public static void Read_settings_again()
+        {
+            Manager.Robot_enable_get_settings();
+            for (int i = 0; i < 200 && Manager.Robot_get_setting_enable; i++)
                 Thread.Sleep(50);
         }
 
@@ -90,6 +100,7 @@ namespace Server.Tests
             robot.Robot.Stop();
             Assert.NotNull(Published.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == GlobalVariables.RobotType.None, 15000));
             Assert.False(Manager.Robot_info.Is_connected);
+            Assert.Equal(-1, Manager.Get_robot_telemetry_by_index(Manager.Get_index_of_enum_value("TelemetryIndex", "battery_state"), true));
 
             robot.Robot.Start();
             Assert.NotNull(Published.Wait_for<ConnectedRobotChangeEvent>(e => e.Robot_type == GlobalVariables.RobotType.RC_robot, 15000));

@@ -17,6 +17,7 @@ namespace Server.Tests
         private readonly string script;
         private readonly string arguments;
         private Process process;
+        private readonly ConcurrentQueue<string> output = new ConcurrentQueue<string>();
         public string Link { get; }
 
         public StandIn(string script, string arguments, string link)
@@ -29,15 +30,47 @@ namespace Server.Tests
 
         public void Start()
         {
-            if (File.Exists(Link) || Directory.Exists(Path.GetDirectoryName(Link)) && new FileInfo(Link).LinkTarget != null)
+            // A stand-in left over from an earlier run holds the same link (and port).
+            Process.Start("pkill", "-f -- \"--link " + Link + "\"").WaitForExit();
+            if (File.Exists(Link) || new FileInfo(Link).LinkTarget != null)
                 File.Delete(Link);
             process = Process.Start(new ProcessStartInfo("python3", Path.Combine(Root, script) + " --link " + Link + " " + arguments)
             {
                 RedirectStandardOutput = true,
+                RedirectStandardInput = true,
                 UseShellExecute = false
             });
-            // The stand-in prints one line once its terminal is linked.
-            process.StandardOutput.ReadLine();
+            // The stand-in prints one line once it is ready; what it prints is kept.
+            output.Clear();
+            process.OutputDataReceived += (sender, e) => { if (e.Data != null) output.Enqueue(e.Data); };
+            process.BeginOutputReadLine();
+            Wait_for_output(line => true, 10000);
+        }
+
+        /// <summary>
+        /// A line to the stand-in's standard input.
+        /// </summary>
+        public void Send(string line)
+        {
+            process.StandardInput.WriteLine(line);
+            process.StandardInput.Flush();
+            Thread.Sleep(100);
+        }
+
+        /// <summary>
+        /// Waits up to timeout_ms for an output line that passes the check.
+        /// </summary>
+        public string Wait_for_output(Func<string, bool> check, int timeout_ms = 3000)
+        {
+            var stopwatch = Stopwatch.StartNew();
+            while (stopwatch.ElapsedMilliseconds < timeout_ms)
+            {
+                string line = output.FirstOrDefault(check);
+                if (line != null)
+                    return line;
+                Thread.Sleep(20);
+            }
+            return null;
         }
 
         public void Stop()
@@ -73,6 +106,8 @@ namespace Server.Tests
         }
 
         public static void Clear() => events.Clear();
+
+        public static BaseEventArgs[] All() => events.ToArray();
 
         /// <summary>
         /// The first event of type T published since the last Clear that passes the check, waiting
