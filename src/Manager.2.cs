@@ -23,7 +23,7 @@ namespace Server
             // A null line or a missing queue is ignored, but the background thread is still
             // signalled whenever Excel output is enabled.
             if (debug_info != null && Debug_selection_data_to_save != null)
-                Debug_selection_data_to_save.Add(debug_info);
+                lock (Debug_selection_lock) Debug_selection_data_to_save.Add(debug_info);
             // Wakes the background thread so it can take the queued line and write it to the
             // workbook.
             if (Enable_excel_file == true)
@@ -90,14 +90,14 @@ namespace Server
                     Publish(new UpdateProgressBarEvent(ProccesState.in_proccess, Double.NaN, "Left Rows: " + Debug_selection_data_to_save.Count().ToString()));
                 }
                 Debug_excel.Add_table(Debug_user_selection_table, Sheets_name["User Selection"], "User Selection", true, 0);
-                Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "/" + file_name), Path.GetFileName(file_path + "/" + file_name), override_file);
+                bool excel_saved = Debug_excel.Save_excel(Path.GetDirectoryName(file_path + "/" + file_name), Path.GetFileName(file_path + "/" + file_name), override_file);
                 Debug_excel.Release_excel();
 
                 // Re-initialising releases this workbook and starts a fresh one with an empty
                 // queue and selection table. It also deletes the temp text files, which have
                 // already been moved at this point.
                 Init_debug_excel_param();
-                result += Environment.NewLine + "Excel File Saved";
+                result += Environment.NewLine + (excel_saved ? "Excel File Saved" : "Error, Excel File Not Saved");
             }
             Publish(new UpdateProgressBarEvent(ProccesState.finish, double.NaN, result));
             Set_debug_parameters(true);

@@ -11,6 +11,11 @@ namespace Server
         private static bool Renew_network_connection_due;
 
         /// <summary>
+        /// Guards Debug_selection_data_to_save, filled by the robot's parser thread and drained here.
+        /// </summary>
+        private static readonly object Debug_selection_lock = new object();
+
+        /// <summary>
         /// The background thread. It waits for Client_up, then runs the states of
         /// BackgroundThreadState in order; after Finish it sleeps until Robot_background_thread_pause_event
         /// is set again and runs the states from Search_robot_configuration. No exception leaves
@@ -101,6 +106,23 @@ namespace Server
                         }
                     }
                     Remote_sql_server_tables_to_backup.Clear();
+                    break;
+                case GlobalVariables.BackgroundThreadState.Save_debug_param:
+                    // Each queued debug row goes into the workbook; it leaves the queue only once
+                    // written, so Save_debug_file, which waits for an empty queue, sees every row.
+                    while (Enable_excel_file)
+                    {
+                        GlobalVariables.DebugInfoType row;
+                        lock (Debug_selection_lock)
+                        {
+                            if (Debug_selection_data_to_save == null || Debug_selection_data_to_save.Count == 0)
+                                break;
+                            row = Debug_selection_data_to_save[0];
+                        }
+                        Add_debug_row_to_excel(row);
+                        lock (Debug_selection_lock)
+                            Debug_selection_data_to_save.Remove(row);
+                    }
                     break;
                 default:
                     break;

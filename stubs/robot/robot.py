@@ -6,7 +6,9 @@ frames (AA L D ID P1 P2 payload C, C = 8-bit sum of bytes 0..L-2, values big-end
 state: configuration, acknowledges echoing the packet ids, EEPROM parameters and defaults (single,
 batch and count), strings, writes it keeps, keep-alive and sleep counter, user messages, telemetry
 and A2D readings that follow its motors, factory default and reset, buttons, date and time, remote
-control and the ROM memory test.
+control and the ROM memory test. While its debug bitmap (EEPROM parameter 0) is not zero it streams
+debug text rows and debug data rows (prefix 100: debug type 1 row 1, wheel speeds and mow current;
+prefix 7: wire signals), as signed bytes, shorts or longs.
 Lines on its standard input change it: "message BITMAP USER_ID STOP_ID FAILURE_ID" raises user
 messages, "battery STATE" sets the battery state.
 Stop it with SIGTERM or Ctrl-C; start it again with the same --link to come back on that path.
@@ -20,6 +22,9 @@ USER_MESSAGE, PARAMS_GET, DEFAULT_PARAMS_GET, PARAMS_GET_1 = 25, 29, 30, 32
 A2D, TELEMETRY, FAKE_BUTTON, FINAL_TEST, MOW_MOTOR, AUTOMATIC = 1, 2, 11, 13, 19, 21
 DRIVE_MOTOR, REMOTE_CONTROL, EXTERNAL_DATA, ROM_TEST = 24, 26, 28, 34
 A2D_CHANNELS = 27
+DEBUG_TEXT, DEBUG_DATA = 9, 10  # device bytes of debug frames
+SIGNED_BYTE, SIGNED_SHORT, SIGNED_LONG = 1, 2, 4
+DEBUG_INTERVAL = 0.2
 # Telemetry layout (field: frame offset, width) of the fields this robot fills, and the data size.
 TELEMETRY_LAYOUT = {
     "RS": ({"software_version": (14, 1), "software_version_release_id": (15, 2), "drive_left_current": (20, 2),
@@ -122,6 +127,19 @@ class Robot:
             body += u16(value)
         return body
 
+    def debug_frames(self, count):
+        """The debug frames of one period: a text row and two data rows."""
+        values = self.readings()
+        motors = [100, 1, 1, values["drive_left_speed"], values["drive_right_speed"], values["mow_current"], 0]
+        wire = [7, 0, 40 + count % 20, -(40 + count % 20), 0]
+        frames = [(DEBUG_TEXT, list(("motors %d %d" % (values["drive_left_speed"], count)).encode("ascii")))]
+        if count % 2:
+            frames.append((DEBUG_DATA, [SIGNED_LONG] + [b for v in motors for b in s32(v)]))
+        else:
+            frames.append((DEBUG_DATA, [SIGNED_SHORT] + [b for v in motors for b in u16(v & 0xFFFF)]))
+        frames.append((DEBUG_DATA, [SIGNED_BYTE] + [v & 0xFF for v in wire]))
+        return frames
+
     def command(self, line):
         """A line of the standard input."""
         words = line.split()
@@ -219,12 +237,27 @@ def frame_of(device, body):
     return bytes(frame + [checksum(frame)])
 
 
+def stream_debug(robot, master, write_lock):
+    count = 0
+    while True:
+        time.sleep(DEBUG_INTERVAL)
+        if robot.parameters.get(0, 0) == 0 or time.time() < robot.asleep_until:
+            continue
+        for device, body in robot.debug_frames(count):
+            with write_lock:
+                try:
+                    os.write(master, frame_of(device, body))
+                except OSError:
+                    pass
+        count += 1
+
+
 def read_commands(robot):
     for line in sys.stdin:
         robot.command(line)
 
 
-def serve(robot, master, log):
+def serve(robot, master, log, write_lock):
     buffer = bytearray()
     while True:
         readable, _, _ = select.select([master], [], [], 1.0)
@@ -252,7 +285,8 @@ def serve(robot, master, log):
             log("got id %d data %s" % (frame[3], bytes(frame[6:-1]).hex()))
             for body in replies:
                 time.sleep(REPLY_DELAY)
-                os.write(master, frame_of(device, body))
+                with write_lock:
+                    os.write(master, frame_of(device, body))
 
 
 def main():
@@ -276,9 +310,11 @@ def main():
     print("robot %s on %s -> %s" % (args.type, args.link, path), flush=True)
     log = (lambda text: print(text, flush=True)) if args.verbose else (lambda text: None)
     robot = Robot(args.type, args.serial, args.rom_crc)
+    write_lock = threading.Lock()
     threading.Thread(target=read_commands, args=(robot,), daemon=True).start()
+    threading.Thread(target=stream_debug, args=(robot, master, write_lock), daemon=True).start()
     try:
-        serve(robot, master, log)
+        serve(robot, master, log, write_lock)
     except KeyboardInterrupt:
         pass
 
