@@ -249,5 +249,34 @@ namespace Server
         {
             button_stop_cancel = 4
         }
+
+        /// <summary>
+        /// The BIT ids by name, as Get_bit_error_messages looks them up.
+        /// </summary>
+        public enum BitNormalNumber
+        {
+            none = 0,
+            calibrate_wire = 1,
+            calibrate_front_wheel = 2,
+            calibrate_battery_voltage = 3,
+            calibrate_tilt = 4,
+            test_drive = 5,
+            test_mow = 6,
+            test_front_wheel_dropoff = 7,
+            test_tilt = 8,
+            test_humidity = 9,
+            test_wire_on = 10,
+            test_wire_off = 11,
+            test_button = 12,
+            test_battery = 13,
+            test_gsm_email = 14,
+            test_ui = 15,
+            test_bluetooth = 16,
+            test_gsm_http = 17,
+            calibration_wire_maximal_signal = 18,
+            calibration_battery_current_1 = 19,
+            calibration_battery_current_2 = 20,
+            gsm_activate = 21,
+        }
     }
 }

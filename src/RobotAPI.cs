@@ -182,7 +182,8 @@ namespace Server
         public override void Incoming_communication_handler()
         {
             byte new_byte = 0;
-            int receive_buffer_read_index = 0;
+            // A new handler starts at the bytes still to come; older ones belong to the previous one.
+            int receive_buffer_read_index = Robot_communication_device.Receive_buffer_cyclic_index;
             byte[] incoming_packet = new byte[255];
             byte incoming_packet_state = 0;
             byte index = 0;
@@ -1154,9 +1155,15 @@ namespace Server
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("user_message"))); // send robot user message request
         }
 
+        /// <summary>
+        /// The id of a BIT by its name in the robot family's BitNormalType; 0 (none) for an unknown name.
+        /// </summary>
         public virtual int Get_bit_test_id(string test_name)
         {
-            return 0; //This method need to be overrided
+            Type bit_type = GetType().GetNestedType("BitNormalType");
+            if (bit_type == null || !Enum.IsDefined(bit_type, test_name))
+                return 0;
+            return (int)Enum.Parse(bit_type, test_name);
         }
 
         public virtual void Robot_get_telemetry()
@@ -1252,11 +1259,32 @@ namespace Server
 
         public virtual void Robot_start_bit(byte bit_test_type, string test_name, Dictionary<int, string> param_to_change = null, bool wait_for_ack = false, int max_waiting_time = 1000, int max_retry = 3)
         {
-
+            Robot_start_bit(bit_test_type, Get_bit_test_id(test_name), param_to_change, wait_for_ack, max_waiting_time, max_retry);
         }
+        /// <summary>
+        /// Starts a BIT. The payload is the test type, the test id, the number of inputs, then each
+        /// input as 16 bits: the BIT's defaults from Bit_input_params_table (its first entry is
+        /// reserved and not sent), replaced by param_to_change where it names the input's index.
+        /// With wait_for_ack it is sent up to max_retry times until the robot acknowledges.
+        /// </summary>
         public virtual void Robot_start_bit(byte bit_test_type, int test_id, Dictionary<int, string> param_to_change = null, bool wait_for_ack = false, int max_waiting_time = 1000, int max_retry = 3)
         {
-
+            Bit_test_id = test_id;
+            var inputs = Bit_input_params_table.Find(param => param.test_id == test_id && param.robot_type == (int)Manager.Robot_info.Robot_type)?.input_params ?? new List<BitTestInputParam.InputParam>();
+            var parameters = new List<byte> { bit_test_type, (byte)test_id, (byte)Math.Max(inputs.Count - 1, 0) };
+            for (int i = 1; i < inputs.Count; i++)
+            {
+                short value = (short)inputs[i].param_value;
+                if (param_to_change != null && param_to_change.ContainsKey(i))
+                    value = short.Parse(param_to_change[i]);
+                parameters.AddRange(GlobalFunctions.Convert_short_value_to_byte_array(value));
+            }
+            for (int i = 0; i < max_retry; i++)
+            {
+                Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("Bit"), parameters: parameters));
+                if (!wait_for_ack || Wait_for_acknowledge(max_waiting_time))
+                    break;
+            }
         }
 
         public virtual bool Robot_set_eeprom_param(int param_id, uint param_value, bool wait_for_ack = false, int max_waiting_time = 1000)

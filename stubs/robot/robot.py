@@ -9,8 +9,12 @@ and A2D readings that follow its motors, factory default and reset, buttons, dat
 control and the ROM memory test. While its debug bitmap (EEPROM parameter 0) is not zero it streams
 debug text rows and debug data rows (prefix 100: debug type 1 row 1, wheel speeds and mow current;
 prefix 7: wire signals), as signed bytes, shorts or longs.
+It runs a BIT when asked: it acknowledges, then after BIT_TIME replies with the status word and the
+extended result (inputs as sent, outputs from its own values, error bits for a fault set on the
+test or an input out of range).
 Lines on its standard input change it: "message BITMAP USER_ID STOP_ID FAILURE_ID" raises user
-messages, "battery STATE" sets the battery state.
+messages, "battery STATE" sets the battery state, "fault TEST_ID BITS" sets a test's error bits,
+"bit_answer 0|1" stops or resumes BIT results.
 Stop it with SIGTERM or Ctrl-C; start it again with the same --link to come back on that path.
 """
 import argparse, os, random, select, signal, sys, threading, time, tty
@@ -25,6 +29,9 @@ A2D_CHANNELS = 27
 DEBUG_TEXT, DEBUG_DATA = 9, 10  # device bytes of debug frames
 SIGNED_BYTE, SIGNED_SHORT, SIGNED_LONG = 1, 2, 4
 DEBUG_INTERVAL = 0.2
+BIT_TIME = 0.3
+BIT_TEST_DRIVE = 5
+BIT_INPUT_LIMIT = 100
 # Telemetry layout (field: frame offset, width) of the fields this robot fills, and the data size.
 TELEMETRY_LAYOUT = {
     "RS": ({"software_version": (14, 1), "software_version_release_id": (15, 2), "drive_left_current": (20, 2),
@@ -84,6 +91,9 @@ class Robot:
         self.clock = None
         self.remote_control = None
         self.automatic_operation = None
+        self.bit_faults = {}
+        self.bit_answer = True
+        self.pending = []  # (time, body) replies sent later
 
     def update_odometer(self):
         now = time.time()
@@ -140,11 +150,22 @@ class Robot:
         frames.append((DEBUG_DATA, [SIGNED_BYTE] + [v & 0xFF for v in wire]))
         return frames
 
+    def bit_result(self, p1, p2, test_id, inputs):
+        """The BIT result: status word, then N, I, errors, warnings (two words each), inputs, outputs."""
+        outputs = [300 + 5 * inputs[0], 300 + 5 * inputs[0]] if test_id == BIT_TEST_DRIVE and inputs else []
+        errors = self.bit_faults.get(test_id, 0) | (0b10 if any(v > BIT_INPUT_LIMIT for v in inputs) else 0)
+        words = [5 + len(inputs) + len(outputs), len(inputs), errors >> 16, errors & 0xFFFF, 0, 0] + inputs + outputs
+        return [BIT, p1, p2] + u16(errors & 0xFFFF) + [b for w in words for b in u16(w & 0xFFFF)]
+
     def command(self, line):
         """A line of the standard input."""
         words = line.split()
         if words and words[0] == "message":
             self.user_message = tuple(int(w) for w in words[1:5])
+        elif words and words[0] == "fault":
+            self.bit_faults[int(words[1])] = int(words[2])
+        elif words and words[0] == "bit_answer":
+            self.bit_answer = words[1] == "1"
         elif words and words[0] == "battery":
             self.battery_state = int(words[1])
 
@@ -194,7 +215,13 @@ class Robot:
             return device, [ack]
         if message == CONFIGURATION:
             return device, [[CONFIGURATION, self.type, self.configuration_id] + u16(self.release_id) + [self.mainboard_version]]
-        if message in (DUMMY, BIT):
+        if message == BIT:
+            count = data[2]
+            inputs = [int.from_bytes(bytes(data[3 + 2 * i:5 + 2 * i]), "big", signed=True) for i in range(count)]
+            if self.bit_answer:
+                self.pending.append((time.time() + BIT_TIME, self.bit_result(p1, p2, data[1], inputs)))
+            return device, [ack]
+        if message == DUMMY:
             return device, [ack]
         if message == EEPROM_SET:
             self.parameters[(data[0] << 8) | data[1]] = int.from_bytes(bytes(data[3:7]), "big", signed=True)
@@ -232,6 +259,9 @@ class Robot:
         return device, []
 
 
+ROBOT_DEVICE = 30  # device byte of frames the robot sends on its own (the station's Robot)
+
+
 def frame_of(device, body):
     frame = [0xAA, len(body) + 4, device] + body
     return bytes(frame + [checksum(frame)])
@@ -260,7 +290,11 @@ def read_commands(robot):
 def serve(robot, master, log, write_lock):
     buffer = bytearray()
     while True:
-        readable, _, _ = select.select([master], [], [], 1.0)
+        readable, _, _ = select.select([master], [], [], 0.05)
+        for due, body in [p for p in robot.pending if p[0] <= time.time()]:
+            robot.pending.remove((due, body))
+            with write_lock:
+                os.write(master, frame_of(ROBOT_DEVICE, body))
         if not readable:
             continue
         try:

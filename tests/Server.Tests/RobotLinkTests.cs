@@ -15,14 +15,23 @@ namespace Server.Tests
         public const string SERIAL = "RC0007788";
         public StandIn Robot { get; }
 
+        public StandIn Sql { get; }
+
         public ConnectedRobot()
         {
+            Sql = new SqlServer().Server;
             Robot = new StandIn("stubs/robot/robot.py", "--type RC --verbose --serial " + SERIAL, "/tmp/server-tests-robot");
             Published.Clear();
             Manager.Client_up(GlobalVariables.ProjectType.Robotools, "test");
             Manager.Add_new_device(GlobalVariables.DeviceType.Robot, GlobalVariables.ConnectionType.Serial_port);
             Manager.Find_robot(true, Robot.Link);
             Wait_until_connected();
+            // The station tables (tests, BITs, software versions) come from the SQL stand-in; the
+            // background thread then looks the robot's configuration up.
+            Manager.Check_network_connection();
+            Read_settings_again();
+            for (int i = 0; i < 100 && !Manager.Robot_info.Robot_configuration_recived; i++)
+                Thread.Sleep(50);
         }
 
         /// <summary>
@@ -44,7 +53,11 @@ namespace Server.Tests
                 Thread.Sleep(50);
         }
 
-        public void Dispose() => Robot.Stop();
+        public void Dispose()
+        {
+            Robot.Stop();
+            Sql.Stop();
+        }
     }
 
     [CollectionDefinition("Robot")]

@@ -58,7 +58,7 @@ namespace Server.Tests
 
         private static void Assert_robotools_tables_loaded()
         {
-            var test = Assert.Single(GlobalVariables.Tests_type_table);
+            var test = GlobalVariables.Tests_type_table.Single(t => t.Test_name == "Battery check");
             Assert.Equal("Battery check", test.Test_name);
             Assert.Equal(TimeSpan.FromMinutes(2), test.Required_time);
             Assert.True(test.Show_in_tests);

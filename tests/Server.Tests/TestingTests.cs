@@ -1,0 +1,119 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Server;
+using Server.Events;
+using Xunit;
+
+namespace Server.Tests
+{
+    /// <summary>
+    /// Built-in tests (J9) and database-defined test sequences (J10) on the robot stand-in, with
+    /// the station tables of the SQL stand-in.
+    /// </summary>
+    [Collection("Robot")]
+    public class TestingTests
+    {
+        private const int TEST_DRIVE = 5;
+        private const int DRIVE_CHECK = 2;
+        private readonly ConnectedRobot robot;
+
+        public TestingTests(ConnectedRobot robot)
+        {
+            this.robot = robot;
+            ConnectedRobot.Wait_until_connected();
+            robot.Robot.Send("fault 5 0");
+            robot.Robot.Send("bit_answer 1");
+        }
+
+        private static BitTestResultsEvent Run_bit(Action start)
+        {
+            Published.Clear();
+            start();
+            return Published.Wait_for<BitTestResultsEvent>(timeout_ms: 3000);
+        }
+
+        [Fact]
+        public void Bit_passes_and_fails_with_the_messages_of_its_error_bits()
+        {
+            Assert.Equal(4, Manager.Robot_info.Robot_configuration);
+            var pass = Run_bit(() => Manager.Start_bit_test(1, TEST_DRIVE));
+            Assert.True(pass.Test_pass);
+            // The first input is reserved; "duration" is sent, and the outputs follow.
+            Assert.Contains("duration", pass.Output_names);
+            Assert.Equal("3", pass.Output_values[pass.Output_names.IndexOf("duration")]);
+            Assert.Equal("315", pass.Output_values[pass.Output_names.IndexOf("left current")]);
+
+            robot.Robot.Send("fault 5 1");
+            var fail = Run_bit(() => Manager.Start_bit_test(1, "test_drive", new Dictionary<int, string> { { 1, "150" } }));
+            Assert.False(fail.Test_pass);
+            Assert.Equal(new[] { "Left drive motor stuck", "Right drive motor stuck" }, fail.Errors_messages);
+            Assert.Equal(new[] { "Left drive motor stuck" }, Manager.Get_bit_error_messages("test_drive", GlobalVariables.RobotType.RC_robot, 1));
+
+            robot.Robot.Send("fault 5 8");
+            var unknown = Run_bit(() => Manager.Start_bit_test(1, TEST_DRIVE));
+            Assert.Equal(new[] { "Unknown error" }, unknown.Errors_messages);
+
+            Assert.Contains("test_drive", Manager.Get_robot_bits(GlobalVariables.RobotType.RC_robot));
+            Manager.Get_bit_test_input_params(TEST_DRIVE);
+            Assert.Equal(new[] { "speed", "duration" }, Published.Wait_for<BitTestInputsEvent>().Input_names);
+        }
+
+        [Fact]
+        public void Bit_without_an_answer_ends_at_its_timeout()
+        {
+            robot.Robot.Send("bit_answer 0");
+            Published.Clear();
+            var run = Task.Run(() => Testing.Waiting_for_bit_result(500));
+            Manager.Start_bit_test(1, TEST_DRIVE);
+            Assert.True(run.Wait(3000));
+            Assert.False(Manager.Wait_for_bit_result);
+            Assert.Empty(Published.All().OfType<BitTestResultsEvent>());
+        }
+
+        [Fact]
+        public void Drive_check_passes_fails_through_its_error_map_and_is_cancelled()
+        {
+            var pass = Run_drive_check(prompt => prompt.Ok_button);
+            Assert.Equal(GlobalVariables.TestState.Finish_Success, pass);
+            var rows = Published.All().OfType<UpdateTestTreeEvent>().Select(e => e.Row).ToList();
+            Assert.Contains(rows, row => row.Result_Name == "battery state" && row.Result_value == "2");
+            Assert.Contains(Published.All().OfType<TestResultEvent>(), e => e.Message == "Drive check passed");
+
+            robot.Robot.Send("fault 5 1");
+            var fail = Run_drive_check(prompt => prompt.Ok_button);
+            Assert.Equal(GlobalVariables.TestState.Finish_Fail, fail);
+            // Error bit 0 led to the second BIT, whose failure ends the test.
+            Assert.Contains(Published.All().OfType<TestResultEvent>(), e => e.Message == "Replace the drive motor");
+
+            var cancel = Run_drive_check(prompt => GlobalVariables.DialogsUserButton.Cancel);
+            Assert.Equal(GlobalVariables.TestState.Canceled, cancel);
+        }
+
+        /// <summary>
+        /// Runs the Drive check, answering each operator prompt with the answer for its text.
+        /// </summary>
+        private static GlobalVariables.TestState Run_drive_check(Func<TestResultEvent, GlobalVariables.DialogsUserButton> answer)
+        {
+            EventHandler<BaseEventArgs> operator_answers = (sender, e) =>
+            {
+                if (e is TestResultEvent prompt)
+                    Task.Run(async () => { await Task.Delay(200); Manager.User_response_ready(answer(prompt)); });
+            };
+            Publisher.Instance.Event_published += operator_answers;
+            try
+            {
+                Published.Clear();
+                Assert.True(Manager.Start_test(DRIVE_CHECK).Wait(30000));
+                // Every prompt carries the running test; its state is final once the run ends.
+                return Published.All().OfType<TestResultEvent>().Last().Current_test.Test_state;
+            }
+            finally
+            {
+                Publisher.Instance.Event_published -= operator_answers;
+            }
+        }
+    }
+}
