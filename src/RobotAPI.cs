@@ -915,6 +915,51 @@ namespace Server
         /// Area codes outside the name table fall back to entry 0, in either feet or meters
         /// depending on the user setting. A null name table from this base class throws.
         /// </summary>
+        /// <summary>
+        /// The lawn-options table: one row per zone, its name first, then one cell per column id
+        /// block (zone z at id + z). The first block is the active flag, the second the area band.
+        /// </summary>
+        protected DataTable Lawn_options_table(int[] zone_column_ids)
+        {
+            DataTable table = GlobalFunctions.Get_table_with_columns(Lawn_options_table_columns);
+            for (int zone = 0; zone < GlobalVariables.ZONE_ALL_ZONE_NUMBER; zone++)
+            {
+                DataRow row = table.NewRow();
+                row[0] = GlobalVariables.Zone_name[zone];
+                for (int column = 0; column < zone_column_ids.Length; column++)
+                {
+                    long value = GlobalFunctions.Get_eeprom_value_by_id(zone_column_ids[column] + zone, GlobalVariables.Eeprom_param_values);
+                    if (column == 0)
+                        row[column + 1] = value == GlobalVariables.ACTIVE_ZONE_NOT_SET_VALUE ? "Not Set" : value == 1 ? "Active" : "Inactive";
+                    else if (column == 1)
+                        row[column + 1] = Convert_area_robot_to_pc(value);
+                    else
+                        row[column + 1] = value.ToString();
+                }
+                table.Rows.Add(row);
+            }
+            return table;
+        }
+
+        /// <summary>
+        /// Minutes since midnight as a time of day; the not-set marker gives zero.
+        /// </summary>
+        protected static TimeSpan Minutes_to_time(long minutes)
+        {
+            return minutes < 0 || minutes >= GlobalVariables.TIME_MINUTE_IN_DAY ? TimeSpan.Zero : TimeSpan.FromMinutes(minutes);
+        }
+
+        /// <summary>
+        /// Writes each parameter; true only when every write was read back.
+        /// </summary>
+        protected bool Write_eeprom_values(Dictionary<int, long> values)
+        {
+            bool result = true;
+            foreach (var value in values)
+                result &= Update_eeprom(value.Key, value.Value);
+            return result;
+        }
+
         public string Convert_area_robot_to_pc(long area)
         {
             string[] zone_area_name;

@@ -61,6 +61,56 @@ def s32(value):
     return [(value >> 24) & 0xFF, (value >> 16) & 0xFF, (value >> 8) & 0xFF, value & 0xFF]
 
 
+ERASED_LONG, ERASED_WORD, ERASED_BYTE, NOT_SET_ZONE = -1, 0xFFFF, 0xFF, 255
+FIRST_DAY = 9400  # days since 1 January 2000
+
+
+def eeprom_layout(kind):
+    """Logs (six operation events and five battery runs set, the rest erased), seven zones and a
+    schedule, at the ids the station reads for this robot family."""
+    table = {}
+    def block(base, values):
+        for i, value in enumerate(values):
+            table[base + i] = value
+    def log(value, erased, used):
+        return [value(i) if i < used else erased for i in range(10)]
+    if kind == "RS":
+        block(160, log(lambda i: FIRST_DAY + i, ERASED_LONG, 6))
+        block(170, log(lambda i: 600 + 30 * i, ERASED_WORD, 6))
+        block(180, log(lambda i: i % 6, ERASED_BYTE, 6))
+        block(190, log(lambda i: i + 1, ERASED_LONG, 6))
+        block(200, log(lambda i: i % 2, ERASED_BYTE, 6))
+        block(210, log(lambda i: i % 7, ERASED_BYTE, 6))
+        for base, value in ((220, lambda i: FIRST_DAY + i), (230, lambda i: 480 + i), (240, lambda i: 25000 + i),
+                            (250, lambda i: 90 - i), (260, lambda i: 60 + i)):
+            block(base, log(value, ERASED_LONG if base == 220 else ERASED_WORD, 5))
+        zone_columns = 9
+        block(410, [1, 1, 1, 0, 600, 720, ERASED_WORD, ERASED_WORD, 0b1000001, 0b111])
+    else:
+        block(22, log(lambda i: FIRST_DAY + i, ERASED_LONG, 6))
+        block(44, log(lambda i: i + 1, ERASED_LONG, 6))
+        block(97, log(lambda i: 600 + 30 * i, ERASED_WORD, 6))
+        block(107, log(lambda i: i, ERASED_WORD, 6))
+        block(238, log(lambda i: 80 - i, ERASED_BYTE, 6))
+        block(248, log(lambda i: i % 6, ERASED_BYTE, 6))
+        block(258, log(lambda i: i % 7, ERASED_BYTE, 6))
+        for base, value in ((32, lambda i: FIRST_DAY + i), (137, lambda i: 480 + i), (54, lambda i: i + 1),
+                            (127, lambda i: 25000 + i), (150, lambda i: 90 - i), (117, lambda i: 60 + i)):
+            block(base, log(value, ERASED_LONG if base in (32, 54) else ERASED_WORD, 5))
+        zone_columns = 11
+        weekdays = [0, 1, 1, 1, 1, 1, 0]
+        block(420, [1, 0b0111110])
+        block(430, [540 if on else ERASED_WORD for on in weekdays])
+        block(440, [90 if on else ERASED_WORD for on in weekdays])
+        block(450, [d % 3 if on else NOT_SET_ZONE for d, on in enumerate(weekdays)])
+    # Zones: active flag (three zones set), area band, then small settings.
+    block(300, [1, 1, 0, NOT_SET_ZONE, NOT_SET_ZONE, NOT_SET_ZONE, NOT_SET_ZONE])
+    block(310, [3 * z + 1 for z in range(7)])
+    for column in range(2, zone_columns):
+        block(300 + 10 * column, [column + z for z in range(7)])
+    return table
+
+
 class Robot:
     def __init__(self, kind, serial, rom_crc):
         self.kind = kind
@@ -68,10 +118,11 @@ class Robot:
         self.release_id = 0x0105
         self.configuration_id = 3
         self.mainboard_version = 4
-        # EEPROM table: id -> value, ids 0..LAST_PARAMETER_ID. 0 is the debug bitmap, 1 the
-        # software version, 2 the GSM flag; the rest are plain settings.
+        # EEPROM table: id -> value. 0 is the debug bitmap, 1 the software version, 2 the GSM flag,
+        # then the operation and battery logs, the zones and the schedule (eeprom_layout).
         self.defaults = {i: 100 + i for i in range(41)}
         self.defaults.update({0: 0, 1: (self.release_id << 8) | 7, 2: 1})
+        self.defaults.update(eeprom_layout(kind))
         self.parameters = dict(self.defaults)
         self.parameters[5] = 555
         self.strings = {0: "MB-" + kind + "-V4", 1: serial, 2: "MB" + serial[2:], 3: kind + " robot"}

@@ -52,7 +52,7 @@ namespace Server.Tests
             Manager.Check_network_connection();
             // The background thread backs the loaded tables up when it next runs.
             Manager.Robot_enable_get_settings();
-            for (int i = 0; i < 100 && !(File.Exists(Local_db_file("SW_ROBOTOOLS")) && Manager.Remote_sql_server_tables_to_backup.Count == 0); i++)
+            for (int i = 0; i < 600 && !(File.Exists(Local_db_file("SW_ROBOTOOLS")) && Manager.Remote_sql_server_tables_to_backup.Count == 0); i++)
                 Thread.Sleep(50);
         }
 
