@@ -712,10 +712,11 @@ namespace Server
                 // HEAD checks that the URL is reachable without downloading the body.
                 request.Method = "HEAD";
                 HttpWebResponse aux_webResponse = request.GetResponse() as HttpWebResponse;
+                // StatusCode is read before Close (a closed response no longer gives it); only 200
+                // counts as connected, and error codes throw and return false.
+                HttpStatusCode status_code = aux_webResponse.StatusCode;
                 aux_webResponse.Close();
-                // StatusCode is still readable after Close; only 200 counts as connected, and
-                // error codes throw and return false.
-                return aux_webResponse.StatusCode == HttpStatusCode.OK;
+                return status_code == HttpStatusCode.OK;
             }
             catch (SocketException)
             {

@@ -1,6 +1,9 @@
 using System;
+using System.IO;
+using System.Linq;
 using System.Threading;
 using Server.API;
+using Server.Events;
 
 namespace Server
 {
@@ -60,8 +63,10 @@ namespace Server
             switch (state)
             {
                 case GlobalVariables.BackgroundThreadState.Start:
-                    // The pause event is created set; this first pass is the start-up run.
+                    // The pause event is created set; this first pass is the start-up run. The
+                    // local database and the STM programmer are checked, so they are fetched when missing.
                     Robot_background_thread_pause_event.Reset();
+                    Check_for_local_files();
                     break;
                 case GlobalVariables.BackgroundThreadState.Search_robot_configuration:
                     // Set_robot_type looks the configuration up once, possibly before the tables
@@ -82,11 +87,54 @@ namespace Server
                         try
                         {
                             Check_network_connection();
+                            // The file servers' listing marks what to download next.
+                            if (Network_connection)
+                                Check_for_new_files_to_download(Project_type);
                         }
                         finally
                         {
                             Renew_communication_retry++;
                         }
+                    }
+                    break;
+                case GlobalVariables.BackgroundThreadState.Download_files:
+                    // With the network up, the files the listing marked (missing here, older or of
+                    // another size) are fetched from the HTTP file server.
+                    if (Network_connection)
+                    {
+                        var files = Remote_server_files_to_download.ToList();
+                        Remote_server_files_to_download.Clear();
+                        for (int i = 0; i < files.Count; i++)
+                        {
+                            Publish(new UpdateProgressBarEvent(GlobalVariables.ProccesState.file_download, 100.0 * i / files.Count, "Download " + Path.GetFileName(files[i].Value)));
+                            File_download_http(files[i].Key, files[i].Value).Wait();
+                            if (Path.GetFileName(files[i].Value) == GlobalVariables.LOCAL_ZIP_FILE_NAME_LOCAL_DB_TAMPLATE)
+                                Local_db_tamplates_exist = false;
+                            if (Path.GetFileName(files[i].Value) == GlobalVariables.LOCAL_ZIP_FILE_NAME_STM_PROGRAMER)
+                                Stm_files_exist = false;
+                        }
+                        if (files.Count > 0)
+                            Publish(new UpdateProgressBarEvent(GlobalVariables.ProccesState.finish, 100, files.Count + " files downloaded"));
+                    }
+                    break;
+                case GlobalVariables.BackgroundThreadState.Download_files_tamlates:
+                    // A new or missing local database is made again from the downloaded template.
+                    string template = Application_local_folder_path + GlobalVariables.LOCAL_ZIP_FILE_NAME_LOCAL_DB_TAMPLATE;
+                    if (!Local_db_tamplates_exist && File.Exists(template))
+                    {
+                        Delete_all_files(Application_local_folder_path + "Local DB/");
+                        Extract_zip_file(template, Application_local_folder_path + "Local DB/");
+                        Local_db_tamplates_exist = true;
+                    }
+                    break;
+                case GlobalVariables.BackgroundThreadState.Download_stm_files:
+                    string programmer = Application_local_folder_path + GlobalVariables.LOCAL_ZIP_FILE_NAME_STM_PROGRAMER;
+                    if (!Stm_files_exist && File.Exists(programmer))
+                    {
+                        if (Directory.Exists(GlobalVariables.SOFTWARE_PROGRAMER_FOLDER))
+                            ForceDeleteDirectory(GlobalVariables.SOFTWARE_PROGRAMER_FOLDER);
+                        Extract_zip_file(programmer, GlobalVariables.SOFTWARE_PROGRAMER_FOLDER);
+                        Stm_files_exist = true;
                     }
                     break;
                 case GlobalVariables.BackgroundThreadState.Download_loacl_db:

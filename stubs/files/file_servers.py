@@ -1,0 +1,60 @@
+#!/usr/bin/env python3
+"""Starts the station's file servers on this machine with real servers from Debian's packages:
+Python's http.server on port 80 (http://fs-*.example/rt/Files/) and pyftpdlib on port 2120
+(ftp://fs-*.example:2120/Files/), both serving --root. The FTP server takes the logins the code
+gives (the withheld placeholders as written). Without --root content it makes a small one: a test
+image, a software version file, "Local DB Tamplate.zip" and "STM Software Programmer.zip".
+Run it with Debian's python3 (/usr/bin/python3), where python3-pyftpdlib is installed.
+"""
+import argparse, os, subprocess, sys, threading, zipfile
+
+LOGINS = [("<SERVER_USER>", "<SERVER_PASSWORD>"), ("<FTP_USER>", "<FTP_PASSWORD>"), ("<SERVER_USERNAME>", "<SERVER_PASSWORD>")]
+STM_PROGRAMMER_SIZE = 7352572  # the size Check_for_local_files expects
+
+
+def make_content(files):
+    os.makedirs(os.path.join(files, "Test Images"), exist_ok=True)
+    os.makedirs(os.path.join(files, "Software Versions"), exist_ok=True)
+    os.makedirs(os.path.join(files, "Buttons Icon", "Drive"), exist_ok=True)
+    with open(os.path.join(files, "Test Images", "battery.png"), "wb") as f:
+        f.write(b"PNG battery test image")
+    with open(os.path.join(files, "Buttons Icon", "Drive", "drive.png"), "wb") as f:
+        f.write(b"PNG drive button")
+    with open(os.path.join(files, "Software Versions", "RC_261_8.hex"), "w") as f:
+        f.write("".join(":10%04X00%s\n" % (16 * i, "00" * 16) for i in range(64)))
+    with zipfile.ZipFile(os.path.join(files, "Local DB Tamplate.zip"), "w") as z:
+        z.writestr("README.txt", "Local copies of the station tables, one file per catalog.\n")
+    with zipfile.ZipFile(os.path.join(files, "STM Software Programmer.zip"), "w", zipfile.ZIP_DEFLATED) as z:
+        z.writestr("STM_Programmer.bin", bytes(STM_PROGRAMMER_SIZE))
+
+
+def main():
+    parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
+    parser.add_argument("--root", default="/tmp/file-servers")
+    parser.add_argument("--http-port", type=int, default=80)
+    parser.add_argument("--ftp-port", type=int, default=2120)
+    parser.add_argument("--link", help="unused; accepted like the other stand-ins")
+    args = parser.parse_args()
+    files = os.path.join(args.root, "rt", "Files")
+    if not os.path.isdir(files):
+        make_content(files)
+
+    http = subprocess.Popen([sys.executable, "-m", "http.server", str(args.http_port), "--bind", "0.0.0.0", "--directory", args.root],
+                            stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
+    from pyftpdlib.authorizers import DummyAuthorizer
+    from pyftpdlib.handlers import FTPHandler
+    from pyftpdlib.servers import FTPServer
+    authorizer = DummyAuthorizer()
+    for user, password in LOGINS:
+        authorizer.add_user(user, password, os.path.join(args.root, "rt"), perm="elr")
+    FTPHandler.authorizer = authorizer
+    server = FTPServer(("0.0.0.0", args.ftp_port), FTPHandler)
+    print("file servers: http %d and ftp %d serving %s" % (args.http_port, args.ftp_port, files), flush=True)
+    try:
+        server.serve_forever()
+    finally:
+        http.terminate()
+
+
+if __name__ == "__main__":
+    main()
