@@ -6,7 +6,7 @@ gives (the withheld placeholders as written). Without --root content it makes a 
 image, a software version file, "Local DB Tamplate.zip" and "STM Software Programmer.zip".
 Run it with Debian's python3 (/usr/bin/python3), where python3-pyftpdlib is installed.
 """
-import argparse, os, subprocess, sys, threading, zipfile
+import argparse, functools, http.server, os, threading, zipfile
 
 LOGINS = [("<SERVER_USER>", "<SERVER_PASSWORD>"), ("<FTP_USER>", "<FTP_PASSWORD>"), ("<SERVER_USERNAME>", "<SERVER_PASSWORD>")]
 STM_PROGRAMMER_SIZE = 7352572  # the size Check_for_local_files expects
@@ -39,8 +39,10 @@ def main():
     if not os.path.isdir(files):
         make_content(files)
 
-    http = subprocess.Popen([sys.executable, "-m", "http.server", str(args.http_port), "--bind", "0.0.0.0", "--directory", args.root],
-                            stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL)
+    handler = functools.partial(http.server.SimpleHTTPRequestHandler, directory=args.root)
+    handler.log_message = lambda *_: None
+    web = http.server.ThreadingHTTPServer(("0.0.0.0", args.http_port), handler)
+    threading.Thread(target=web.serve_forever, daemon=True).start()
     from pyftpdlib.authorizers import DummyAuthorizer
     from pyftpdlib.handlers import FTPHandler
     from pyftpdlib.servers import FTPServer
@@ -50,10 +52,7 @@ def main():
     FTPHandler.authorizer = authorizer
     server = FTPServer(("0.0.0.0", args.ftp_port), FTPHandler)
     print("file servers: http %d and ftp %d serving %s" % (args.http_port, args.ftp_port, files), flush=True)
-    try:
-        server.serve_forever()
-    finally:
-        http.terminate()
+    server.serve_forever()
 
 
 if __name__ == "__main__":

@@ -20,8 +20,11 @@ namespace Server.Tests
         private readonly ConcurrentQueue<string> output = new ConcurrentQueue<string>();
         public string Link { get; }
 
-        public StandIn(string script, string arguments, string link)
+        private readonly string interpreter;
+
+        public StandIn(string script, string arguments, string link, string interpreter = "python3")
         {
+            this.interpreter = interpreter;
             this.script = script;
             this.arguments = arguments;
             Link = link;
@@ -34,7 +37,7 @@ namespace Server.Tests
             Process.Start("pkill", "-f -- \"--link " + Link + "\"").WaitForExit();
             if (File.Exists(Link) || new FileInfo(Link).LinkTarget != null)
                 File.Delete(Link);
-            process = Process.Start(new ProcessStartInfo("python3", Path.Combine(Root, script) + " --link " + Link + " " + arguments)
+            process = Process.Start(new ProcessStartInfo(interpreter, Path.Combine(Root, script) + " --link " + Link + " " + arguments)
             {
                 RedirectStandardOutput = true,
                 RedirectStandardInput = true,
