@@ -48,9 +48,7 @@ namespace Server.API
 
         public override DataTable Get_table(string table_name, List<string> sort_by_columns_name = null)
         {
-            string query = "SELECT * FROM " + Bracket(table_name);
-            if (sort_by_columns_name != null && sort_by_columns_name.Count > 0)
-                query += " ORDER BY " + string.Join(", ", sort_by_columns_name.Select(Bracket));
+            string query = Select_table_query(table_name, sort_by_columns_name);
             var table = new DataTable();
             using (var local_connection = new OleDbConnection(Connection_string))
             {
@@ -134,11 +132,6 @@ namespace Server.API
                 time_column.SetOrdinal(ordinal);
             }
             return table;
-        }
-
-        private static string Bracket(string name)
-        {
-            return name.StartsWith("[") ? name : "[" + name + "]";
         }
     }
 }

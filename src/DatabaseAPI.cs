@@ -150,5 +150,24 @@ namespace Server
         {
             throw new NotImplementedException();
         }
+
+        /// <summary>
+        /// "SELECT * FROM [table]", sorted by the given columns in list order when there are any.
+        /// </summary>
+        protected static string Select_table_query(string table_name, List<string> sort_by_columns_name)
+        {
+            string query = "SELECT * FROM " + Bracket(table_name);
+            if (sort_by_columns_name != null && sort_by_columns_name.Count > 0)
+                query += " ORDER BY " + string.Join(", ", sort_by_columns_name.ConvertAll(Bracket));
+            return query;
+        }
+
+        /// <summary>
+        /// A table or column name in brackets, as given when it already has them.
+        /// </summary>
+        protected static string Bracket(string name)
+        {
+            return name.StartsWith("[") ? name : "[" + name + "]";
+        }
     }
 }

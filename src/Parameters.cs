@@ -24,11 +24,7 @@ namespace Server
         {
             NO_RESULT = 0,
             PENDING,
-            PASS,
-            FAIL_OPEN_PORT,
-            FAIL_FILE,
-            FAIL_NO_ANSWER,
-            FAIL_VERIFY
+            PASS
         }
     }
 }

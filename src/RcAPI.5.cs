@@ -14,8 +14,6 @@ namespace Server
         // Per day (Sunday first): departure time and mowing time in minutes, and the zone.
         private const int PROGRAM_DEPARTURE_TIME = 430, PROGRAM_MOW_TIME = 440, PROGRAM_ACTIVE_ZONE = 450;
 
-        private static long Eeprom_value(int id) => GlobalFunctions.Get_eeprom_value_by_id(id, GlobalVariables.Eeprom_param_values);
-
         public override DataTable Get_lawn_options_table()
         {
             return Lawn_options_table(ZONE_COLUMN_IDS);

@@ -1,7 +1,3 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-
 namespace Server
 {
     ///<summary>
@@ -11,28 +7,7 @@ namespace Server
     {
         public RkAPI(GlobalVariables.ConnectionType connection_type) : base(connection_type)
         {
-            GlobalVariables.Telemetry_data_dictionary = new Dictionary<string, int>();
-            GlobalVariables.Eeprom_string_dictionary = new Dictionary<string, int>();
-            GlobalVariables.Analog_data_dictionary = new Dictionary<string, int>();
-            GlobalVariables.User_settings_dictionary = new List<GlobalVariables.UserSettingType>();
-            GlobalVariables.Eeprom_param_values = new List<GlobalVariables.APIEepromParameterType>();
-
-            for (int id = 0; id <= Enum.GetValues(typeof(ApiMessageId)).Cast<int>().Max(); id++)
-            {
-                GlobalVariables.ResponseInfoType info = new GlobalVariables.ResponseInfoType();
-                info.api_message_id = id;
-                Response_info.Add(info);
-            }
-            foreach (TelemetryIndex ep in Enum.GetValues(typeof(TelemetryIndex)))
-                GlobalVariables.Telemetry_data_dictionary.Add(ep.ToString(), (int)ep);
-            foreach (EepromStringId ep in Enum.GetValues(typeof(EepromStringId)))
-                GlobalVariables.Eeprom_string_dictionary.Add(ep.ToString(), (int)ep);
-            foreach (A2dType ep in Enum.GetValues(typeof(A2dType)))
-                GlobalVariables.Analog_data_dictionary.Add(ep.ToString(), (int)ep);
-            foreach (EepromParameterId ep in Enum.GetValues(typeof(EepromParameterId)))
-                GlobalVariables.Eeprom_param_values.Add(new GlobalVariables.APIEepromParameterType(ep.ToString(), (int)ep));
-            foreach (EepromParameterId ep in Enum.GetValues(typeof(UserSettingEepromNames)))
-                GlobalVariables.User_settings_dictionary.Add(new GlobalVariables.UserSettingType((int)ep, ep.ToString(), 0));
+            Build_family_tables();
         }
 
         public enum ApiMessageId

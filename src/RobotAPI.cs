@@ -916,6 +916,41 @@ namespace Server
         /// depending on the user setting. A null name table from this base class throws.
         /// </summary>
         /// <summary>
+        /// What the RS and RC constructors do, from the runtime class's own nested enums: one
+        /// Response_info entry per message id, and new telemetry, EEPROM string, A2D, EEPROM
+        /// parameter and user-setting tables.
+        /// </summary>
+        protected void Build_family_tables()
+        {
+            GlobalVariables.Telemetry_data_dictionary = new Dictionary<string, int>();
+            GlobalVariables.Eeprom_string_dictionary = new Dictionary<string, int>();
+            GlobalVariables.Analog_data_dictionary = new Dictionary<string, int>();
+            GlobalVariables.User_settings_dictionary = new List<UserSettingType>();
+            GlobalVariables.Eeprom_param_values = new List<APIEepromParameterType>();
+
+            for (int id = 0; id <= Get_nested_enum_names("ApiMessageId").Keys.Max(); id++)
+                Response_info.Add(new ResponseInfoType { api_message_id = id });
+            foreach (var ep in Get_nested_enum_names("TelemetryIndex"))
+                GlobalVariables.Telemetry_data_dictionary.Add(ep.Value, ep.Key);
+            foreach (var ep in Get_nested_enum_names("EepromStringId"))
+                GlobalVariables.Eeprom_string_dictionary.Add(ep.Value, ep.Key);
+            foreach (var ep in Get_nested_enum_names("A2dType"))
+                GlobalVariables.Analog_data_dictionary.Add(ep.Value, ep.Key);
+            foreach (var ep in Get_nested_enum_names("EepromParameterId"))
+                GlobalVariables.Eeprom_param_values.Add(new APIEepromParameterType(ep.Value, ep.Key));
+            foreach (var ep in Get_nested_enum_names("UserSettingEepromNames"))
+                GlobalVariables.User_settings_dictionary.Add(new UserSettingType(ep.Key, ep.Value, 0));
+        }
+
+        /// <summary>
+        /// The value of an EEPROM parameter as last read from the robot (-1 when it has none).
+        /// </summary>
+        protected static long Eeprom_value(int id)
+        {
+            return GlobalFunctions.Get_eeprom_value_by_id(id, GlobalVariables.Eeprom_param_values);
+        }
+
+        /// <summary>
         /// The lawn-options table: one row per zone, its name first, then one cell per column id
         /// block (zone z at id + z). The first block is the active flag, the second the area band.
         /// </summary>
@@ -928,7 +963,7 @@ namespace Server
                 row[0] = GlobalVariables.Zone_name[zone];
                 for (int column = 0; column < zone_column_ids.Length; column++)
                 {
-                    long value = GlobalFunctions.Get_eeprom_value_by_id(zone_column_ids[column] + zone, GlobalVariables.Eeprom_param_values);
+                    long value = Eeprom_value(zone_column_ids[column] + zone);
                     if (column == 0)
                         row[column + 1] = value == GlobalVariables.ACTIVE_ZONE_NOT_SET_VALUE ? "Not Set" : value == 1 ? "Active" : "Inactive";
                     else if (column == 1)

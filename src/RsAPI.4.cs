@@ -16,8 +16,6 @@ namespace Server
         private const int BATTERY_LOG_CAPACITY = 250, BATTERY_LOG_OPERATION_TIME = 260;
         private const long ERASED_LONG = -1, ERASED_WORD = 0xFFFF, ERASED_BYTE = 0xFF;
 
-        private static long Eeprom_value(int id) => GlobalFunctions.Get_eeprom_value_by_id(id, GlobalVariables.Eeprom_param_values);
-
         /// <summary>
         /// The ten operation events, newest first (by date, then time); erased entries come last
         /// with "Not Set" or blank cells.

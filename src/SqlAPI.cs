@@ -44,9 +44,7 @@ namespace Server.API
         /// </summary>
         public override DataTable Get_table(string table_name, List<string> sort_by_columns_name = null)
         {
-            string query = "SELECT * FROM " + Bracket(table_name);
-            if (sort_by_columns_name != null && sort_by_columns_name.Count > 0)
-                query += " ORDER BY " + string.Join(", ", sort_by_columns_name.Select(Bracket));
+            string query = Select_table_query(table_name, sort_by_columns_name);
             return Query(query);
         }
 
@@ -103,14 +101,6 @@ namespace Server.API
                 Encrypt = false,
                 Pooling = false
             }.ConnectionString;
-        }
-
-        /// <summary>
-        /// A table or column name in brackets, as given when it already has them.
-        /// </summary>
-        private static string Bracket(string name)
-        {
-            return name.StartsWith("[") ? name : "[" + name + "]";
         }
     }
 }
