@@ -24,7 +24,8 @@ namespace Server
         {
             NO_RESULT = 0,
             PENDING,
-            PASS
+            PASS,
+            FAIL
         }
     }
 }

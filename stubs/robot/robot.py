@@ -15,11 +15,20 @@ test or an input out of range).
 Lines on its standard input change it: "message BITMAP USER_ID STOP_ID FAILURE_ID" raises user
 messages, "battery STATE" sets the battery state, "fault TEST_ID BITS" sets a test's error bits,
 "bit_answer 0|1" stops or resumes BIT results.
+After a bluetooth miscellaneous request (mainboard serial number or device name) its bluetooth
+module and its main board send frames for BLE_TIME, as a module does while it reconnects.
+Its boot loader takes a firmware image: SYNC (0x7F) is answered with ACK (0x79) and starts it;
+then WRITE (0x31, address 4 bytes, length 1 byte, data, 8-bit sum of address, length and data)
+stores a page, answered ACK, or NACK (0x1F) on a wrong sum; GO (0x21) checks the image's version
+header (release id 2 bytes and test id 1 byte at address 0, not erased): ACK, and the robot
+restarts running that version, or NACK and it stays in the boot loader.
+CR and AAC robots have RS's layouts.
 Stop it with SIGTERM or Ctrl-C; start it again with the same --link to come back on that path.
 """
 import argparse, os, random, select, signal, sys, threading, time, tty
 
-ROBOT_TYPES = {"RS": 1, "RC": 2, "RX": 3, "RK": 4}
+ROBOT_TYPES = {"RS": 1, "RC": 2, "RX": 3, "RK": 4, "CR": 5, "AAC": 6}
+RS_LAYOUT = ("RS", "CR", "AAC")
 ACK, DUMMY, EEPROM_GET, EEPROM_SET, FACTORY, STRING_GET = 4, 5, 6, 7, 8, 9
 GET_DEFAULT, RESET, CONFIGURATION, BIT, MISC, STRING_SET = 12, 14, 15, 3, 22, 23
 USER_MESSAGE, PARAMS_GET, DEFAULT_PARAMS_GET, PARAMS_GET_1 = 25, 29, 30, 32
@@ -44,7 +53,9 @@ TELEMETRY_LAYOUT = {
             "mow_current": (27, 2), "drive_odo_left_ticks": (52, 4), "drive_odo_right_ticks": (56, 4),
             "battery_volt": (66, 2), "battery_state": (91, 1), "software_version_test_id": (121, 1)}, 162),
 }
-MISC_KEEP_ALIVE, MISC_PARAM_ID_NUMBER = 0, 1
+MISC_KEEP_ALIVE, MISC_PARAM_ID_NUMBER, MISC_BLUETOOTH_SERIAL, MISC_BLUETOOTH_NAME = 0, 1, 2, 3
+BLE_DEVICE, BLE_TIME, BLE_INTERVAL = 32, 2.0, 0.1
+BOOT_SYNC, BOOT_ACK, BOOT_NACK, BOOT_WRITE, BOOT_GO = 0x7F, 0x79, 0x1F, 0x31, 0x21
 REPLY_DELAY = 0.005
 
 
@@ -74,7 +85,7 @@ def eeprom_layout(kind):
             table[base + i] = value
     def log(value, erased, used):
         return [value(i) if i < used else erased for i in range(10)]
-    if kind == "RS":
+    if kind in RS_LAYOUT:
         block(160, log(lambda i: FIRST_DAY + i, ERASED_LONG, 6))
         block(170, log(lambda i: 600 + 30 * i, ERASED_WORD, 6))
         block(180, log(lambda i: i % 6, ERASED_BYTE, 6))
@@ -144,7 +155,8 @@ class Robot:
         self.automatic_operation = None
         self.bit_faults = {}
         self.bit_answer = True
-        self.pending = []  # (time, body) replies sent later
+        self.pending = []  # (time, body, device) frames sent later
+        self.boot = None  # the image (address -> byte) while the boot loader runs
 
     def update_odometer(self):
         now = time.time()
@@ -171,7 +183,7 @@ class Robot:
         }
 
     def telemetry(self):
-        layout, size = TELEMETRY_LAYOUT["RS" if self.kind == "RS" else "RC"]
+        layout, size = TELEMETRY_LAYOUT["RS" if self.kind in RS_LAYOUT else "RC"]
         data = bytearray(size)
         values = self.readings()
         for name, (offset, width) in layout.items():
@@ -270,7 +282,7 @@ class Robot:
             count = data[2]
             inputs = [int.from_bytes(bytes(data[3 + 2 * i:5 + 2 * i]), "big", signed=True) for i in range(count)]
             if self.bit_answer:
-                self.pending.append((time.time() + BIT_TIME, self.bit_result(p1, p2, data[1], inputs)))
+                self.pending.append((time.time() + BIT_TIME, self.bit_result(p1, p2, data[1], inputs), ROBOT_DEVICE))
             return device, [ack]
         if message == DUMMY:
             return device, [ack]
@@ -303,11 +315,52 @@ class Robot:
                     self.sleep_counter_resets += 1
             elif subtype == MISC_PARAM_ID_NUMBER:
                 return device, [[MISC, 0, 0] + u16(subtype) + u16(max(self.parameters))]
+            elif subtype in (MISC_BLUETOOTH_SERIAL, MISC_BLUETOOTH_NAME):
+                steps = int(BLE_TIME / BLE_INTERVAL)
+                self.pending += [(time.time() + BLE_INTERVAL * i, [MISC, 0, 0] + u16(subtype),
+                                  BLE_DEVICE if i % 2 else ROBOT_DEVICE) for i in range(1, steps)]
             return device, []
         if message == USER_MESSAGE:
             bitmap, user_id, stop_id, failure_id = self.user_message
             return device, [[USER_MESSAGE, bitmap] + u16(user_id) + u16(stop_id) + u16(failure_id)]
         return device, []
+
+    def boot_input(self, buffer):
+        """Runs the boot loader on the bytes received; returns its answers."""
+        answers = bytearray()
+        while buffer:
+            command = buffer[0]
+            if command == BOOT_SYNC:
+                del buffer[0]
+                answers.append(BOOT_ACK)
+            elif command == BOOT_WRITE:
+                if len(buffer) < 6 or len(buffer) < 7 + buffer[5]:
+                    break
+                length = buffer[5]
+                page = bytes(buffer[1:6 + length])
+                total = buffer[6 + length]
+                del buffer[:7 + length]
+                if sum(page) & 0xFF != total:
+                    answers.append(BOOT_NACK)
+                    continue
+                address = int.from_bytes(page[:4], "big")
+                for i, value in enumerate(page[5:]):
+                    self.boot[address + i] = value
+                answers.append(BOOT_ACK)
+            elif command == BOOT_GO:
+                del buffer[0]
+                header = [self.boot.get(i, 0xFF) for i in range(3)]
+                if header == [0xFF] * 3:
+                    answers.append(BOOT_NACK)
+                    continue
+                answers.append(BOOT_ACK)
+                self.release_id, self.test_id = (header[0] << 8) | header[1], header[2]
+                self.parameters[1] = self.defaults[1] = (self.release_id << 8) | self.test_id
+                self.boot, self.asleep_until = None, time.time() + 0.3
+                del buffer[:]
+            else:
+                del buffer[0]
+        return answers
 
 
 ROBOT_DEVICE = 30  # device byte of frames the robot sends on its own (the station's Robot)
@@ -322,7 +375,7 @@ def stream_debug(robot, master, write_lock):
     count = 0
     while True:
         time.sleep(DEBUG_INTERVAL)
-        if robot.parameters.get(0, 0) == 0 or time.time() < robot.asleep_until:
+        if robot.parameters.get(0, 0) == 0 or time.time() < robot.asleep_until or robot.boot is not None:
             continue
         for device, body in robot.debug_frames(count):
             with write_lock:
@@ -342,10 +395,10 @@ def serve(robot, master, log, write_lock):
     buffer = bytearray()
     while True:
         readable, _, _ = select.select([master], [], [], 0.05)
-        for due, body in [p for p in robot.pending if p[0] <= time.time()]:
-            robot.pending.remove((due, body))
+        for due, body, device in [p for p in robot.pending if p[0] <= time.time()]:
+            robot.pending.remove((due, body, device))
             with write_lock:
-                os.write(master, frame_of(ROBOT_DEVICE, body))
+                os.write(master, frame_of(device, body))
         if not readable:
             continue
         try:
@@ -354,7 +407,17 @@ def serve(robot, master, log, write_lock):
             time.sleep(0.05)
             continue
         buffer += chunk
+        if robot.boot is not None:
+            with write_lock:
+                os.write(master, robot.boot_input(buffer))
+            continue
         while buffer:
+            if buffer[0] == BOOT_SYNC:
+                robot.boot, robot.pending = {}, []
+                log("boot loader")
+                with write_lock:
+                    os.write(master, robot.boot_input(buffer))
+                break
             if buffer[0] != 0xAA:
                 del buffer[0]
                 continue

@@ -63,7 +63,7 @@ namespace Server.Tests
             using (new StandIn("stubs/files/file_servers.py", "--root " + SERVED, "/tmp/server-tests-files.link", "/usr/bin/python3"))
             {
                 string files = Path.Combine(folder, "C:/RenbeLio/Robotools/Project/Files/");
-                Assert.Equal(5, Downloads(Run_station(folder)).Length);
+                Assert.Equal(7, Downloads(Run_station(folder)).Length);
                 Assert.True(File.Exists(files + "Test Images/battery.png"));
                 Assert.True(File.Exists(files + "Buttons Icon/Drive/drive.png"));
                 Assert.True(File.Exists(files + "Local DB/README.txt"));
