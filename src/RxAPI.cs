@@ -10,6 +10,17 @@ namespace Server
             Build_family_tables();
         }
 
+        /// <summary>
+        /// The serial numbers and mainboard name go to Manager, as for RS and RC robots.
+        /// </summary>
+        public override void Analyze_incoming_eeprom_string_get_message(byte[] incoming_packet)
+        {
+            base.Analyze_incoming_eeprom_string_get_message(incoming_packet);
+            Manager.Robot_info.Robot_serial_number = Response_info[9].api_parameters[1].parameter_string;
+            Manager.Robot_info.Mainboard_serial_number = Response_info[9].api_parameters[2].parameter_string;
+            Manager.Robot_info.Mainboard_version_name = Response_info[9].api_parameters[0].parameter_string;
+        }
+
         public enum ApiMessageId
         {
             A2d = 1,                        //Оцифрованные значения АЦП

@@ -136,7 +136,7 @@ class Robot:
         self.defaults.update(eeprom_layout(kind))
         self.parameters = dict(self.defaults)
         self.parameters[5] = 555
-        self.strings = {0: "MB-" + kind + "-V4", 1: serial, 2: "MB" + serial[2:], 3: kind + " robot"}
+        self.strings = {0: "MB-" + kind + "-V4", 1: serial, 2: "MB" + serial, 3: kind + " robot"}
         self.keep_alive_count = 0
         self.sleep_counter_resets = 0
         self.user_message = (0, 0, 0, 0)  # bitmap, user message id, stop reason id, failure id

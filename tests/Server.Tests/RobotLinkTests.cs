@@ -24,6 +24,7 @@ namespace Server.Tests
             Published.Clear();
             Manager.Client_up(GlobalVariables.ProjectType.Robotools, "test");
             Manager.Add_new_device(GlobalVariables.DeviceType.Robot, GlobalVariables.ConnectionType.Serial_port);
+            Manager.last_mainboard_serial = null;  // a robot new to the station, see UpdateStation.Connect
             Manager.Find_robot(true, Robot.Link);
             Wait_until_connected();
             // The station tables (tests, BITs, software versions) come from the SQL stand-in; the

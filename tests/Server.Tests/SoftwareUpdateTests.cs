@@ -33,13 +33,21 @@ namespace Server.Tests
         public void Connect(string type, GlobalVariables.RobotType robot_type, string serial = null)
         {
             serial = serial ?? type + "0001234";
-            Robot?.Stop();
+            Disconnect();
             Robot = new StandIn("stubs/robot/robot.py", "--type " + type + " --serial " + serial, LINK);
-            Manager.Find_robot(true, LINK);
-            for (int i = 0; i < 300 && !(Manager.Robot_info.Robot_type == robot_type && Manager.Robot_info.Robot_serial_number == serial); i++)
-                Thread.Sleep(50);
+            // Set_robot_type takes a robot for another one when the mainboard serial it last read
+            // differs from the one before; each test's robot is new to the station.
+            // A search still running on the last collection's port can take the new robot for
+            // another type; a second search then finds it.
+            for (int attempt = 0; attempt < 2 && Manager.Robot_info.Robot_type != robot_type; attempt++)
+            {
+                Manager.last_mainboard_serial = null;
+                Manager.Find_robot(true, LINK);
+                for (int i = 0; i < 200 && !(Manager.Robot_info.Robot_type == robot_type && Manager.Robot_info.Robot_serial_number == serial); i++)
+                    Thread.Sleep(50);
+            }
             ConnectedRobot.Read_settings_again();
-            Assert.Equal(robot_type, Manager.Robot_info.Robot_type);
+            Assert.True(robot_type == Manager.Robot_info.Robot_type, Manager.Robot_info.Robot_type + " " + Manager.Robot_info.Robot_serial_number);
             // The test id comes with the telemetry; every stand-in starts at 7.
             for (int i = 0; i < 50 && Manager.Robot_info.Software_test_id != 7; i++)
             {
@@ -48,9 +56,19 @@ namespace Server.Tests
             }
         }
 
-        public void Dispose()
+        /// <summary>
+        /// Stops the robot stand-in and waits until the station has noticed it is gone.
+        /// </summary>
+        public void Disconnect()
         {
             Robot?.Stop();
+            for (int i = 0; i < 300 && Manager.Robot_info.Is_connected; i++)
+                Thread.Sleep(50);
+        }
+
+        public void Dispose()
+        {
+            Disconnect();
             Erp.Stop();
             Files.Stop();
             Sql.Stop();
@@ -98,7 +116,7 @@ namespace Server.Tests
             var update = Update_check();
             Assert.True(update.Have_update);
             Assert.Equal("261.8", update.Version);
-            Assert.Contains("mainboard MB0001234 version 4 recorded", update.Error_message);
+            Assert.Contains("mainboard MBRC0001234 version 4 recorded", update.Error_message);
             Assert.EndsWith("Software Versions/RC_261_8.hex", Manager.Robot_info.Software_update_version_path);
 
             var table = GlobalVariables.Software_version_table;
@@ -122,9 +140,7 @@ namespace Server.Tests
             }
 
             // With no robot, the ESB chosen by hand picks the version.
-            station.Robot.Stop();
-            for (int i = 0; i < 300 && Manager.Robot_info.Is_connected; i++)
-                Thread.Sleep(50);
+            station.Disconnect();
             update = Update_check("ESB-4");
             Assert.Equal("262.1", update.Version);
             Assert.EndsWith("Software Versions/RX_262_1.hex", Manager.Robot_info.Software_update_version_path);
