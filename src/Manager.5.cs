@@ -157,6 +157,7 @@ using Server.Events;
                     // On a failed open the device entry goes back to the serial port type, and a
                     // failure event is published with the same serial and station.
                     Devices[0].Connection_type = GlobalVariables.ConnectionType.Serial_port;
+                    Robot_api.Set_Connection_Type(Devices[0].Connection_type);
                     Publish(new RemoteAccessEvent(false, station_name, Properties.Settings.Default.Remote_access_session_id, robot_serial, false, "", 0, 0));
                 }
                 Search_robot_enable = true;
