@@ -96,6 +96,7 @@ namespace Server.API
         private static ComPort instance;
         private SerialPort serial_port;
         private readonly List<string> locked_ports = new List<string>();
+        private bool dtr_enable = false;
 
         private ComPort()
         {
@@ -163,6 +164,8 @@ namespace Server.API
                         Thread.Sleep(20);
                     }
                 }
+                if (serial_port.IsOpen && dtr_enable)
+                    Dtr_enable(true);
                 if (serial_port.IsOpen && discard_buffers)
                 {
                     serial_port.DiscardInBuffer();
@@ -249,9 +252,23 @@ namespace Server.API
                 locked_ports.Add(port);
         }
 
+        /// <summary>
+        /// DTR is set once the port is open; a port without modem lines (a pseudo-terminal, some
+        /// USB adapters) refuses it and is used without it.
+        /// </summary>
         public override void Dtr_enable(bool enable)
         {
-            serial_port.DtrEnable = enable;
+            dtr_enable = enable;
+            if (!serial_port.IsOpen)
+                return;
+            try
+            {
+                serial_port.DtrEnable = enable;
+            }
+            catch (System.IO.IOException ex)
+            {
+                Manager.Add_line_to_log_file("Dtr Enable", serial_port.PortName + " - " + ex.Message);
+            }
         }
     }
 }

@@ -318,7 +318,7 @@ namespace Server
                 case GlobalVariables.DeviceType.DockingStation:
                     Docking_station_api = new DockingStationAPI(connection_type);
                     Docking_station_api.Device_type = GlobalVariables.DeviceType.DockingStation;
-                    Devices[GlobalVariables.DeviceType.ATE.GetHashCode()] = Docking_station_api;
+                    Devices[GlobalVariables.DeviceType.DockingStation.GetHashCode()] = Docking_station_api;
                     break;
                 case GlobalVariables.DeviceType.ATE:
                     Ate_api = new AteAPI(connection_type);
@@ -328,7 +328,7 @@ namespace Server
                 case GlobalVariables.DeviceType.Mulitimeter:
                     Multimeter_api = new MultimeterAPI(connection_type);
                     Multimeter_api.Device_type = GlobalVariables.DeviceType.Mulitimeter;
-                    Devices[GlobalVariables.DeviceType.ATE.GetHashCode()] = Multimeter_api;
+                    Devices[GlobalVariables.DeviceType.Mulitimeter.GetHashCode()] = Multimeter_api;
                     break;
             }
         }

@@ -23,6 +23,15 @@ stores a page, answered ACK, or NACK (0x1F) on a wrong sum; GO (0x21) checks the
 header (release id 2 bytes and test id 1 byte at address 0, not erased): ACK, and the robot
 restarts running that version, or NACK and it stays in the boot loader.
 CR and AAC robots have RS's layouts.
+--type ATE, DOCK or METER makes it a test fixture instead of a robot:
+  ATE: the test fixture's gardens (open and close, type, length, wire thickness), LEDs, drive
+    motors and 14 A2D values of its own, acknowledging each command; it prints its state when it
+    changes. "ack 0|1" on its standard input stops or resumes its acknowledges.
+  DOCK: a docking station with its signal type, wire state and readings, answering the
+    get-parameters request and acknowledging a new signal type.
+  METER: a bench multimeter streaming 14-byte display frames (byte i carries i in its high
+    nibble) of the value set by "value TEXT UNIT" on its standard input (e.g. "value -0.500 V",
+    "value 1.500 A"): four seven-segment digits, sign, decimal point and unit.
 Stop it with SIGTERM or Ctrl-C; start it again with the same --link to come back on that path.
 """
 import argparse, os, random, select, signal, sys, threading, time, tty
@@ -363,6 +372,122 @@ class Robot:
         return answers
 
 
+class Fixture:
+    """What the frame loop needs of a device that is not a robot."""
+
+    def __init__(self):
+        self.pending, self.boot, self.asleep_until, self.parameters = [], None, 0.0, {0: 0}
+        self.acknowledge = True
+
+    def command(self, line):
+        words = line.split()
+        if words and words[0] == "ack":
+            self.acknowledge = words[1] == "1"
+
+    def ack(self, subtype):
+        return [[MISC, 0, 0] + u16(subtype)] if self.acknowledge else []
+
+
+class Ate(Fixture):
+    PORTS, LEDS, OPEN_GARDEN, CLOSE_GARDEN = 72, 73, 74, 75
+    GARDEN_NAMES = {1: "A", 2: "B"}
+
+    def __init__(self):
+        super().__init__()
+        self.gardens = {}  # garden type -> (length in hundreds of metres, wire thickness) while open
+        self.leds = [0, 0, 0, 0]
+        self.drive_pwm = (0, 0)
+
+    def state(self):
+        gardens = ", ".join("%s %d00m %d ohm" % (self.GARDEN_NAMES.get(g, g), length, thickness)
+                            for g, (length, thickness) in sorted(self.gardens.items()))
+        print("gardens open: %s; leds %s; drive %s" % (gardens or "none", self.leds, list(self.drive_pwm)), flush=True)
+
+    def a2d(self, p1, p2):
+        garden_current = sum(150 * length for length, _ in self.gardens.values())
+        values = [4, 300 + 5 * self.drive_pwm[1] if self.drive_pwm[1] else 0, 35, garden_current, 0, 0,
+                  50 if self.gardens else 0, 0, 0, 0, 25200, 10, 300 + 5 * self.drive_pwm[0] if self.drive_pwm[0] else 0, 0]
+        return [A2D, p1, p2, len(values)] + [b for v in values for b in u16(v)]
+
+    def answer(self, frame):
+        device, message, p1, p2, data = frame[2], frame[3], frame[4], frame[5], frame[6:-1]
+        if message == A2D:
+            return device, [self.a2d(p1, p2)]
+        if message == DRIVE_MOTOR:
+            self.drive_pwm = (data[1], data[3])
+            self.state()
+            return device, []
+        if message != MISC:
+            return device, []
+        subtype, data = (data[0] << 8) | data[1], data[2:]
+        if subtype == self.OPEN_GARDEN:
+            if data[3]:
+                self.gardens[data[0]] = (data[1], data[2])
+            else:
+                self.gardens.pop(data[0], None)
+        elif subtype == self.CLOSE_GARDEN:
+            self.gardens = {}
+        elif subtype == self.LEDS:
+            self.leds = list(data[:4])
+        elif subtype != self.PORTS:
+            return device, []
+        self.state()
+        return device, self.ack(subtype)
+
+
+class DockingStation(Fixture):
+    SET_SIGNAL_TYPE, GET_PARAMETERS = 69, 70
+
+    def __init__(self):
+        super().__init__()
+        self.signal_type = 1
+
+    def answer(self, frame):
+        device, message, data = frame[2], frame[3], frame[6:-1]
+        subtype = (data[0] << 8) | data[1] if message == MISC and len(data) > 1 else None
+        if subtype == self.SET_SIGNAL_TYPE:
+            self.signal_type = data[2]
+            return device, self.ack(subtype)
+        if subtype == self.GET_PARAMETERS:
+            wire_connected = 1
+            amplitude = 80 + 5 * self.signal_type
+            body = u16(0x0203) + [4, self.signal_type, 2, wire_connected, amplitude] + u16(300) + u16(10 * amplitude) + u16(14 * amplitude) + u16(1000 * self.signal_type)
+            return device, [[MISC, 0, 0] + u16(subtype) + body]
+        return device, []
+
+
+SEGMENTS = {0: 0x7D, 1: 0x05, 2: 0x5B, 3: 0x1F, 4: 0x27, 5: 0x3E, 6: 0x7E, 7: 0x15, 8: 0x7F, 9: 0x3F}
+METER_UNITS = {"V": (0x4, 0), "A": (0x8, 0), "mA": (0x8, 0x8), "Hz": (0x2, 0)}
+METER_INTERVAL = 0.1
+
+
+def display_frame(text, unit):
+    """The 14 bytes of a display showing text (four digits, sign, at most one point) in unit."""
+    low = [0] * 15  # low nibbles of bytes 1..14
+    if text.startswith("-"):
+        low[2] |= 0x8
+        text = text[1:]
+    digits = text.replace(".", "")
+    if "." in text and text.index(".") < len(digits):
+        point = text.index(".")  # the point follows this digit
+        low[2 * point + 2] |= 0x8
+    for i, digit in enumerate(digits[:4]):
+        code = SEGMENTS[int(digit)]
+        low[2 * i + 2] |= code >> 4
+        low[2 * i + 3] |= code & 0x0F
+    low[13], low[11] = METER_UNITS[unit]
+    return bytes((i << 4) | low[i] for i in range(1, 15))
+
+
+def stream_meter(master, display):
+    while True:
+        time.sleep(METER_INTERVAL)
+        try:
+            os.write(master, display_frame(*display))
+        except OSError:
+            pass
+
+
 ROBOT_DEVICE = 30  # device byte of frames the robot sends on its own (the station's Robot)
 
 
@@ -439,7 +564,7 @@ def serve(robot, master, log, write_lock):
 
 def main():
     parser = argparse.ArgumentParser(description=__doc__.splitlines()[0])
-    parser.add_argument("--type", default="RC", choices=sorted(ROBOT_TYPES))
+    parser.add_argument("--type", default="RC", choices=sorted(ROBOT_TYPES) + ["ATE", "DOCK", "METER"])
     parser.add_argument("--link", default="/tmp/robot", help="symlink made to the pseudo-terminal")
     parser.add_argument("--serial", default="RC0001234", help="robot serial number (string 1)")
     parser.add_argument("--rom-crc", type=int, default=0x1234, help="CRC of its firmware (ROM memory test)")
@@ -457,7 +582,16 @@ def main():
     signal.signal(signal.SIGTERM, lambda *_: sys.exit(0))
     print("robot %s on %s -> %s" % (args.type, args.link, path), flush=True)
     log = (lambda text: print(text, flush=True)) if args.verbose else (lambda text: None)
-    robot = Robot(args.type, args.serial, args.rom_crc)
+    if args.type == "METER":
+        display = ["0.000", "V"]
+        threading.Thread(target=stream_meter, args=(master, display), daemon=True).start()
+        for line in sys.stdin:
+            words = line.split()
+            if len(words) == 3 and words[0] == "value":
+                display[:] = words[1:]
+        signal.pause()
+    fixtures = {"ATE": Ate, "DOCK": DockingStation}
+    robot = fixtures[args.type]() if args.type in fixtures else Robot(args.type, args.serial, args.rom_crc)
     write_lock = threading.Lock()
     threading.Thread(target=read_commands, args=(robot,), daemon=True).start()
     threading.Thread(target=stream_debug, args=(robot, master, write_lock), daemon=True).start()

@@ -19,13 +19,14 @@ namespace Server.Tests
 namespace Server.Tests
 {
     /// <summary>
-    /// The RS robot's tests run first, before the RC robot stand-in takes the station over.
+    /// The RS robot's tests run first, before the RC robot stand-in takes the station over; the
+    /// test fixtures' last, as their devices take the station's serial port over.
     /// </summary>
     public class Collection_order : Xunit.ITestCollectionOrderer
     {
         public System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> OrderTestCollections(System.Collections.Generic.IEnumerable<Xunit.Abstractions.ITestCollection> testCollections)
         {
-            return System.Linq.Enumerable.OrderBy(testCollections, collection => collection.DisplayName.Contains("RS robot") ? 0 : 1);
+            return System.Linq.Enumerable.OrderBy(testCollections, collection => collection.DisplayName.Contains("RS robot") ? 0 : collection.DisplayName.Contains("Test fixtures") ? 2 : 1);
         }
     }
 }
