@@ -140,9 +140,12 @@ namespace Server
                 case GlobalVariables.BackgroundThreadState.Download_loacl_db:
                     // The tables just loaded from SQL Server are copied into the local database,
                     // which the station falls back to when no SQL server answers.
+                    // A connection check on another thread may add tables meanwhile: a copy is
+                    // backed up, and only its tables leave the list.
+                    var tables_to_backup = Remote_sql_server_tables_to_backup.ToList();
                     if (Remote_sql_server_connection)
                     {
-                        foreach (var table in Remote_sql_server_tables_to_backup)
+                        foreach (var table in tables_to_backup)
                         {
                             new AccessOleDbAPI
                             {
@@ -153,7 +156,7 @@ namespace Server
                             }.Backup_sql_table_to_mdb_files(table.Table, table.Table_name, true);
                         }
                     }
-                    Remote_sql_server_tables_to_backup.Clear();
+                    Remote_sql_server_tables_to_backup.RemoveAll(table => tables_to_backup.Contains(table));
                     break;
                 case GlobalVariables.BackgroundThreadState.Save_debug_param:
                     // Each queued debug row goes into the workbook; it leaves the queue only once

@@ -17,6 +17,9 @@ namespace Server.Tests
             Manager.Add_new_device(GlobalVariables.DeviceType.Robot, GlobalVariables.ConnectionType.Serial_port);
             Manager.Find_robot(false);
             Manager.Robot_enable_periodic_communication(false);
+            // A robot search already under way (every robot type on the last robot's port) ends
+            // before the connection thread pauses.
+            Thread.Sleep(4000);
         }
 
         /// <summary>

@@ -17,11 +17,17 @@ namespace Server.Tests
 
         private static StandIn Remote_server() => new StandIn("stubs/remote/remote_access.py", "--robot " + REMOTE_SERIAL + "=/tmp/server-tests-remote-robot", "/tmp/server-tests-remote.link");
 
+        /// <summary>
+        /// Waits until the search after a switch has found the robot with this serial and its
+        /// settings are read.
+        /// </summary>
         private static void Wait_for_serial(string serial)
         {
-            for (int i = 0; i < 400 && !(Manager.Robot_info.Is_connected && Manager.Robot_info.Robot_serial_number == serial); i++)
+            Thread.Sleep(200);
+            for (int i = 0; i < 400 && !(!Manager.Search_robot_enable && Manager.Robot_info.Is_connected && Manager.Robot_info.Robot_serial_number == serial); i++)
                 Thread.Sleep(50);
             Assert.Equal(serial, Manager.Robot_info.Robot_serial_number);
+            ConnectedRobot.Read_settings_again();
         }
 
         public RemoteAccessTests(ConnectedRobot robot) { }
@@ -47,7 +53,6 @@ namespace Server.Tests
 
                 Manager.Remote_access(false, REMOTE_SERIAL, "Station 1");
                 Wait_for_serial(ConnectedRobot.SERIAL);
-                ConnectedRobot.Read_settings_again();
             }
         }
 
