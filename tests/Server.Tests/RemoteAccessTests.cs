@@ -19,15 +19,18 @@ namespace Server.Tests
 
         /// <summary>
         /// Waits until the search after a switch has found the robot with this serial and its
-        /// settings are read.
+        /// settings are read: over HTTP the connection thread reads them itself.
         /// </summary>
-        private static void Wait_for_serial(string serial)
+        private static void Wait_for_serial(string serial, bool remote = false)
         {
             Thread.Sleep(200);
             for (int i = 0; i < 400 && !(!Manager.Search_robot_enable && Manager.Robot_info.Is_connected && Manager.Robot_info.Robot_serial_number == serial); i++)
                 Thread.Sleep(50);
             Assert.Equal(serial, Manager.Robot_info.Robot_serial_number);
-            ConnectedRobot.Read_settings_again();
+            if (remote)
+                ConnectedRobot.Wait_until_connected();
+            else
+                ConnectedRobot.Read_settings_again();
         }
 
         public RemoteAccessTests(ConnectedRobot robot) { }
@@ -44,7 +47,7 @@ namespace Server.Tests
                 Assert.True(opened.Is_open);
                 Assert.Equal(REMOTE_SERIAL, Properties.Settings.Default.Remote_access_robot_serial_number);
                 Assert.Equal(opened.Session_id, Properties.Settings.Default.Remote_access_session_id);
-                Wait_for_serial(REMOTE_SERIAL);
+                Wait_for_serial(REMOTE_SERIAL, true);
                 Assert.NotNull(Published.Wait_for<RemoteAccessEvent>(e => e.In_progress));
 
                 short gsm = (short)Manager.Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_ENABLE_GSM");
