@@ -133,11 +133,12 @@ namespace Server.API
         }
 
         /// <summary>
-        /// Pulls the robot's bytes from the server every pull interval while the session is open.
+        /// Pulls the robot's bytes from the server every pull interval while the session is open;
+        /// a later session's thread takes over.
         /// </summary>
         private void Pull_data()
         {
-            while (is_open)
+            while (is_open && pull_thread == Thread.CurrentThread)
             {
                 try
                 {

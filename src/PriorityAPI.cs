@@ -24,12 +24,7 @@ namespace Server.API
         /// </summary>
         public static string Update_priority_parameters(string robot_serial_number, int robot_type, int mainboard_version, string mainboard_serial_number, PriorityUpadateParamsProcedure procedure)
         {
-            return Send(robot_serial_number, procedure.ToString(), new Dictionary<string, string>
-            {
-                { "robot_type", robot_type.ToString() },
-                { "mainboard_version", mainboard_version.ToString() },
-                { "mainboard_serial_number", mainboard_serial_number },
-            });
+            return Send(robot_serial_number, procedure.ToString(), Mainboard_form(robot_type, mainboard_version, mainboard_serial_number));
         }
 
         /// <summary>
@@ -37,17 +32,22 @@ namespace Server.API
         /// </summary>
         public static string Update_priority_mainboard_version(string robot_serial_number, int robot_type, string mainboard_serial_number, int mainboard_version)
         {
-            return Send(robot_serial_number, "Mainboard_version", new Dictionary<string, string>
-            {
-                { "robot_type", robot_type.ToString() },
-                { "mainboard_version", mainboard_version.ToString() },
-                { "mainboard_serial_number", mainboard_serial_number },
-            });
+            return Send(robot_serial_number, "Mainboard_version", Mainboard_form(robot_type, mainboard_version, mainboard_serial_number));
         }
 
         public static bool Check_stolen_robot_flag(string robot_serial_number)
         {
             return Send(robot_serial_number, "Stolen_flag", null).Trim() == "1";
+        }
+
+        private static Dictionary<string, string> Mainboard_form(int robot_type, int mainboard_version, string mainboard_serial_number)
+        {
+            return new Dictionary<string, string>
+            {
+                { "robot_type", robot_type.ToString() },
+                { "mainboard_version", mainboard_version.ToString() },
+                { "mainboard_serial_number", mainboard_serial_number },
+            };
         }
 
         /// <summary>
