@@ -34,6 +34,7 @@ namespace Server.Tests
         {
             serial = serial ?? type + "0001234";
             Disconnect();
+            Published.Clear();
             Robot = new StandIn("stubs/robot/robot.py", "--type " + type + " --serial " + serial, LINK);
             // Set_robot_type takes a robot for another one when the mainboard serial it last read
             // differs from the one before; each test's robot is new to the station.
@@ -113,6 +114,12 @@ namespace Server.Tests
         public void Update_check_follows_the_table_the_robot_and_the_chosen_esb()
         {
             station.Connect("RC", GlobalVariables.RobotType.RC_robot);
+            // The new robot is told of its update once.
+            Func<UserNotificationEvent, bool> update_notice = e => e.Notification == "A new robot software is available";
+            Assert.NotNull(Published.Wait_for(update_notice));
+            Manager.Check_for_notifications();
+            Thread.Sleep(500);
+            Assert.Equal(1, Published.All().OfType<UserNotificationEvent>().Count(update_notice));
             var update = Update_check();
             Assert.True(update.Have_update);
             Assert.Equal("261.8", update.Version);
