@@ -171,6 +171,8 @@ namespace Server.API
                     serial_port.DiscardInBuffer();
                     serial_port.DiscardOutBuffer();
                 }
+                // The reader takes this link's buffer up before the device's first bytes arrive.
+                Incoming_byte_auto_reset_event?.Set();
                 return serial_port.IsOpen;
             }
         }

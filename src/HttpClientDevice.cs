@@ -92,6 +92,8 @@ namespace Server.API
             {
                 if (discard_buffers)
                     Discard_in_buffer();
+                // The reader takes this link's buffer up before the robot's first bytes arrive.
+                Incoming_byte_auto_reset_event?.Set();
                 pull_thread = new Thread(Pull_data) { IsBackground = true, Name = "Remote access pull" };
                 pull_thread.Start();
             }

@@ -184,6 +184,7 @@ namespace Server
             byte new_byte = 0;
             // A new handler starts at the bytes still to come; older ones belong to the previous one.
             int receive_buffer_read_index = Robot_communication_device.Receive_buffer_cyclic_index;
+            var communication_device = Robot_communication_device;
             byte[] incoming_packet = new byte[255];
             byte incoming_packet_state = 0;
             byte index = 0;
@@ -192,6 +193,14 @@ namespace Server
                 if (Robot_communication_device.Incoming_byte_auto_reset_event != null)
                 {
                     Robot_communication_device.Incoming_byte_auto_reset_event.WaitOne();
+                    // A switched link (serial port, remote access) has its own buffer: reading
+                    // goes on from its newest byte.
+                    if (communication_device != Robot_communication_device)
+                    {
+                        communication_device = Robot_communication_device;
+                        receive_buffer_read_index = communication_device.Receive_buffer_cyclic_index;
+                        incoming_packet_state = 0;
+                    }
                     while (incoming_communication_buffer_handler_thread == Thread.CurrentThread && Robot_communication_device.Receive_buffer_cyclic_index != receive_buffer_read_index)
                     {
                         new_byte = Robot_communication_device.Incomming_buffer[receive_buffer_read_index++];

@@ -18,19 +18,17 @@ namespace Server.Tests
         private static StandIn Remote_server() => new StandIn("stubs/remote/remote_access.py", "--robot " + REMOTE_SERIAL + "=/tmp/server-tests-remote-robot", "/tmp/server-tests-remote.link");
 
         /// <summary>
-        /// Waits until the search after a switch has found the robot with this serial and its
-        /// settings are read: over HTTP the connection thread reads them itself.
+        /// Waits until the search after a switch has found a robot and read its settings, then
+        /// reads them once more (over HTTP the connection thread's own read runs beside the
+        /// background thread's) and checks the robot's serial.
         /// </summary>
-        private static void Wait_for_serial(string serial, bool remote = false)
+        private static void Wait_for_serial(string serial)
         {
             Thread.Sleep(200);
-            for (int i = 0; i < 400 && !(!Manager.Search_robot_enable && Manager.Robot_info.Is_connected && Manager.Robot_info.Robot_serial_number == serial); i++)
+            for (int i = 0; i < 400 && (Manager.Search_robot_enable || !Manager.Robot_info.Is_connected || Manager.Robot_get_setting_enable); i++)
                 Thread.Sleep(50);
+            ConnectedRobot.Read_settings_again();
             Assert.Equal(serial, Manager.Robot_info.Robot_serial_number);
-            if (remote)
-                ConnectedRobot.Wait_until_connected();
-            else
-                ConnectedRobot.Read_settings_again();
         }
 
         public RemoteAccessTests(ConnectedRobot robot) { }
@@ -47,7 +45,7 @@ namespace Server.Tests
                 Assert.True(opened.Is_open);
                 Assert.Equal(REMOTE_SERIAL, Properties.Settings.Default.Remote_access_robot_serial_number);
                 Assert.Equal(opened.Session_id, Properties.Settings.Default.Remote_access_session_id);
-                Wait_for_serial(REMOTE_SERIAL, true);
+                Wait_for_serial(REMOTE_SERIAL);
                 Assert.NotNull(Published.Wait_for<RemoteAccessEvent>(e => e.In_progress));
 
                 short gsm = (short)Manager.Get_index_of_enum_value("EepromParameterId", "API_EEPROM_PARAM_ID_ENABLE_GSM");
