@@ -83,6 +83,10 @@ namespace Server.Tests
                 process.Kill();
                 process.WaitForExit();
             }
+            // A link left behind would point at a pseudo-terminal the system may hand to the next
+            // stand-in, while the station still searches the old link.
+            if (new FileInfo(Link).LinkTarget != null)
+                File.Delete(Link);
         }
 
         public void Dispose() => Stop();
