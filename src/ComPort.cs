@@ -166,10 +166,13 @@ namespace Server.API
                 }
                 if (serial_port.IsOpen && dtr_enable)
                     Dtr_enable(true);
+                // Only the link's buffer is discarded: flushing the port's input would keep it (on
+                // Linux) from raising the receive event again until as many new bytes had come,
+                // so the device's next replies would go unread.
                 if (serial_port.IsOpen && discard_buffers)
                 {
-                    serial_port.DiscardInBuffer();
                     serial_port.DiscardOutBuffer();
+                    Discard_in_buffer();
                 }
                 // The reader takes this link's buffer up before the device's first bytes arrive.
                 Incoming_byte_auto_reset_event?.Set();
@@ -211,13 +214,6 @@ namespace Server.API
                 lock (lockObj)
                     Replace_serial_port(serial_port.PortName, serial_port.BaudRate);
             }
-        }
-
-        public override void Discard_in_buffer()
-        {
-            if (serial_port.IsOpen)
-                serial_port.DiscardInBuffer();
-            base.Discard_in_buffer();
         }
 
         /// <summary>

@@ -394,7 +394,8 @@ namespace Server
             get_robot_messages_stopwatch.Start();
             Robot_get_user_messages_enable(null, 0);
 
-            Search_robot_enable = false;
+            // A robot set to None meanwhile (its link switched) is searched again.
+            Search_robot_enable = !Robot_info.Is_connected;
             // The debug file name uses the serial number, so it has to be built after the EEPROM
             // strings were read.
             Debug_file_name = Robot_info.Robot_serial_number + '-' + Start_application_date_time;

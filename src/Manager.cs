@@ -676,7 +676,9 @@ namespace Server
                 // The retry loop also runs when a reply arrives for a different string id, so a
                 // late answer to an earlier request is not stored as this string. Each retry waits
                 // up to wait_for_string_recive.
-                while ((!Api_params_returned.WaitOne(wait_for_string_recive) || Robot_api.Received_string_id != index) && retry_counter > 0)
+                // A robot that went away (a lost link, a link switched to another robot) ends the
+                // retries, and its strings count as missing.
+                while (Robot_info.Is_connected && (!Api_params_returned.WaitOne(wait_for_string_recive) || Robot_api.Received_string_id != index) && retry_counter > 0)
                 {
                     Add_line_to_log_file("Get EEprom String", "Get String Number " + index.ToString() + " - Retry");
                     Api_params_returned.Reset();
@@ -689,7 +691,7 @@ namespace Server
                 }
                 // A string still missing after four retries makes the whole result false. The loop
                 // still goes on to the remaining strings.
-                if (retry_counter == 0)
+                if (retry_counter == 0 || !Robot_info.Is_connected)
                     any_strings_missing = false;
             }
 

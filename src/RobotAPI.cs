@@ -194,16 +194,17 @@ namespace Server
                 {
                     Robot_communication_device.Incoming_byte_auto_reset_event.WaitOne();
                     // A switched link (serial port, remote access) has its own buffer: reading
-                    // goes on from its newest byte.
+                    // goes on from its newest byte. A switch while draining takes effect at the
+                    // next wake, so the read index never runs over the other link's buffer.
                     if (communication_device != Robot_communication_device)
                     {
                         communication_device = Robot_communication_device;
                         receive_buffer_read_index = communication_device.Receive_buffer_cyclic_index;
                         incoming_packet_state = 0;
                     }
-                    while (incoming_communication_buffer_handler_thread == Thread.CurrentThread && Robot_communication_device.Receive_buffer_cyclic_index != receive_buffer_read_index)
+                    while (incoming_communication_buffer_handler_thread == Thread.CurrentThread && communication_device.Receive_buffer_cyclic_index != receive_buffer_read_index)
                     {
-                        new_byte = Robot_communication_device.Incomming_buffer[receive_buffer_read_index++];
+                        new_byte = communication_device.Incomming_buffer[receive_buffer_read_index++];
                         // Wraps the read index to match the device's 1024-byte cyclic buffer. For
                         // example, after reading slot 1023 the index becomes 1024 and then wraps
                         // to 0.
@@ -636,24 +637,26 @@ namespace Server
 
         public virtual void Analyze_incoming_eeprom_string_get_message(byte[] incoming_packet)
         {
-            // The string is stored under the id the robot names in byte 5, so a reply to another
-            // request (another thread reads strings too) lands in its own slot.
-            Received_string_id = incoming_packet[5];
+            // The string is stored under the id the robot names in byte 5, so a late reply to an
+            // earlier request lands in its own slot. The id is kept apart from Received_string_id,
+            // which a new request clears meanwhile, and is published once the string is stored.
+            int string_id = incoming_packet[5];
             try
             {
-                Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[Received_string_id].parameter_string = string.Empty;
+                Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[string_id].parameter_string = string.Empty;
                 // Seven bytes of overhead, so the text starts at offset 6. For example, a length
                 // of 12 yields 5 characters, read from bytes 6 to 10.
                 int complate_string_size = incoming_packet[1] - 7;//- 7 refer to : start byte, length, dst, src, message id ,attachment if exists and chack sum
                 for (int i = 0; i < complate_string_size; i++)
                 {
-                    Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[Received_string_id].parameter_string += Convert.ToChar(incoming_packet[6 + i]);
+                    Response_info[Manager.Get_robot_api_message_id("Eeprom_string_get")].api_parameters[string_id].parameter_string += Convert.ToChar(incoming_packet[6 + i]);
                 }
             }
             catch (Exception ex)
             {
                 Manager.Catch_exception(ex, "Analyze_incoming_eeprom_string_get_message");
             }
+            Received_string_id = string_id;
         }
 
         /// <summary>
