@@ -6,7 +6,12 @@ namespace Server
     public partial class RcAPI : RobotAPI
     {
         // all things BIT
-        public override void Analyze_incoming_bit_message(byte[] incoming_packet)
+        public override void Analyze_incoming_bit_message(byte[] incoming_packet) => Analyze_incoming_rc_bit_message(Response_info, incoming_packet);
+
+        /// <summary>
+        /// The BIT reply of the RC message set, which RX robots send as well.
+        /// </summary>
+        public static void Analyze_incoming_rc_bit_message(List<GlobalVariables.ResponseInfoType> Response_info, byte[] incoming_packet)
         {
             // Parameter 0 holds the raw status word at byte offset 6 and is used as the error code
             // on older configurations.

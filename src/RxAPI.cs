@@ -21,6 +21,11 @@ namespace Server
             Manager.Robot_info.Mainboard_version_name = Response_info[9].api_parameters[0].parameter_string;
         }
 
+        /// <summary>
+        /// The BIT reply is read as RC's.
+        /// </summary>
+        public override void Analyze_incoming_bit_message(byte[] incoming_packet) => RcAPI.Analyze_incoming_rc_bit_message(Response_info, incoming_packet);
+
         public enum ApiMessageId
         {
             A2d = 1,                        //Оцифрованные значения АЦП

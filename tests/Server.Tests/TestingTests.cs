@@ -28,7 +28,7 @@ namespace Server.Tests
             robot.Robot.Send("bit_answer 1");
         }
 
-        private static BitTestResultsEvent Run_bit(Action start)
+        internal static BitTestResultsEvent Run_bit(Action start)
         {
             Published.Clear();
             start();
@@ -114,6 +114,33 @@ namespace Server.Tests
             {
                 Publisher.Instance.Event_published -= operator_answers;
             }
+        }
+    }
+
+    /// <summary>
+    /// BITs of an RX robot, whose replies are read as RC's (J9).
+    /// </summary>
+    [Collection("Software update")]
+    public class RxBitTests
+    {
+        private readonly UpdateStation station;
+
+        public RxBitTests(UpdateStation station) => this.station = station;
+
+        [Fact]
+        public void Rx_bit_passes_with_its_outputs_and_fails_with_the_messages_of_its_error_bits()
+        {
+            station.Connect("RX", GlobalVariables.RobotType.RX_robot);
+            var pass = TestingTests.Run_bit(() => Manager.Start_bit_test(1, 5));
+            Assert.True(pass.Test_pass);
+            // The stand-in's drive currents follow the "duration" input RX's table sends.
+            Assert.Equal("4", pass.Output_values[pass.Output_names.IndexOf("duration")]);
+            Assert.Equal("320", pass.Output_values[pass.Output_names.IndexOf("left current")]);
+
+            station.Robot.Send("fault 5 3");
+            var fail = TestingTests.Run_bit(() => Manager.Start_bit_test(1, 5));
+            Assert.False(fail.Test_pass);
+            Assert.Equal(new[] { "Left drive motor stuck", "Right drive motor stuck" }, fail.Errors_messages);
         }
     }
 }
