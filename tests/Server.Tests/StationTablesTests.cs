@@ -66,8 +66,8 @@ namespace Server.Tests
             Assert.Equal(91, test.Test_commands.Single(c => c.Command_id == 2).Test_Results.Single().Result_index);
             Assert.Equal(new[] { 3, 4 }, GlobalVariables.Software_version_table.Single(v => v.Robot_type == 2).Mainboard_versions);
             Assert.Equal(new[] { "left speed", "right speed", "mow current", "spare" }, GlobalVariables.Debug_info_Table.Single(d => d.Debug_id == 1).Debug_data.Select(p => p.Name));
-            Assert.Equal("speed", GlobalVariables.Bit_input_params_table.Single().input_params[0].param_name);
-            Assert.Equal(2, GlobalVariables.Bit_error_messages_table.Count);
+            Assert.Equal("speed", GlobalVariables.Bit_input_params_table.Single(p => p.robot_type == 2).input_params[0].param_name);
+            Assert.Equal(2, GlobalVariables.Bit_error_messages_table.Count(m => m.robot_type == 2));
             Assert.Contains(GlobalVariables.Robot_user_messages, m => m.Message == "Rain detected" && m.Message_type == GlobalVariables.RobotMessageType.Stop_reason);
         }
 
