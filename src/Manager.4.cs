@@ -492,12 +492,12 @@ namespace Server
                         }
 
                         //check if file not exsist in local folder
-                        if (!File.Exists(Application_local_folder_path + item.Path.Replace('/', '/')))
+                        if (!File.Exists(Application_local_folder_path + item.Path))
                         {
                             // Dictionary.Add throws on a duplicate key. This jumps to the catch,
                             // which marks the network connection as lost.
                             Remote_server_files_to_download.Add(Http_server_folder_path + item.Path,
-                                Application_local_folder_path + item.Path.Replace('/', '/'));
+                                Application_local_folder_path + item.Path);
                         }
                         // check if file on remote server was modifyed or file lenth has changed
                         else if ((fi.LastWriteTime < item.Date_time) ||
@@ -506,7 +506,7 @@ namespace Server
                             // The outdated local file is removed before it is downloaded again.
                             fi.Delete();
                             Remote_server_files_to_download.Add(Http_server_folder_path + item.Path,
-                                Application_local_folder_path + item.Path.Replace('/', '/'));
+                                Application_local_folder_path + item.Path);
 
                             //cleanup the local db folder
                             if (item.Path == "Local DB Tamplate.zip")
@@ -528,13 +528,13 @@ namespace Server
                                     fi.Length != item.Size)
                                 {
                                     Remote_server_files_to_download.Add(Http_server_folder_path + folder + "/" + item.Path,
-                                    Application_local_folder_path + folder + "/" + item.Path.Replace('/', '/'));
+                                    Application_local_folder_path + folder + "/" + item.Path);
                                 }
                             }
                             else
                             {
                                 Remote_server_files_to_download.Add(Http_server_folder_path + folder + "/" + item.Path,
-                                Application_local_folder_path + folder + "/" + item.Path.Replace('/', '/'));
+                                Application_local_folder_path + folder + "/" + item.Path);
                             }
                         }
                     }

@@ -3,7 +3,7 @@ namespace Server
     #region Using Directives.
 
     using Server.API;
-using Server.Events;
+    using Server.Events;
     using System;
     using System.Collections.Generic;
     using System.IO;

@@ -114,6 +114,7 @@ namespace Server
             Eeprom_params_received = new AutoResetEvent(true);
             // The device signals this event when new bytes arrive. It is passed by ref so the
             // serial or HTTP device shares the same event object.
+            var previous_incoming_byte_event = Incoming_byte_auto_reset_event;
             Incoming_byte_auto_reset_event = new AutoResetEvent(false);
             Find_robot_auto_reset_event = new AutoResetEvent(false);
             Get_rom_crc_reset_event = new AutoResetEvent(false);
@@ -128,6 +129,8 @@ namespace Server
             incoming_communication_buffer_handler_thread.IsBackground = true;
             incoming_communication_buffer_handler_thread.Name = "Robot Api Incomming thread";
             incoming_communication_buffer_handler_thread.Start();
+            // The previous parser waits on the event replaced above; woken, it leaves its loop.
+            previous_incoming_byte_event?.Set();
 
             outgoing_communication_handler_thread = new System.Threading.Thread(new ThreadStart(Outgoing_communication_handler));
             outgoing_communication_handler_thread.IsBackground = true;
@@ -924,10 +927,6 @@ namespace Server
 
         }
         /// <summary>
-        /// Area codes outside the name table fall back to entry 0, in either feet or meters
-        /// depending on the user setting. A null name table from this base class throws.
-        /// </summary>
-        /// <summary>
         /// What the RS and RC constructors do, from the runtime class's own nested enums: one
         /// Response_info entry per message id, and new telemetry, EEPROM string, A2D, EEPROM
         /// parameter and user-setting tables.
@@ -1007,6 +1006,10 @@ namespace Server
             return result;
         }
 
+        /// <summary>
+        /// Area codes outside the name table fall back to entry 0, in either feet or meters
+        /// depending on the user setting. A null name table from this base class throws.
+        /// </summary>
         public string Convert_area_robot_to_pc(long area)
         {
             string[] zone_area_name;
