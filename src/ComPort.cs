@@ -77,7 +77,7 @@ namespace Server.API
             return value;
         }
 
-        public virtual void Discard_in_buffer()
+        public void Discard_in_buffer()
         {
             polled_read_index = Receive_buffer_cyclic_index;
         }
