@@ -77,8 +77,8 @@ namespace Server
             : base(connection_type)
         {
             instance = this;
-            // Starts signalled, but Wait_for_acknowledge resets it first, so that initial state
-            // never satisfies a wait.
+            // Starts signalled, but each command resets it before it is sent, so that initial
+            // state never satisfies a wait.
             Acknowledge_recived_auto_reset_event = new System.Threading.AutoResetEvent(true);
             A2d_parameters = new int[MAX_A2D_PARAMETERS];
         }
@@ -187,12 +187,17 @@ namespace Server
         }
 
         /// <summary>
-        /// Reset clears any acknowledgement left from earlier, so only one arriving during this
-        /// wait counts. This means the command must be sent before calling it.
+        /// Reset clears any acknowledgement left from earlier before the command goes out, so one
+        /// arriving even before the wait starts counts.
         /// </summary>
-        public override bool Wait_for_acknowledge(int max_waiting_time = 500)
+        public override bool Robot_send_miscellaneous(int parameter_id, List<byte> parameters, bool wait_for_ack = false, int max_waiting_time = 500)
         {
             Acknowledge_recived_auto_reset_event.Reset();
+            return base.Robot_send_miscellaneous(parameter_id, parameters, wait_for_ack, max_waiting_time);
+        }
+
+        public override bool Wait_for_acknowledge(int max_waiting_time = 500)
+        {
             if (!Acknowledge_recived_auto_reset_event.WaitOne(max_waiting_time)) return false;
             return true;
         }

@@ -81,8 +81,9 @@ namespace Server
                 Microsoft.Office.Interop.Excel.Range used_range = excel_worksheet.UsedRange;
 
                 // An empty sheet's used range reads back as null, so writing starts at row 1;
-                // otherwise it goes one row below the last used cell.
-                int last_row = (((object[,])used_range.get_Value(Type.Missing))) == null ? 1 : last_cell.Row + 1;
+                // otherwise (one cell reads back as a single value) it goes one row below the last
+                // used cell.
+                int last_row = used_range.get_Value(Type.Missing) == null ? 1 : last_cell.Row + 1;
 
                 for (int j = 0; j < data_row.Count(); j++)
                 {
@@ -216,11 +217,11 @@ namespace Server
                 excel_app.DisplayAlerts = false;
 
                 // Save:
-                if (File.Exists(file_path + "/" + file_name) && !override_file)
+                while (File.Exists(file_path + "/" + file_name) && !override_file)
                 {
                     // Without overwrite, the character just before ".xlsx" must be a digit and is
-                    // raised by one. "debug file 1.xlsx" becomes "debug file 2.xlsx". A non-digit
-                    // makes int.Parse throw, and the method returns false.
+                    // raised by one until no such file exists. "debug file 1.xlsx" becomes "debug
+                    // file 2.xlsx". A non-digit makes int.Parse throw, and the method returns false.
                     int file_number = int.Parse(file_name.Substring(file_name.Length - 6, 1)) + 1;
 
                     file_name = file_name.Remove(file_name.Length - 6, 6) + file_number.ToString() + ".xlsx";

@@ -7,15 +7,14 @@ using System.Net.Mail;
 namespace Server
 {
     /// <summary>
-    /// Sends HTML mail over SMTP with SSL always on. The client and message are static, so every
-    /// instance uses the client built by the last constructor.
+    /// Sends HTML mail over SMTP with SSL always on, each instance with its own account and client.
     /// </summary>
     public class MailAPI
     {
-        private static MailMessage Mail_message;
-        private static SmtpClient Smtp_client;
-        private static MailAddress Mail_adress_from;
-        private static MailAddress Mail_adress_to;
+        private MailMessage Mail_message;
+        private SmtpClient Smtp_client;
+        private MailAddress Mail_adress_from;
+        private MailAddress Mail_adress_to;
 
         private string Source_mail;
 
@@ -61,19 +60,24 @@ namespace Server
                     }
                 }
 
-                if (attached_files != null)
+                try
                 {
-                    foreach (string file in attached_files)
+                    if (attached_files != null)
                     {
-                        Mail_message.Attachments.Add(new Attachment(file));
+                        foreach (string file in attached_files)
+                        {
+                            Mail_message.Attachments.Add(new Attachment(file));
+                        }
                     }
+
+                    Smtp_client.Send(Mail_message);
                 }
-
-                Smtp_client.Send(Mail_message);
-
-                // Disposing the attachments releases the files they hold open once the send
-                // completes.
-                Mail_message.Attachments.Dispose();
+                finally
+                {
+                    // Disposing the attachments releases the files they hold open, whether the
+                    // send went through or failed.
+                    Mail_message.Attachments.Dispose();
+                }
             }
         }
         /// <summary>

@@ -122,10 +122,10 @@ namespace Server
             int decimal_point_3 = ((incomming_communication_buffer[7] >> 3) & 1);
             int digit_4_not_decoded = (incomming_communication_buffer[8] & 0x0F) | ((incomming_communication_buffer[7] & 0x07) << 4);
 
-            // The two nibbles are ORed together, not shifted, so each code lies in 0 to 15 and
-            // prefixes above 0x08 or units above 0x08 never match.
-            int Measurement_units_resolution_not_decoded = (incomming_communication_buffer[10] & 0x0F) | (incomming_communication_buffer[9] & 0x0F);
-            int Measurement_units_not_decoded = (incomming_communication_buffer[12] & 0x0F) | (incomming_communication_buffer[11] & 0x0F);
+            // The first byte's nibble is the high nibble of each code, as for the digits, so a
+            // code lies in 0 to 255.
+            int Measurement_units_resolution_not_decoded = (incomming_communication_buffer[10] & 0x0F) | ((incomming_communication_buffer[9] & 0x0F) << 4);
+            int Measurement_units_not_decoded = (incomming_communication_buffer[12] & 0x0F) | ((incomming_communication_buffer[11] & 0x0F) << 4);
 
             digits.AddRange(new byte[] { Digit_get((byte)digit_1_not_decoded), Digit_get((byte)digit_2_not_decoded), Digit_get((byte)digit_3_not_decoded), Digit_get((byte)digit_4_not_decoded) });
             decimal_points.AddRange(new bool[] { Convert.ToBoolean(decimal_point_1), Convert.ToBoolean(decimal_point_2), Convert.ToBoolean(decimal_point_3) });
@@ -146,7 +146,7 @@ namespace Server
                 case "Ohms": unit_id = (int)Units_Id.Ohm; break;
                 case "C": unit_id = (int)Units_Id.Celsius; break;
                 case "V": unit_id = (int)Units_Id.Volt; break;
-                case "H": unit_id = (int)Units_Id.Hz; break;
+                case "Hz": unit_id = (int)Units_Id.Hz; break;
                 default: unit_id = (int)Units_Id.None; break;
             }
 
@@ -185,9 +185,8 @@ namespace Server
                 case 0x3F: return 9;
                 case 0x7D: return 0;
             }
-            // An unknown segment pattern returns 10, which still goes into the sum as if it were a
-            // digit.
-            return 10;
+            // A blank or unknown segment pattern counts as 0, e.g. a blank leading digit.
+            return 0;
         }
 
         private static string Units_get(byte bit_code)
@@ -222,14 +221,13 @@ namespace Server
         }
 
         /// <summary>
-        /// The valid flag is checked for the requested unit, but the latest decoded number is
-        /// returned whatever its unit.
+        /// The reading kept for the requested unit, or null when there is none.
         /// </summary>
         private double? Measurement_get(Units_Id units_id)
         {
             if (Measurement_valid[(int)units_id] == true)
             {
-                return Measurement_number;
+                return Measurement[(int)units_id];
             }
 
             return null;

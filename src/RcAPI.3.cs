@@ -173,6 +173,8 @@ namespace Server
         public override DataTable Get_operation_events_log_table()
         {
             DataTable result_table = GlobalFunctions.Get_table_with_columns(Operation_events_log_table_columns);
+            // The day count is a number, so it sorts by value ("10" above "9").
+            result_table.Columns[2].DataType = typeof(long);
 
             for (int i = 0; i < 10; i++)
             {
@@ -194,7 +196,7 @@ namespace Server
                 // A value of -1 marks an erased slot; it is shown as "Not Set" instead of being
                 // converted to a date.
                 row[1] = drive_speed != -1 ? GlobalFunctions.Convert_date_robot_to_pc(drive_speed) : "Not Set";
-                row[2] = in_out_count != -1 ? in_out_count.ToString() : "";
+                row[2] = in_out_count != -1 ? (object)in_out_count : System.DBNull.Value;
                 // Column 3 holds a converted time string and is used as the second sort key, so
                 // empty entries sort among the filled ones by string order.
                 row[3] = charge_stage != 0xFFFF ? GlobalFunctions.Convert_time_minutes_robot_to_pc(charge_stage).ToString() : "";
@@ -225,8 +227,7 @@ namespace Server
             string time = result_table.Columns[3].ColumnName;  //3-й это время
 
             DataView dv = new DataView(result_table);
-            // Newest events first: day count descending, then time descending. Both columns hold
-            // strings, so the order is textual; for example "9" sorts above "10".
+            // Newest events first: day count descending (empty last), then time descending.
             dv.Sort = $"{day_count} DESC, {time} DESC";
             // ToTable copies the sorted view into a new table, so the row order becomes real and
             // the renumbering below follows it.

@@ -426,7 +426,7 @@ namespace Server
                     {
                         // A port that refuses access is recorded as locked, then the search moves
                         // on to the next robot type.
-                        if (ex.GetType().IsAssignableFrom(typeof(UnauthorizedAccessException)))
+                        if (ex is UnauthorizedAccessException)
                         {
                             Robot_communication_device.Add_new_locked_comport(port);
                         }
@@ -1412,6 +1412,7 @@ namespace Server
 
         public virtual void Robot_get_debug_misc_bitmap(int parameter_id = 0)
         {
+            Requested_eeprom_param_index = parameter_id;
             Robot_packet_send(Robot_prepare_packet_to_send(Manager.Get_robot_api_message_id("Eeprom_param_get"), parameter_id: parameter_id, bitmap: 254)); // send get debug misc bitmap
         }
 

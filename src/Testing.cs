@@ -207,9 +207,9 @@ namespace Server
 					break;
 				case CommandFunctions.Save_configuration_parameter:
 					var param_value = Get_configuration_param_value(command);
-					// Saving the same parameter name twice in one run throws, because the
-					// dictionary is only cleared when a new test starts.
-					Configuration_parameters.Add(command.Parameters_to_change, param_value);
+					// Saving the same parameter name again in one run (e.g. a command re-run
+					// while sampling) replaces the value kept before.
+					Configuration_parameters[command.Parameters_to_change] = param_value;
 					break;
 			}
 			// Cancellation is checked only after the command has been sent. The command itself

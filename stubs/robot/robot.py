@@ -108,7 +108,7 @@ def eeprom_layout(kind):
         block(410, [1, 1, 1, 0, 600, 720, ERASED_WORD, ERASED_WORD, 0b1000001, 0b111])
     else:
         block(22, log(lambda i: FIRST_DAY + i, ERASED_LONG, 6))
-        block(44, log(lambda i: i + 1, ERASED_LONG, 6))
+        block(44, log(lambda i: 4 * i + 1, ERASED_LONG, 6))
         block(97, log(lambda i: 600 + 30 * i, ERASED_WORD, 6))
         block(107, log(lambda i: i, ERASED_WORD, 6))
         block(238, log(lambda i: 80 - i, ERASED_BYTE, 6))
@@ -457,25 +457,27 @@ class DockingStation(Fixture):
 
 
 SEGMENTS = {0: 0x7D, 1: 0x05, 2: 0x5B, 3: 0x1F, 4: 0x27, 5: 0x3E, 6: 0x7E, 7: 0x15, 8: 0x7F, 9: 0x3F}
-METER_UNITS = {"V": (0x4, 0), "A": (0x8, 0), "mA": (0x8, 0x8), "Hz": (0x2, 0)}
+METER_UNITS = {"V": (0x4, 0, 0), "A": (0x8, 0, 0), "mA": (0x8, 0x8, 0), "Hz": (0x2, 0, 0), "Ohms": (0, 0, 0x4)}
 METER_INTERVAL = 0.1
 
 
 def display_frame(text, unit):
-    """The 14 bytes of a display showing text (four digits, sign, at most one point) in unit."""
+    """The 14 bytes of a display showing text (up to four digits, right-aligned with blank leading
+    digits, sign, at most one point) in unit."""
     low = [0] * 15  # low nibbles of bytes 1..14
     if text.startswith("-"):
         low[2] |= 0x8
         text = text[1:]
-    digits = text.replace(".", "")
-    if "." in text and text.index(".") < len(digits):
-        point = text.index(".")  # the point follows this digit
+    digits = text.replace(".", "")[:4].rjust(4)
+    blanks = len(digits) - len(digits.lstrip())
+    if "." in text and text.index(".") + blanks < len(digits):
+        point = text.index(".") + blanks  # the point follows this digit
         low[2 * point + 2] |= 0x8
-    for i, digit in enumerate(digits[:4]):
-        code = SEGMENTS[int(digit)]
+    for i, digit in enumerate(digits):
+        code = SEGMENTS[int(digit)] if digit != " " else 0
         low[2 * i + 2] |= code >> 4
         low[2 * i + 3] |= code & 0x0F
-    low[13], low[11] = METER_UNITS[unit]
+    low[13], low[11], low[12] = METER_UNITS[unit]
     return bytes((i << 4) | low[i] for i in range(1, 15))
 
 

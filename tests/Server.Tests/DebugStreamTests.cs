@@ -74,6 +74,15 @@ namespace Server.Tests
         public void Raw_rows_are_filtered_by_prefix_and_by_column()
         {
             Manager.Set_robot_debug_misc_bitmap(3);
+            // The bitmap read after another parameter's lands in its own slot (0).
+            var slots = Manager.Response_info[Manager.Get_robot_api_message_id("Eeprom_param_get")].api_parameters;
+            Manager.Robot_api.Eeprom_params_received.Reset();
+            Manager.Robot_api.Robot_get_eeprom_param(5);
+            Assert.True(Manager.Robot_api.Eeprom_params_received.WaitOne(2000));
+            slots[0].parameter = 0;
+            Manager.Get_robot_debug_misc_bitmap();
+            Assert.True(Manager.Robot_api.Eeprom_params_received.WaitOne(2000));
+            Assert.Equal(3L, slots[0].parameter);
             Manager.Robot_debug_enable(true);
             Assert.NotNull(Published.Wait_for<DebugEvent>(e => !e.Is_text));
             Manager.Add_debug_raw_data_filter("100");

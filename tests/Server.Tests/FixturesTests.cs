@@ -116,20 +116,39 @@ namespace Server.Tests
                 multimeter.Measurement_clear();
                 FixtureStation.Open(multimeter.Multimeter_communication_device, meter, GlobalVariables.DeviceType.Mulitimeter);
 
+                // The first reading of a unit is kept until the next clear.
                 meter.Send("value 12.34 V");
+                Thread.Sleep(300);
+                multimeter.Measurement_clear();
                 Wait_until(() => multimeter.Measurement_get_voltage() == 12.34);
+                // A blank leading digit counts as 0.
+                meter.Send("value 500 V");
+                Thread.Sleep(300);
+                multimeter.Measurement_clear();
+                Wait_until(() => multimeter.Measurement_get_voltage() == 500);
                 meter.Send("value -0.500 V");
+                Thread.Sleep(300);
+                multimeter.Measurement_clear();
                 Wait_until(() => multimeter.Measurement_get_voltage() == -0.5);
                 Assert.True(multimeter.Measurement_valid_voltage());
                 Assert.Null(multimeter.Measurement_get_ampere());
                 Assert.True(multimeter.Measurement_invalid_setup_ampere());
 
+                // The volts kept stay the voltage reading while amperes come in.
                 meter.Send("value 1.500 A");
-                Thread.Sleep(300);
+                Wait_until(() => multimeter.Measurement_valid_ampere());
+                Assert.Equal(-0.5, multimeter.Measurement_get_voltage());
                 multimeter.Measurement_clear();
                 Wait_until(() => multimeter.Measurement_get_ampere() == 1.5);
                 Assert.False(multimeter.Measurement_valid_voltage());
                 Assert.False(multimeter.Measurement_invalid_setup_ampere());
+
+                // The ohm flag lies in the high nibble of the units: an ohm reading is no voltage.
+                meter.Send("value 1.000 Ohms");
+                Thread.Sleep(300);
+                multimeter.Measurement_clear();
+                Wait_until(() => multimeter.Measurement_invalid_setup_ampere());
+                Assert.False(multimeter.Measurement_valid_voltage());
                 multimeter.Multimeter_communication_device.Close("test");
             }
         }

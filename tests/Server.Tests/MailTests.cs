@@ -22,7 +22,10 @@ namespace Server.Tests
             File.WriteAllText(attachment, "robot log line");
             using (new StandIn("stubs/mail/smtp_server.py", "--maildir " + maildir, "/tmp/server-tests-smtp.link", "/usr/bin/python3"))
             {
-                new MailAPI("station@example.com", "any password", "smtp.gmail.com", 587).Send_Mail(
+                var mail_api = new MailAPI("station@example.com", "any password", "smtp.gmail.com", 587);
+                // A second account keeps its own server; the first still sends through its own.
+                new MailAPI("other@example.com", "other password", "smtp.other.example", 2525);
+                mail_api.Send_Mail(
                     new List<string> { "support@company.example", "second@company.example" }, "Feedback from the station", "The robot stops.",
                     new List<string> { "copy@company.example" }, new List<string> { attachment }, "Ariel", "15");
             }
