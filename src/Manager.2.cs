@@ -162,9 +162,9 @@ namespace Server
                         if (param_value.Show_param == true)
                         {
                             // A new selection row is started only when the time stamp differs from
-                            // the last row's. Shown parameters from the same sample therefore
-                            // share one row.
-                            if ((Debug_user_selection_table.Rows.Count == 0) || (Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"] != debug_info_type.Time_stamp))
+                            // the last row's (by text). Shown parameters from the same sample
+                            // therefore share one row.
+                            if ((Debug_user_selection_table.Rows.Count == 0) || (Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"].ToString() != debug_info_type.Time_stamp))
                             {
                                 Debug_user_selection_table.Rows.Add();
                                 Debug_user_selection_table.Rows[Debug_user_selection_table.Rows.Count - 1]["Time Stamp"] = debug_info_type.Time_stamp;
@@ -378,9 +378,10 @@ namespace Server
                     int SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS = 250;
                     int SOFTWARE_UPDATE_START_RETRY = 20;
                     bool ble_connected = false;
+                    int start_passes = 0;
                     // Each pass sends the command and then polls the BLE link up to 20 times at
                     // 250 ms, about 5 s of polling plus the sleeps. Passes repeat while UART is
-                    // not connected, but an RX robot always leaves after one pass.
+                    // not connected, up to 20 passes, but an RX robot always leaves after one pass.
                     do
                     {
                         System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
@@ -397,10 +398,11 @@ namespace Server
                         if (ble_connected)
                             break;
                         System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
-                    } while (!Robot_api.Wait_for_uart_connection(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS) && (Robot_info.Robot_type != RobotType.RX_robot));
+                    } while (!Robot_api.Wait_for_uart_connection(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS) && (Robot_info.Robot_type != RobotType.RX_robot) && ++start_passes < SOFTWARE_UPDATE_START_RETRY);
 
                     System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
                     ble_connected = false;
+                    start_passes = 0;
                     // Same wait pattern as above, this time for the device name command. The
                     // following block repeats it once more.
                     do
@@ -419,10 +421,11 @@ namespace Server
                         if (ble_connected)
                             break;
                         System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
-                    } while (!Robot_api.Wait_for_uart_connection(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS) && (Robot_info.Robot_type != RobotType.RX_robot));
+                    } while (!Robot_api.Wait_for_uart_connection(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS) && (Robot_info.Robot_type != RobotType.RX_robot) && ++start_passes < SOFTWARE_UPDATE_START_RETRY);
 
                     System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
                     ble_connected = false;
+                    start_passes = 0;
                     do
                     {
                         System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
@@ -439,7 +442,7 @@ namespace Server
                         if (ble_connected)
                             break;
                         System.Threading.Thread.Sleep(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS);
-                    } while (!Robot_api.Wait_for_uart_connection(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS) && (Robot_info.Robot_type != RobotType.RX_robot));
+                    } while (!Robot_api.Wait_for_uart_connection(SOFTWARE_UPDATE_START_WAIT_BETWEEN_COMMAND_MS) && (Robot_info.Robot_type != RobotType.RX_robot) && ++start_passes < SOFTWARE_UPDATE_START_RETRY);
 
                     get_api_event_result =  "Mainboard Replacement procedure Finished Successfully." + Environment.NewLine +
                                             "Software model: " + GlobalFunctions.Convert_robot_software_version_to_string(software_version) + " was updated." + Environment.NewLine +
@@ -493,9 +496,15 @@ namespace Server
                     long server_software_version_size = 0;
                     await File_download_http(Robot_info.Software_update_version_path, software_version_local_full_path);
                     server_software_version_size = new FileInfo(software_version_local_full_path).Length;
-                    // An empty downloaded file is reported as not found on the server.
+                    // An empty downloaded file is reported as not found on the server. It is not kept,
+                    // so a later call downloads it again, and nothing is burned.
                     if (server_software_version_size == 0)
+                    {
                         Publish(new UpdateProgressBarEvent(ProccesState.file_download, 0, "Can't Find the file in the server, Please check your FTP connection."));
+                        File.Delete(software_version_local_full_path);
+                        Robot_enable_periodic_communication(true);
+                        return;
+                    }
                     else
                         Publish(new UpdateProgressBarEvent(ProccesState.file_download, 0, "Download Burning File"));
                 }

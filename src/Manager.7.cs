@@ -44,7 +44,7 @@ namespace Server
                 // This loop has no retry limit. If Close never succeeds, the burn hangs here and
                 // no result event is published.
                 while (!Robot_api.Robot_communication_device.Close("Burn_new_software_verion")) { System.Threading.Thread.Sleep(50); }
-                path.Replace("\\\\", "\\");
+                path = path.Replace("\\\\", "\\");
                 // Every value stored in the parameter array is a string, so bools and numbers are
                 // written in their text form.
                 update_version_data[BURN_PARAMS.VERIFY] = verify.ToString();
@@ -123,20 +123,18 @@ namespace Server
                             STM_Software_Programmer.FormMain stm_software_programmer = new STM_Software_Programmer.FormMain(null);
                             try
                             {
-                                // If the first Start throws, update_result is set to PENDING. The
-                                // unconditional Start below overwrites that path, and
-                                // update_result is reassigned from m_result afterwards, so this
-                                // value never reaches a decision.
+                                // If the first Start throws, update_result is set to PENDING and
+                                // Start is called once more. update_result is reassigned from
+                                // m_result afterwards, so this value never reaches a decision.
                                 stm_software_programmer.Start(true, update_version_data);
                             }
                             catch (Exception ex)
                             {
                                 update_result = (int)RESULT.PENDING;
+                                // An exception from this second call is not caught locally and goes
+                                // to the outer catch, which publishes no BurningResponseEvent.
+                                stm_software_programmer.Start(true, update_version_data);
                             }
-                            // Start is always called here, after the guarded call above. An
-                            // exception from this call is not caught locally and goes to the outer
-                            // catch, which publishes no BurningResponseEvent.
-                            stm_software_programmer.Start(true, update_version_data);
 
                             stm_software_programmer.Software_version_program_start();
                             // The result is read straight after Software_version_program_start,
@@ -156,10 +154,12 @@ namespace Server
                                 }
                                 System.Threading.Thread.Sleep(ROBOT_CHECK_CONNECTION_ROBOT_DISCONNECTED_DEFAULT_TIME);
                             }
-                            // A failed reopen publishes a failure, but execution still continues
-                            // to the telemetry and response checks below. A second
-                            // BurningResponseEvent can therefore follow this one.
-                            if (!connection_ok) Publish(new Events.BurningResponseEvent(false, "Can't Open Comport"));
+                            // A failed reopen publishes a failure and ends the burn here.
+                            if (!connection_ok)
+                            {
+                                Publish(new Events.BurningResponseEvent(false, "Can't Open Comport"));
+                                break;
+                            }
                             System.Threading.Thread.Sleep(ROBOT_CHECK_CONNECTION_ROBOT_DISCONNECTED_DEFAULT_TIME);
 
                             Get_robot_telemetry();
@@ -429,9 +429,8 @@ namespace Server
                     {
                         if (row["Device Id"] != DBNull.Value) command.Device_id = (int)row["Device Id"];
                     }
-                    // Find returns null when no test has this ID, and .Test_commands then throws.
-                    // One orphan command row aborts the rest of the load through the catch.
-                    Tests_type_table.Find(test => test.Test_id == command.Test_id).Test_commands.Add(command);
+                    // Find returns null when no test has this ID; such an orphan command row is skipped.
+                    Tests_type_table.Find(test => test.Test_id == command.Test_id)?.Test_commands.Add(command);
                 }
             }
             catch (Exception ex)
@@ -639,6 +638,7 @@ namespace Server
         /// </summary>
         public static int Get_last_test_id()
         {
+            Remote_sql_server_connection = false;
             foreach (var server in Sql_server_dns_list)
             {
                 if (Check_sql_connection(server.Dns_path, server.User_name, server.Password, server.Port))
@@ -654,12 +654,10 @@ namespace Server
                     break;
                 }
             }	 
-            // If no server connected in this call, Database_api still refers to an earlier
-            // instance and is null if none was ever made. Remote_sql_server_connection is never
-            // reset to false here, so an earlier true result can still lead to a query.
+            // With no server connected in this call there is nothing to query.
+            if (!Remote_sql_server_connection) return -1;
             Database_api.Database_initial_catalog = "SW_ROBOTESTS";
-            if (Remote_sql_server_connection) return Database_api.Get_last_column_value("[Test Types]", "[Test Id]") +1;
-            else return -1;
+            return Database_api.Get_last_column_value("[Test Types]", "[Test Id]") +1;
         }
 
 

@@ -441,12 +441,12 @@ namespace Server
         private static bool Get_robot_eeprom_parameter_by_index_unlocked(short param_index, int max_retries)
         {
             bool eeprom_response_recived = false;
-            // Each attempt sends the request and then resets the event before waiting. A reply
-            // that arrives before the reset is lost and the attempt times out.
+            // Each attempt resets the event, then sends the request and waits, so a quick reply
+            // counts and an earlier one does not.
             while (!eeprom_response_recived && max_retries > 0)
             {
-                Robot_api.Robot_get_eeprom_param(param_index);
                 Robot_api.Eeprom_params_received.Reset();
+                Robot_api.Robot_get_eeprom_param(param_index);
                 if (Robot_api.Eeprom_params_received.WaitOne(TIME_FOR_ROBOT_RESPONSE))
                 {
                     Publish(new Events.EepromParameterResponseEvent(param_index, RobotAPI.Requested_eeprom_param_value, Get_robot_eeprom_param_names()[param_index].ToString()));
@@ -495,12 +495,12 @@ namespace Server
             //While did not recived all the eeproms; a robot that went away ends the unlimited retries
             while (number_of_params_received < total_number_of_params_received - first_param_index+1 && local_max_retries != 0 && Robot_info.Is_connected)
             {
-                // Requests go out in batches of at most 36 ids: for example with 100 parameters
-                // and 70 already received, last_param is Math.Min(105, 100) = 100.
-                short last_param = (short)Math.Min(number_of_params_received + 35, total_number_of_params_received);
+                // Requests go out in batches of at most 36 ids: for example from id 0 with 100
+                // parameters and 70 already received, last_param is Math.Min(105, 100) = 100.
+                short last_param = (short)Math.Min(first_param_index + number_of_params_received + 35, total_number_of_params_received);
 
-                Robot_api.Robot_get_eeprom_params(message_type, (short)(first_param_index + number_of_params_received), last_param, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
                 Robot_api.Eeprom_params_received.Reset();
+                Robot_api.Robot_get_eeprom_params(message_type, (short)(first_param_index + number_of_params_received), last_param, get_default_params, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
 
                 Add_line_to_log_file("Get EEprom String", "Get Param Number " + number_of_params_received.ToString());
                 //Check if respond was within time
@@ -516,7 +516,7 @@ namespace Server
 
                     // A reply that holds fewer values than requested costs one retry. Its values
                     // are still stored and counted, so the next request starts after them.
-                    if (number_of_params < last_param - number_of_params_received)
+                    if (number_of_params < last_param - first_param_index - number_of_params_received)
                     {
                         local_max_retries--;
                     }
@@ -619,7 +619,7 @@ namespace Server
                 // Up to ten telemetry requests are made, each waiting
                 // SHORT_TIME_FOR_ROBOT_RESPONSE. After ten failures the method returns -1, so -1
                 // cannot be told apart from a real value of -1.
-                while(Get_robot_telemetry()==false && retry < 10)
+                while(retry < 10 && Get_robot_telemetry()==false)
                     retry++;
 
                 if(retry == 10)
@@ -689,9 +689,9 @@ namespace Server
                 {
                     Publish(new Events.RemoteAccessEvent(Robot_api.Robot_communication_device.Is_open(), "", 0, "", true, "Recive EEprom Strings: " + index + '/' + last_string_index, last_string_index, index));
                 }
-                // A string still missing after four retries makes the whole result false. The loop
-                // still goes on to the remaining strings.
-                if (retry_counter == 0 || !Robot_info.Is_connected)
+                // A string still missing after four retries makes the whole result false; a reply to
+                // the last retry still counts. The loop still goes on to the remaining strings.
+                if (Robot_api.Received_string_id != index || !Robot_info.Is_connected)
                     any_strings_missing = false;
             }
 

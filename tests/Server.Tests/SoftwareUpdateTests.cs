@@ -161,6 +161,17 @@ namespace Server.Tests
             Assert.True(Update_check().Have_update);
             File.Delete(Manager.Application_local_folder_path + "Software Versions/RX_262_1.hex");
 
+            // A file the server lacks is reported, neither burned nor kept.
+            string found = Manager.Robot_info.Software_update_version_path;
+            Manager.Robot_info.Software_update_version_path = found.Replace("RX_262_1", "RX_262_9");
+            Published.Clear();
+            Manager.Robot_burnning(GlobalVariables.RobotType.RX_robot, "115200");
+            Assert.NotNull(Published.Wait_for<UpdateProgressBarEvent>(e => e.Message.StartsWith("Can't Find the file")));
+            Thread.Sleep(500);
+            Assert.Empty(Published.All().OfType<BurningResponseEvent>());
+            Assert.False(File.Exists(Manager.Application_local_folder_path + "Software Versions/RX_262_9.hex"));
+            Manager.Robot_info.Software_update_version_path = found;
+
             var burned = Burn(GlobalVariables.RobotType.RX_robot);
             Assert.True(burned.Success, burned.Message);
             for (int i = 0; i < 100 && Manager.Robot_info.Software_release_id != 262; i++)

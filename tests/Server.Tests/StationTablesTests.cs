@@ -92,6 +92,8 @@ namespace Server.Tests
             sql.Server.Stop();
             try
             {
+                // The server that answered before is not asked once it is gone.
+                Assert.Equal(-1, Manager.Get_last_test_id());
                 Published.Clear();
                 Manager.Check_network_connection();
 
