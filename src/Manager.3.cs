@@ -461,9 +461,7 @@ namespace Server
                     }
                     catch (Exception e)
                     {
-                        // Here the check is on the exception type itself, not on instances of
-                        // types derived from it.
-                        if (e.GetType().IsAssignableFrom(typeof(UnauthorizedAccessException)))
+                        if (e is UnauthorizedAccessException)
                         {
                             Show_user_message("Open Comport", e.Message, null);
                         }

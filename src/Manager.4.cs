@@ -46,7 +46,7 @@ namespace Server
             // the CATCH, which rolls back every row, so no test is ever stored half way.
             sb.Append("BEGIN TRY ");
             sb.Append("BEGIN TRANSACTION ");
-            sb.Append("declare @NewTestId as int ");
+            sb.Append("declare @NewTestId as int, @ErrorCount as int = 0, @ErrorMessages as nvarchar(max) ");
             
             // Remote_sql_server_connection is only set to true here, never reset, so a true value
             // from an earlier call still lets the batch run even when no server answered this
@@ -110,6 +110,8 @@ namespace Server
                         // the read has to come before the next INSERT.
                         sb.Append("set @NewTestId = @@IDENTITY ");
 
+                        // A test with no devices writes no device INSERT, as a bare VALUES is invalid SQL.
+                        int devices_insert_start = sb.Length;
                         sb.Append("INSERT INTO [Test Devices]");
                         sb.Append(" (");
                         for (int i = 0; i < SqlServerTestDevicesTableColumnNames.Column_names.Count(); i++)
@@ -121,8 +123,6 @@ namespace Server
                         }
                         sb.Append(") ");
                         sb.Append("VALUES");
-                        // With no devices this writes "VALUES" with no row after it, which is
-                        // invalid SQL. The batch then fails and the CATCH rolls back everything.
                         for (int i = 0; i < item.Devices.Count(); i++)
                         {
                             sb.Append("(");
@@ -137,6 +137,8 @@ namespace Server
                             if (i != item.Devices.Count() - 1)
                                 sb.Append(",");
                         }
+                        if (item.Devices.Count() == 0)
+                            sb.Length = devices_insert_start;
 
                         // Each command gets its own INSERT into [Test Commands] followed by its
                         // [Test Results] rows. All of them point to the same test through
@@ -185,6 +187,8 @@ namespace Server
                             sb.Append(Get_valid_sql_row_value(item.Test_commands[i].Device_id));
                             sb.Append(") ");
 
+                            // A command with no results writes no result INSERT, as for devices.
+                            int results_insert_start = sb.Length;
                             sb.Append("INSERT INTO [Test Results]");
                             sb.Append(" (");
                             for (int j = 0; j < SqlServerTestResultsTableColumnNames.Column_names.Count(); j++)
@@ -199,9 +203,6 @@ namespace Server
 
                             sb.Append("VALUES");
 
-                            // A command with no results leaves "VALUES" with nothing after it, so
-                            // the batch fails and rolls back in the same way as a test with no
-                            // devices.
                             for (int j = 0; j < item.Test_commands[i].Test_Results.Count(); j++)
                             {
                                 sb.Append("(");
@@ -233,24 +234,24 @@ namespace Server
                                 if (j != item.Test_commands[i].Test_Results.Count() - 1)
                                     sb.Append(",");
                             }
+                            if (item.Test_commands[i].Test_Results.Count() == 0)
+                                sb.Length = results_insert_start;
                         }
                     }
                     sb.Append("COMMIT TRAN ");
                     sb.Append("END TRY ");
                     // The CATCH swallows the SQL error instead of raising it, so failure only
-                    // shows in the SELECT below: ERROR_MESSAGE() is filled and @@TRANCOUNT reads 0
-                    // after the rollback.
-                    sb.Append("BEGIN CATCH IF @@TRANCOUNT > 0 ROLLBACK TRAN END CATCH ");
+                    // shows in the SELECT below: the CATCH keeps the error count and ERROR_MESSAGE()
+                    // (which is NULL outside it) before the rollback.
+                    sb.Append("BEGIN CATCH SET @ErrorCount = 1 SET @ErrorMessages = ERROR_MESSAGE() IF @@TRANCOUNT > 0 ROLLBACK TRAN END CATCH ");
                     // One row is always returned. On success ErrorMessages is NULL, and @NewTestId
                     // holds the identity of the last test inserted in the batch.
-                    sb.Append("SELECT @NewTestId As NewTestId,@@TRANCOUNT As ErrorCount,ERROR_MESSAGE() As ErrorMessages;");
+                    sb.Append("SELECT @NewTestId As NewTestId,@ErrorCount As ErrorCount,@ErrorMessages As ErrorMessages;");
 
                     DataTable result = Database_api.Send_query(sb.ToString());
 
-                    // A direct int cast fails if NewTestId is NULL, for example when the batch
-                    // failed before the first identity was set. The exception is then caught below
-                    // and no event is published.
-                    int newTestId = (int)result.Rows[0]["NewTestId"];
+                    // NewTestId is NULL when the batch failed before the first identity was set.
+                    int newTestId = result.Rows[0]["NewTestId"] != DBNull.Value ? (int)result.Rows[0]["NewTestId"] : -1;
                     int errorCounts = (int)result.Rows[0]["ErrorCount"];
                     string errorMessages = result.Rows[0]["ErrorMessages"].ToString();
 
@@ -258,7 +259,8 @@ namespace Server
                 }
                 catch (Exception ex)
                 {
-
+                    // A failed query (e.g. a server gone meanwhile) stores nothing, which the caller is told.
+                    Publish(new Events.AddNewTestEvent(-1, 1, ex.Message));
                 }
             }
         }
@@ -484,11 +486,10 @@ namespace Server
                     {
                         FileInfo fi = new FileInfo(Application_local_folder_path + item.Path.Trim('/'));
 
-                        // Stops the whole top level scan at web.config, not only skipping it, so
-                        // files listed after it are not checked. The folder scan below still runs.
+                        // web.config is skipped; the files listed after it are still checked.
                         if (fi.Name == "web.config")
                         {
-                            break;
+                            continue;
                         }
 
                         //check if file not exsist in local folder

@@ -130,6 +130,8 @@ namespace Server
                 if (robot_serial == String.Empty || station_name == String.Empty)
                 {
                     Show_user_message("Remote Access", "Please enter a vaild robot serial and station name");
+                    // Back to the serial port, as when the session ends.
+                    Remote_access(false, robot_serial, station_name);
                     return;
                 }
 
@@ -145,20 +147,22 @@ namespace Server
                     Properties.Settings.Default.Remote_access_staion_name = station_name;
 
                     // Save writes the new serial, session and station to the user settings. The
-                    // values published below are read back from those settings.
+                    // session id published below is the one the client reports.
                     Properties.Settings.Default.Save();
                     Properties.Settings.Default.Upgrade();
 
-                    Publish(new RemoteAccessEvent(true, station_name, Properties.Settings.Default.Remote_access_session_id, robot_serial, false, "", 0, 0));
+                    Publish(new RemoteAccessEvent(true, station_name, ((HttpClientDevice)Robot_api.Robot_communication_device).Get_Session_id(), robot_serial, false, "", 0, 0));
                     await Task.Delay(SHORT_TIME_FOR_ROBOT_RESPONSE);
                 }
                 else
                 {
                     // On a failed open the device entry goes back to the serial port type, and a
-                    // failure event is published with the same serial and station.
+                    // failure event is published with the same serial and station; then the
+                    // station goes back to the serial port as when the session ends.
                     Devices[0].Connection_type = GlobalVariables.ConnectionType.Serial_port;
                     Robot_api.Set_Connection_Type(Devices[0].Connection_type);
                     Publish(new RemoteAccessEvent(false, station_name, Properties.Settings.Default.Remote_access_session_id, robot_serial, false, "", 0, 0));
+                    Remote_access(false, robot_serial, station_name);
                 }
                 Search_robot_enable = true;
 
@@ -440,7 +444,7 @@ namespace Server
                     path = Get_robot_settings_List().Last().Value;
                 }
 
-                var stream = new StreamReader(File.OpenRead(path));
+                using var stream = new StreamReader(File.OpenRead(path));
                 int attempts = 3;
                 while (!stream.EndOfStream)
                 {

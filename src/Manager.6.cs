@@ -361,9 +361,8 @@ namespace Server
                                 data_table.Rows[i][j] = data_table.Rows[i][j].ToString() + char.ToUpper(information_splited[k][0]) + information_splited[k].Substring(1) + " ";
                         }
                         // This drops the trailing space added after the last word; a value with no
-                        // words leaves an empty string here, and Remove on length 0 with start -1
-                        // throws.
-                        data_table.Rows[i][j] = data_table.Rows[i][j].ToString().Remove(data_table.Rows[i][j].ToString().Length - 1);
+                        // words stays an empty string.
+                        data_table.Rows[i][j] = data_table.Rows[i][j].ToString().TrimEnd(' ');
                     }
                 }
             }
@@ -623,6 +622,9 @@ namespace Server
                     local_file_size = (int)new FileInfo(software_version_local_full_path).Length;
                     retry++;
                 } while (local_file_size != ftp_file_size && retry != 3);
+                // A file still of another size than the server's is not kept, so it is downloaded again.
+                if (local_file_size != ftp_file_size)
+                    File.Delete(software_version_local_full_path);
             }
         }
 

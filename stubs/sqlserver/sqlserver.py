@@ -6,8 +6,10 @@ schema file the code ships (src/Database/Station.sql), then filled from --seed.
 It executes what the station sends: plain SELECTs (SQL batch or sp_executesql with parameters),
 MAX(...), the last-update query on sys.dm_db_index_usage_stats (answered from its own record of the
 last write to each table) and the T-SQL batch of Insert_new_test (TRY/CATCH, one transaction,
-DECLARE, SET @v = @@IDENTITY, INSERTs, and the final SELECT of @variables, @@TRANCOUNT and
-ERROR_MESSAGE()). Any login is accepted.
+DECLARE (with initial values), SET @v = @@IDENTITY, INSERTs, SET @v = ERROR_MESSAGE() or a number
+in the CATCH, and the final SELECT of @variables, @@TRANCOUNT and ERROR_MESSAGE(), which is NULL
+outside a CATCH). A text longer than its nvarchar(n) column fails the INSERT, as SQL Server's
+"would be truncated" error does. Any login is accepted.
 """
 import argparse, datetime, os, re, socketserver, sqlite3, struct, sys, threading
 
@@ -47,7 +49,9 @@ def create_catalogs(data_dir, schema_path, seed_path):
             m = re.match(r"CREATE TABLE\s+(\[[^\]]+\]|\w+)\s*\((.*)\)\s*$", part, re.S | re.I)
             columns = []
             for column in re.findall(r"(\[[^\]]+\])\s+([^,\n]+)", m.group(2)):
-                columns.append(column[0] + " " + sqlite_type(column[1]))
+                length = re.match(r"nvarchar\((\d+)\)", column[1].strip(), re.I)
+                check = " CHECK (length(%s) <= %s)" % (column[0], length.group(1)) if length else ""
+                columns.append(column[0] + " " + sqlite_type(column[1]) + check)
             db = connect(data_dir, catalog)
             db.execute("CREATE TABLE %s (%s)" % (m.group(1), ", ".join(columns)))
             touch(db, m.group(1))
@@ -125,9 +129,9 @@ def substitute_variables(statement, variables):
 
 def run_try_batch(db, sql):
     """BEGIN TRY BEGIN TRANSACTION ... COMMIT TRAN END TRY BEGIN CATCH ... END CATCH SELECT ..."""
-    m = re.match(r"\s*BEGIN TRY\s+BEGIN TRANSACTION\s+(.*?)COMMIT TRAN\s+END TRY\s+BEGIN CATCH.*?END CATCH\s+(SELECT\s+.*?);?\s*$", sql, re.S | re.I)
-    body, select = m.group(1), m.group(2)
-    variables, error, identity = {}, None, None
+    m = re.match(r"\s*BEGIN TRY\s+BEGIN TRANSACTION\s+(.*?)COMMIT TRAN\s+END TRY\s+BEGIN CATCH(.*?)END CATCH\s+(SELECT\s+.*?);?\s*$", sql, re.S | re.I)
+    body, catch, select = m.group(1), m.group(2), m.group(3)
+    variables, identity = {}, None
     starts = split_outside_quotes(body, STATEMENT_START) + [len(body)]
     db.execute("BEGIN")
     try:
@@ -136,7 +140,8 @@ def run_try_batch(db, sql):
             declare = re.match(r"declare\s+@(\w+)", statement, re.I)
             assign = re.match(r"set\s+@(\w+)\s*=\s*@@IDENTITY", statement, re.I)
             if declare:
-                variables[declare.group(1).lower()] = None
+                for name, value in re.findall(r"@(\w+)\s+(?:as\s+)?\w+(?:\(\w+\))?(?:\s*=\s*(-?\d+))?", statement, re.I):
+                    variables[name.lower()] = int(value) if value else None
             elif assign:
                 variables[assign.group(1).lower()] = identity
             else:
@@ -146,7 +151,8 @@ def run_try_batch(db, sql):
         db.execute("COMMIT")
     except sqlite3.Error as e:
         db.execute("ROLLBACK")
-        error = str(e)
+        for name, value in re.findall(r"set\s+@(\w+)\s*=\s*(ERROR_MESSAGE\(\)|-?\d+)", catch, re.I):
+            variables[name.lower()] = str(e) if value.upper() == "ERROR_MESSAGE()" else int(value)
     names, row = [], []
     for item in re.sub(r"^SELECT\s+", "", select, flags=re.I).split(","):
         expression, _, name = re.split(r"\s+As\s+", item.strip(), flags=re.I)[0], None, re.split(r"\s+As\s+", item.strip(), flags=re.I)[-1]
@@ -154,7 +160,7 @@ def run_try_batch(db, sql):
         if expression.upper() == "@@TRANCOUNT":
             row.append(0)
         elif expression.upper() == "ERROR_MESSAGE()":
-            row.append(error)
+            row.append(None)
         else:
             row.append(variables.get(expression.lstrip("@").lower()))
     return names, [row], {}

@@ -100,9 +100,12 @@ namespace Server.Tests
             for (int i = 0; i < 9; i++)
                 table.Columns.Add("c" + i);
             table.Rows.Add("a_b", "", "", "", "", "", "", "", "robot_arm-v2.x  tool");
+            table.Rows.Add("c", "", "", "", "", "", "", "", "_-.");
             Manager.Order_datatable(ref table);
             Assert.Equal("a_b", table.Rows[0][0]);
             Assert.Equal("Robot Arm V2 X Tool", table.Rows[0][8]);
+            // Separators alone leave no words.
+            Assert.Equal("", table.Rows[1][8]);
         }
     }
 }

@@ -82,13 +82,19 @@ namespace Server.Tests
                 Session_then_serial_robot();
 
                 // The refused session and the empty station follow one another, as a user's tries
-                // do, while the station is still finding its serial robot again.
+                // do, while the station is still finding its serial robot again; neither needs
+                // the switch back.
                 Published.Clear();
                 Manager.Remote_access(true, "RC0000404", "Station 1");
                 Assert.False(Published.Wait_for<RemoteAccessEvent>().Is_open);
                 Manager.Remote_access(true, REMOTE_SERIAL, "");
                 Assert.Equal("Please enter a vaild robot serial and station name", Published.Wait_for<UserMessageEvent>().Message);
-                Manager.Remote_access(false, REMOTE_SERIAL, "");
+                Assert_serial_robot_is_back();
+
+                // A refused session alone goes back to the serial robot too.
+                Published.Clear();
+                Manager.Remote_access(true, "RC0000404", "Station 1");
+                Assert.False(Published.Wait_for<RemoteAccessEvent>().Is_open);
                 Assert_serial_robot_is_back();
             }
         }

@@ -119,7 +119,7 @@ namespace Server.Tests
         }
 
         [Fact]
-        public void New_tests_are_written_together_and_a_test_without_devices_rolls_back()
+        public void New_tests_are_written_together_a_test_without_devices_or_results_too_and_a_failed_insert_rolls_back()
         {
             Manager.Client_up(GlobalVariables.ProjectType.Robotest, "test");
             for (int i = 0; i < 200 && Manager.Renew_communication_retry == 0; i++)
@@ -134,11 +134,22 @@ namespace Server.Tests
             Assert.Equal("", added.Error_messages);
             Assert.Equal(next_id + 2, Manager.Get_last_test_id());
 
+            var bare = New_test("No devices", false);
+            bare.Test_commands[0].Test_Results.Clear();
             Published.Clear();
-            Manager.Insert_new_test(new List<GlobalVariables.TestType> { New_test("No devices", false) });
+            Manager.Insert_new_test(new List<GlobalVariables.TestType> { bare });
+            added = Published.Wait_for<AddNewTestEvent>();
+            Assert.Equal(next_id + 2, added.New_test_id);
+            Assert.Equal(0, added.Error_counts);
+            Assert.Equal(next_id + 3, Manager.Get_last_test_id());
+
+            // A name longer than its column fails the second test's insert: neither is kept.
+            Published.Clear();
+            Manager.Insert_new_test(new List<GlobalVariables.TestType> { New_test("Wire back", true), New_test(new string('x', 300), true) });
             var failed = Published.Wait_for<AddNewTestEvent>();
-            Assert.NotEqual("", failed.Error_messages);
-            Assert.Equal(next_id + 2, Manager.Get_last_test_id());
+            Assert.Equal(1, failed.Error_counts);
+            Assert.Contains("length", failed.Error_messages);
+            Assert.Equal(next_id + 3, Manager.Get_last_test_id());
         }
 
         [Fact]
