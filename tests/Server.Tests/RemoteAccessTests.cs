@@ -86,7 +86,7 @@ namespace Server.Tests
                 // the switch back.
                 Published.Clear();
                 Manager.Remote_access(true, "RC0000404", "Station 1");
-                Assert.False(Published.Wait_for<RemoteAccessEvent>().Is_open);
+                Assert.False(Published.Wait_for<RemoteAccessEvent>(e => !e.In_progress).Is_open);
                 Manager.Remote_access(true, REMOTE_SERIAL, "");
                 Assert.Equal("Please enter a vaild robot serial and station name", Published.Wait_for<UserMessageEvent>().Message);
                 Assert_serial_robot_is_back();
@@ -94,7 +94,7 @@ namespace Server.Tests
                 // A refused session alone goes back to the serial robot too.
                 Published.Clear();
                 Manager.Remote_access(true, "RC0000404", "Station 1");
-                Assert.False(Published.Wait_for<RemoteAccessEvent>().Is_open);
+                Assert.False(Published.Wait_for<RemoteAccessEvent>(e => !e.In_progress).Is_open);
                 Assert_serial_robot_is_back();
             }
         }

@@ -164,6 +164,7 @@ namespace Server.Tests
             // A file the server lacks is reported, neither burned nor kept.
             string found = Manager.Robot_info.Software_update_version_path;
             Manager.Robot_info.Software_update_version_path = found.Replace("RX_262_1", "RX_262_9");
+            File.Delete(Manager.Application_local_folder_path + "Software Versions/RX_262_9.hex");
             Published.Clear();
             Manager.Robot_burnning(GlobalVariables.RobotType.RX_robot, "115200");
             Assert.NotNull(Published.Wait_for<UpdateProgressBarEvent>(e => e.Message.StartsWith("Can't Find the file")));

@@ -18,6 +18,7 @@ namespace Server.Tests
     {
         private const int TEST_DRIVE = 5;
         private const int DRIVE_CHECK = 2;
+        private const int SAVED_GSM_CHECK = 3;
         private readonly ConnectedRobot robot;
 
         public TestingTests(ConnectedRobot robot)
@@ -92,10 +93,20 @@ namespace Server.Tests
             Assert.Equal(GlobalVariables.TestState.Canceled, cancel);
         }
 
+        [Fact]
+        public void Saved_parameter_out_of_its_range_is_saved_again_while_sampled_and_kept()
+        {
+            ConnectedRobot.Read_settings_again();
+            var state = Run_drive_check(prompt => prompt.Ok_button, SAVED_GSM_CHECK);
+            // A saved value other than -1 passes once its sampling time is over.
+            Assert.Equal(GlobalVariables.TestState.Finish_Success, state);
+            Assert.Contains(Published.All().OfType<TestResultEvent>(), e => e.Message == "GSM flag saved");
+        }
+
         /// <summary>
         /// Runs the Drive check, answering each operator prompt with the answer for its text.
         /// </summary>
-        private static GlobalVariables.TestState Run_drive_check(Func<TestResultEvent, GlobalVariables.DialogsUserButton> answer)
+        private static GlobalVariables.TestState Run_drive_check(Func<TestResultEvent, GlobalVariables.DialogsUserButton> answer, int test_id = DRIVE_CHECK)
         {
             EventHandler<BaseEventArgs> operator_answers = (sender, e) =>
             {
@@ -106,7 +117,7 @@ namespace Server.Tests
             try
             {
                 Published.Clear();
-                Assert.True(Manager.Start_test(DRIVE_CHECK).Wait(30000));
+                Assert.True(Manager.Start_test(test_id).Wait(30000));
                 // Every prompt carries the running test; its state is final once the run ends.
                 return Published.All().OfType<TestResultEvent>().Last().Current_test.Test_state;
             }
