@@ -92,7 +92,10 @@ namespace Server.Tests
             sql.Server.Stop();
             try
             {
-                // The server that answered before is not asked once it is gone.
+                // A test written to the server that answered before fails, and the caller is told.
+                Manager.Insert_new_test(new List<GlobalVariables.TestType> { New_test("Wire left", true) });
+                Assert.Equal(1, Published.Wait_for<AddNewTestEvent>().Error_counts);
+                // That server is not asked for the next test id once it is gone.
                 Assert.Equal(-1, Manager.Get_last_test_id());
                 Published.Clear();
                 Manager.Check_network_connection();
