@@ -496,8 +496,8 @@ namespace Server
                     long server_software_version_size = 0;
                     await File_download_http(Robot_info.Software_update_version_path, software_version_local_full_path);
                     server_software_version_size = new FileInfo(software_version_local_full_path).Length;
-                    // An empty downloaded file is reported as not found on the server. It is not kept,
-                    // so a later call downloads it again, and nothing is burned.
+                    // An empty downloaded file is reported as not found on the server. It is not
+                    // kept, so a later call downloads it again, and nothing is burned.
                     if (server_software_version_size == 0)
                     {
                         Publish(new UpdateProgressBarEvent(ProccesState.file_download, 0, "Can't Find the file in the server, Please check your FTP connection."));

@@ -110,7 +110,8 @@ namespace Server
                         // the read has to come before the next INSERT.
                         sb.Append("set @NewTestId = @@IDENTITY ");
 
-                        // A test with no devices writes no device INSERT, as a bare VALUES is invalid SQL.
+                        // A test with no devices writes no device INSERT, as a bare VALUES is
+                        // invalid SQL.
                         int devices_insert_start = sb.Length;
                         sb.Append("INSERT INTO [Test Devices]");
                         sb.Append(" (");
@@ -259,7 +260,8 @@ namespace Server
                 }
                 catch (Exception ex)
                 {
-                    // A failed query (e.g. a server gone meanwhile) stores nothing, which the caller is told.
+                    // A failed query (e.g. a server gone meanwhile) stores nothing, which the
+                    // caller is told.
                     Publish(new Events.AddNewTestEvent(-1, 1, ex.Message));
                 }
             }

@@ -622,7 +622,8 @@ namespace Server
                     local_file_size = (int)new FileInfo(software_version_local_full_path).Length;
                     retry++;
                 } while (local_file_size != ftp_file_size && retry != 3);
-                // A file still of another size than the server's is not kept, so it is downloaded again.
+                // A file still of another size than the server's is not kept, so it is
+                // downloaded again.
                 if (local_file_size != ftp_file_size)
                     File.Delete(software_version_local_full_path);
             }

@@ -429,7 +429,8 @@ namespace Server
                     {
                         if (row["Device Id"] != DBNull.Value) command.Device_id = (int)row["Device Id"];
                     }
-                    // Find returns null when no test has this ID; such an orphan command row is skipped.
+                    // Find returns null when no test has this ID; such an orphan command row is
+                    // skipped.
                     Tests_type_table.Find(test => test.Test_id == command.Test_id)?.Test_commands.Add(command);
                 }
             }
