@@ -77,19 +77,19 @@ namespace Server.Tests
         [Fact]
         public void Drive_check_passes_fails_through_its_error_map_and_is_cancelled()
         {
-            var pass = Run_drive_check(prompt => prompt.Ok_button);
+            var pass = Run_test_sequence(prompt => prompt.Ok_button);
             Assert.Equal(GlobalVariables.TestState.Finish_Success, pass);
             var rows = Published.All().OfType<UpdateTestTreeEvent>().Select(e => e.Row).ToList();
             Assert.Contains(rows, row => row.Result_Name == "battery state" && row.Result_value == "2");
             Assert.Contains(Published.All().OfType<TestResultEvent>(), e => e.Message == "Drive check passed");
 
             robot.Robot.Send("fault 5 1");
-            var fail = Run_drive_check(prompt => prompt.Ok_button);
+            var fail = Run_test_sequence(prompt => prompt.Ok_button);
             Assert.Equal(GlobalVariables.TestState.Finish_Fail, fail);
             // Error bit 0 led to the second BIT, whose failure ends the test.
             Assert.Contains(Published.All().OfType<TestResultEvent>(), e => e.Message == "Replace the drive motor");
 
-            var cancel = Run_drive_check(prompt => GlobalVariables.DialogsUserButton.Cancel);
+            var cancel = Run_test_sequence(prompt => GlobalVariables.DialogsUserButton.Cancel);
             Assert.Equal(GlobalVariables.TestState.Canceled, cancel);
         }
 
@@ -97,16 +97,16 @@ namespace Server.Tests
         public void Saved_parameter_out_of_its_range_is_saved_again_while_sampled_and_kept()
         {
             ConnectedRobot.Read_settings_again();
-            var state = Run_drive_check(prompt => prompt.Ok_button, SAVED_GSM_CHECK);
+            var state = Run_test_sequence(prompt => prompt.Ok_button, SAVED_GSM_CHECK);
             // A saved value other than -1 passes once its sampling time is over.
             Assert.Equal(GlobalVariables.TestState.Finish_Success, state);
             Assert.Contains(Published.All().OfType<TestResultEvent>(), e => e.Message == "GSM flag saved");
         }
 
         /// <summary>
-        /// Runs the Drive check, answering each operator prompt with the answer for its text.
+        /// Runs a test sequence (the Drive check unless given), answering each operator prompt with the answer for its text.
         /// </summary>
-        private static GlobalVariables.TestState Run_drive_check(Func<TestResultEvent, GlobalVariables.DialogsUserButton> answer, int test_id = DRIVE_CHECK)
+        private static GlobalVariables.TestState Run_test_sequence(Func<TestResultEvent, GlobalVariables.DialogsUserButton> answer, int test_id = DRIVE_CHECK)
         {
             EventHandler<BaseEventArgs> operator_answers = (sender, e) =>
             {
