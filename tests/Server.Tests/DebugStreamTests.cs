@@ -10,7 +10,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// The debug stream (J7) of the connected robot stand-in.
+    /// The debug stream of the connected robot stand-in.
     /// </summary>
     [Collection("Robot")]
     public class DebugStreamTests

@@ -10,7 +10,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Remote file sync (J17) through the start program, against the file servers and the SQL
+    /// Remote file sync through the start program, against the file servers and the SQL
     /// stand-in, and the housekeeping calls.
     /// </summary>
     [Collection("Station tables")]

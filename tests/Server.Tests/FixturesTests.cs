@@ -38,7 +38,7 @@ namespace Server.Tests
     public class FixturesCollection : ICollectionFixture<FixtureStation> { }
 
     /// <summary>
-    /// Test fixtures (J18): ATE, docking station and bench multimeter, each added with
+    /// Test fixtures: ATE, docking station and bench multimeter, each added with
     /// Add_new_device.
     /// </summary>
     [Collection("Test fixtures")]

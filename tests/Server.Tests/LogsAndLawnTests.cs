@@ -9,7 +9,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Operation and battery logs and lawn options (J8) of the RC robot stand-in.
+    /// Operation and battery logs and lawn options of the RC robot stand-in.
     /// </summary>
     [Collection("Robot")]
     public class LogsAndLawnTests
@@ -108,7 +108,7 @@ namespace Server.Tests
     public class RsRobotCollection : ICollectionFixture<ConnectedRsRobot> { }
 
     /// <summary>
-    /// Logs and lawn options (J8) of an RS robot.
+    /// Logs and lawn options of an RS robot.
     /// </summary>
     [Collection("RS robot")]
     public class RsLogsAndLawnTests

@@ -9,7 +9,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Feedback mail (J16) through the mail server on smtp.gmail.com:587 (pointed at this machine).
+    /// Feedback mail through the mail server on smtp.gmail.com:587 (pointed at this machine).
     /// </summary>
     [Collection("Station tables")]
     public class MailTests

@@ -5,7 +5,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Remote access (J12): a second RC robot reached through the remote-access server, while the
+    /// Remote access: a second RC robot reached through the remote-access server, while the
     /// station's own robot stays on its serial port.
     /// </summary>
     [Collection("Robot")]

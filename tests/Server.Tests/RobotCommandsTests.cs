@@ -11,8 +11,8 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Telemetry and analog readings (J5), robot commands (J6), robot messages (J15) and settings
-    /// files (J4), on the connected robot stand-in.
+    /// Telemetry and analog readings, robot commands, robot messages and settings
+    /// files, on the connected robot stand-in.
     /// </summary>
     [Collection("Robot")]
     public class RobotCommandsTests

@@ -65,7 +65,7 @@ namespace Server.Tests
     public class RobotCollection : ICollectionFixture<ConnectedRobot> { }
 
     /// <summary>
-    /// Robot link and EEPROM settings (J3, J4).
+    /// Robot link and EEPROM settings.
     /// </summary>
     [Collection("Robot")]
     public class RobotLinkTests

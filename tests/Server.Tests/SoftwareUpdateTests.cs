@@ -80,7 +80,7 @@ namespace Server.Tests
     public class SoftwareUpdateCollection : ICollectionFixture<UpdateStation> { }
 
     /// <summary>
-    /// Software update check, firmware burn and mainboard replacement (J11).
+    /// Software update check, firmware burn and mainboard replacement.
     /// </summary>
     [Collection("Software update")]
     public class SoftwareUpdateTests

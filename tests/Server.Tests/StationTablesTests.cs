@@ -23,7 +23,7 @@ namespace Server.Tests
     public class StationTablesCollection : ICollectionFixture<SqlServer> { }
 
     /// <summary>
-    /// Station tables (J2) and test authoring (J13).
+    /// Station tables and test authoring.
     /// </summary>
     [Collection("Station tables")]
     public class StationTablesTests

@@ -8,7 +8,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Station start (J1) and station settings (J14), through Manager as the start program joins it.
+    /// Station start and station settings, through Manager as the start program joins it.
     /// </summary>
     public class StationTests
     {

@@ -10,7 +10,7 @@ using Xunit;
 namespace Server.Tests
 {
     /// <summary>
-    /// Built-in tests (J9) and database-defined test sequences (J10) on the robot stand-in, with
+    /// Built-in tests and database-defined test sequences on the robot stand-in, with
     /// the station tables of the SQL stand-in.
     /// </summary>
     [Collection("Robot")]
@@ -129,7 +129,7 @@ namespace Server.Tests
     }
 
     /// <summary>
-    /// BITs of an RX robot, whose replies are read as RC's (J9).
+    /// BITs of an RX robot, whose replies are read as RC's.
     /// </summary>
     [Collection("Software update")]
     public class RxBitTests
