@@ -131,9 +131,9 @@ namespace Server
             data_list.Add((byte)ports.Count);
             for (byte i = 0; i < ports.Count; i++)
             {
-                data_list.Add((byte)(1));
+                data_list.Add(1);
                 data_list.Add(ports.ElementAt(i));
-                data_list.Add((byte)(0));
+                data_list.Add(0);
                 data_list.Add(System.Convert.ToByte(open));
             }
             if (Robot_send_miscellaneous(MiscellaneousType.Set_port_enable_disable.GetHashCode(), data_list, true, 500)) return true;
@@ -146,9 +146,9 @@ namespace Server
             data_list.Add((byte)ports.Count);
             for (byte i = 0; i < ports.Count; i++)
             {
-                data_list.Add((byte)(1));
+                data_list.Add(1);
                 data_list.Add(ports.ElementAt(i));
-                data_list.Add((byte)(0));
+                data_list.Add(0);
                 data_list.Add(System.Convert.ToByte(input));
             }
             if (Robot_send_miscellaneous(MiscellaneousType.Set_configuration_port_input_output.GetHashCode(), data_list, true, 500)) return true;
@@ -179,7 +179,7 @@ namespace Server
             // Byte 6 gives the number of values, capped at 14. The loop stops early when the
             // packet is short, e.g. a 12-byte packet fills only slots 0 and 1 (offsets 7 and 9).
             // Slots not covered keep their old values.
-            int message_length = Math.Min((int)incoming_packet[6], A2d_parameters.Length);
+            int message_length = Math.Min(incoming_packet[6], A2d_parameters.Length);
             for (int i = 0; i < message_length && 7 + i * 2 + 1 < incoming_packet.Length; i++)
             {
                 A2d_parameters[i] = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 7 + i * 2);

@@ -27,7 +27,7 @@ namespace Server
             // answered when Robot_get_configuration returns a nonzero value. Worst case with an
             // HTTP link in debug mode is 7 × 3 × (300 + 30) ms of waiting, plus whatever the call
             // itself adds.
-            while (robot_lost_connection < 7 && loop)
+            while (robot_lost_connection < MAX_LOST_CONNECTION_TO_ROBOT && loop)
             {
                 robot_lost_connection++;
                 Add_line_to_log_file("Robot Lost Connection", "index - " + robot_lost_connection +
@@ -112,9 +112,9 @@ namespace Server
                 }
                 else
                 {
-                    // The connection check is restarted unless it is already enabled with a 2000
-                    // ms period.
-                    if (!Robot_connection_enable || Robot_Check_connection_time != 2000)
+                    // The connection check is restarted unless it is already enabled with its
+                    // connected-robot period.
+                    if (!Robot_connection_enable || Robot_Check_connection_time != ROBOT_CHECK_CONNECTION_ROBOT_CONNECTED_DEFAULT_TIME)
                         Robot_check_connection(true, -1);
                     Robot_info.Robot_type = robot_type;
                     Robot_info.Is_connected = true;
@@ -645,7 +645,7 @@ namespace Server
                         // RX robots also get automatic operation set to 0, sent 400 ms after the
                         // button press.
                         Thread.Sleep(400);
-                        Robot_api.Robot_automatic_operation(new List<byte> { (byte)0 });
+                        Robot_api.Robot_automatic_operation(new List<byte> { 0 });
                     }
                 }
             }

@@ -74,17 +74,17 @@ namespace Server
                         sb.Append("VALUES(");
                         sb.Append(Get_valid_sql_row_value(item.Test_name) + ",");
                         sb.Append(Get_valid_sql_row_value(item.Robot_type.GetHashCode().ToString()) + ",");
-                        string temp = string.Empty;
+                        string configurations = string.Empty;
                         // The configuration list is stored as one comma separated text value, for
                         // example 1, 2 and 5 become '1,2,5'. An empty list gives an empty string,
                         // which Get_valid_sql_row_value turns into NULL.
                         foreach (int config in item.Robot_configuration)
                         {
-                            temp += config.ToString() + ",";
+                            configurations += config.ToString() + ",";
                         }
-                        if (temp.EndsWith(","))
-                            temp = temp.Remove(temp.Length - 1);
-                        sb.Append(Get_valid_sql_row_value(temp) + ",");
+                        if (configurations.EndsWith(","))
+                            configurations = configurations.Remove(configurations.Length - 1);
+                        sb.Append(Get_valid_sql_row_value(configurations) + ",");
 
                         sb.Append(Get_valid_sql_row_value(item.Software_release_id) + ",");
                         sb.Append(Get_valid_sql_row_value(item.Software_test_id) + ",");
@@ -223,14 +223,14 @@ namespace Server
                                 sb.Append(Get_valid_sql_row_value(item.Test_commands[i].Test_Results[j].Required_value_max) + ",");
                                 // Expected values are packed the same way as the robot
                                 // configuration, for example 3 and 7 become '3,7'.
-                                string temp_values = string.Empty;
+                                string expected_values = string.Empty;
                                 foreach (int exp_value in item.Test_commands[i].Test_Results[j].Expected_values)
                                 {
-                                    temp_values += exp_value.ToString() + ",";
+                                    expected_values += exp_value.ToString() + ",";
                                 }
-                                if (temp_values.EndsWith(","))
-                                    temp_values = temp_values.Remove(temp_values.Length - 1);
-                                sb.Append(Get_valid_sql_row_value(temp_values));
+                                if (expected_values.EndsWith(","))
+                                    expected_values = expected_values.Remove(expected_values.Length - 1);
+                                sb.Append(Get_valid_sql_row_value(expected_values));
                                 sb.Append(") ");
                                 if (j != item.Test_commands[i].Test_Results.Count() - 1)
                                     sb.Append(",");

@@ -304,12 +304,11 @@ namespace Server
         }
 
         /// <summary>
-        /// Passing true releases the periodic connection thread and false pauses it, despite the
-        /// parameter name.
+        /// Passing true releases the periodic connection thread and false pauses it.
         /// </summary>
-        public static void Robot_enable_periodic_communication(bool robot_communication_disable)
+        public static void Robot_enable_periodic_communication(bool robot_communication_enable)
         {
-            if (robot_communication_disable)
+            if (robot_communication_enable)
                 Robot_connection_thread_pause_event.Set();
             else
                 Robot_connection_thread_pause_event.Reset();
@@ -423,7 +422,7 @@ namespace Server
         {
             // The id indexes the stored reply table directly. The value comes from the last string
             // read and is not fetched from the robot again.
-            return Response_info[(int)Get_robot_api_message_id("Eeprom_string_get")].api_parameters[parameter_id].parameter_string;
+            return Response_info[Get_robot_api_message_id("Eeprom_string_get")].api_parameters[parameter_id].parameter_string;
         }
 
         public static long Get_robot_eeprom_parameter_value_by_index(short param_index)
@@ -475,7 +474,7 @@ namespace Server
                 Robot_miscellaneous("eeprom_param_id_number", null, false, SHORT_TIME_FOR_ROBOT_RESPONSE);
                 if (Api_params_returned.WaitOne(SHORT_TIME_FOR_ROBOT_RESPONSE))
                 {
-                    total_number_of_params_received = (short)Response_info[(int)Get_robot_api_message_id("Miscellaneous")].api_parameters[Get_index_of_enum_value("MiscellaneousEepromParameterType", "eeprom_param_number")].parameter;
+                    total_number_of_params_received = (short)Response_info[Get_robot_api_message_id("Miscellaneous")].api_parameters[Get_index_of_enum_value("MiscellaneousEepromParameterType", "eeprom_param_number")].parameter;
                     GlobalVariables.Number_of_eeproms_in_robot = total_number_of_params_received;
                 }
                 else
@@ -485,10 +484,10 @@ namespace Server
                 }
             }
 
-            int message_type = (int)Get_robot_api_message_id("eeprom_params_get");
+            int message_type = Get_robot_api_message_id("eeprom_params_get");
             if (get_default_params)
             {
-                message_type = (int)Get_robot_api_message_id("eeprom_default_params_get");
+                message_type = Get_robot_api_message_id("eeprom_default_params_get");
             }
 
 
@@ -525,18 +524,18 @@ namespace Server
                     for (parameter_index = 0; parameter_index < number_of_params; parameter_index++)
                     {
                         //Param value
-                        int temp_int32 = (int)Response_info[message_type].api_parameters[parameter_index + 1].parameter;
+                        int parameter_value = (int)Response_info[message_type].api_parameters[parameter_index + 1].parameter;
                         //Find param index in the global representation
                         int param_array_position = GlobalVariables.Eeprom_param_values.FindIndex(x => x.Parameter_id == first_param_index + number_of_params_received + parameter_index);
                         if (param_array_position != -1)
                         {
                             if (get_default_params)
                             {
-                                GlobalVariables.Eeprom_param_values[param_array_position].Parameter_default_value = temp_int32;
+                                GlobalVariables.Eeprom_param_values[param_array_position].Parameter_default_value = parameter_value;
                             }
                             else
                             {
-                                GlobalVariables.Eeprom_param_values[param_array_position].Parameter_value = temp_int32;
+                                GlobalVariables.Eeprom_param_values[param_array_position].Parameter_value = parameter_value;
                             }
                         }
                     }
@@ -628,7 +627,7 @@ namespace Server
 
             // Without a new request, this returns the last stored telemetry value, which may be
             // stale.
-            return Response_info[(int)Get_index_of_enum_value("ApiMessageId", "Telemetry")].api_parameters[index].parameter;
+            return Response_info[Get_index_of_enum_value("ApiMessageId", "Telemetry")].api_parameters[index].parameter;
         }
 
         public static bool Get_robot_telemetry()
@@ -696,7 +695,7 @@ namespace Server
             }
 
             //Copy robot serial number
-            Robot_info.Robot_serial_number = Response_info[(int)Get_robot_api_message_id("Eeprom_string_get")].api_parameters[GlobalVariables.Eeprom_string_dictionary["API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER"]].parameter_string;
+            Robot_info.Robot_serial_number = Response_info[Get_robot_api_message_id("Eeprom_string_get")].api_parameters[GlobalVariables.Eeprom_string_dictionary["API_EEPROM_STRING_ID_ROBOT_SERIAL_NUMBER"]].parameter_string;
 
             Publish(new Server.Events.EepromStringResponseEvent(Response_info, GlobalVariables.Eeprom_string_dictionary, any_strings_missing));
 

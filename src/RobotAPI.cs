@@ -480,7 +480,7 @@ namespace Server
                                 // they neither signal Api_params_returned nor update
                                 // Response_info.
                                 int message_id = incoming_packet[3];
-                                var key = Manager.Get_robot_api_message_id((int)incoming_packet[3]);
+                                var key = Manager.Get_robot_api_message_id(message_id);
                                 switch (key)
                                 {
                                     case "A2d":
@@ -579,8 +579,7 @@ namespace Server
                 Response_info[message_id].api_parameters[0].parameter = (incoming_packet[1] - 7) / 4;
                 for (int index = 6; index <= (incoming_packet[1] - 5); index += 4)
                 {
-                    long temp_value = GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, index);
-                    Response_info[message_id].api_parameters[param_id].parameter = temp_value;
+                    Response_info[message_id].api_parameters[param_id].parameter = GlobalFunctions.Convert_byte_array_to_slong_value(incoming_packet, index);
                     param_id++;
                 }
                 Eeprom_params_received.Set();
@@ -1568,11 +1567,10 @@ namespace Server
         }
         public bool Update_eeprom(int parameter_id, long new_value)
         {
-            bool result;
-            result = Robot_set_eeprom_param(parameter_id, (uint)new_value, false, 1000);
+            bool result = Robot_set_eeprom_param(parameter_id, (uint)new_value, false, 1000);
             // The read-back uses Manager's stored value and sends no new read, so the result
             // depends on what Manager already holds for this index.
-            long reading = Manager.Get_robot_eeprom_parameter_value_by_index((short)(parameter_id));
+            long reading = Manager.Get_robot_eeprom_parameter_value_by_index((short)parameter_id);
             return result && reading == new_value;
         }
 

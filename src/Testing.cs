@@ -69,8 +69,7 @@ namespace Server
 			Current_test.Test_state = TestState.InProgress;
 			First_diagnostic_test = Current_test;
 			// The step loop runs on a pool thread. The caller awaits its final TestState.
-			var ret_val = Task.Run(() => Start_test());
-			return await ret_val;
+			return await Task.Run(() => Start_test());
 		}
 		/// <summary>
 		/// Runs steps while the current test stays InProgress. The order per step is: perform,
