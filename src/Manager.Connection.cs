@@ -420,7 +420,7 @@ namespace Server
                     Properties.Settings.Default.Last_used_com_ports.Remove(port_name);
                     Properties.Settings.Default.Last_used_com_ports.Insert(0,port_name);
                 }
-                else if(Properties.Settings.Default.Last_used_com_ports.Count == 5)
+                else if(Properties.Settings.Default.Last_used_com_ports.Count == GlobalVariables.MAX_PORTS_SETTING_TO_SAVE)
                 {
                     Properties.Settings.Default.Last_used_com_ports.Insert(0,port_name);
                     Properties.Settings.Default.Last_used_com_ports.RemoveAt(Properties.Settings.Default.Last_used_com_ports.Count-1);

@@ -211,12 +211,12 @@ namespace Server
                         // Wraps the read index to match the device's 1024-byte cyclic buffer. For
                         // example, after reading slot 1023 the index becomes 1024 and then wraps
                         // to 0.
-                        receive_buffer_read_index = receive_buffer_read_index % 1024;
+                        receive_buffer_read_index = receive_buffer_read_index % CommunicationType.RECEIVE_BUFFER_SIZE;
                         switch (incoming_packet_state)
                         {
                             case 0:
                                 //validate start packet
-                                if (new_byte == 0xAA)
+                                if (new_byte == API_MSG_PREAMBLE)
                                 {
                                     incoming_packet[0] = new_byte;
                                     incoming_packet_state = 1;
