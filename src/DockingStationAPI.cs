@@ -67,16 +67,16 @@ namespace Server
                 // Reply layout: ushort at 8, single bytes at 10 to 14, then ushorts at 15, 17, 19
                 // and 21, so the packet must be at least 23 bytes.
                 case MiscellaneousType.get_parameters:
-                    docking_station_parameters[(int)Docking_station_parameters.software_version_release_id] = (uint)GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
-                    docking_station_parameters[(int)Docking_station_parameters.software_version_test_id] = (uint)incoming_packet[10];
+                    docking_station_parameters[(int)Docking_station_parameters.software_version_release_id] = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 8);
+                    docking_station_parameters[(int)Docking_station_parameters.software_version_test_id] = incoming_packet[10];
                     docking_station_parameters[(int)Docking_station_parameters.monitor_get_signal_type] = incoming_packet[11];
                     docking_station_parameters[(int)Docking_station_parameters.system_mode] = incoming_packet[12];
                     docking_station_parameters[(int)Docking_station_parameters.monitor_get_wire_state] = incoming_packet[13];
-                    docking_station_parameters[(int)Docking_station_parameters.amplitude_percent] = (ushort)incoming_packet[14];
-                    docking_station_parameters[(int)Docking_station_parameters.garden_length] = (uint)GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 15);
-                    docking_station_parameters[(int)Docking_station_parameters.current_rms] = (uint)GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 17);
-                    docking_station_parameters[(int)Docking_station_parameters.rms_peak] = (uint)GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 19);
-                    docking_station_parameters[(int)Docking_station_parameters.frequency_peak] = (uint)GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 21);
+                    docking_station_parameters[(int)Docking_station_parameters.amplitude_percent] = incoming_packet[14];
+                    docking_station_parameters[(int)Docking_station_parameters.garden_length] = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 15);
+                    docking_station_parameters[(int)Docking_station_parameters.current_rms] = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 17);
+                    docking_station_parameters[(int)Docking_station_parameters.rms_peak] = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 19);
+                    docking_station_parameters[(int)Docking_station_parameters.frequency_peak] = GlobalFunctions.Convert_byte_array_to_ushort_value(incoming_packet, 21);
                     // Signalled after every field is stored, so a waiter never sees a half-filled
                     // array.
                     Acknowledge_recived_auto_reset_event.Set();

@@ -243,7 +243,7 @@ namespace Server
             // GetHashCode, and the initial value is 0.
             foreach (EepromParameterId val in Enum.GetValues(typeof(UserSettingEepromNames)))
             {
-                GlobalVariables.User_settings_dictionary.Add(new GlobalVariables.UserSettingType((int)val.GetHashCode(), (string)val.ToString(), 0));
+                GlobalVariables.User_settings_dictionary.Add(new GlobalVariables.UserSettingType(val.GetHashCode(), val.ToString(), 0));
             }
 
 

@@ -459,7 +459,7 @@ namespace Server
                 // This loop declares its variable as EepromParameterId while it walks the values
                 // of UserSettingEepromNames. Each setting is keyed by the member's hash code and
                 // name and starts with value 0.
-                GlobalVariables.User_settings_dictionary.Add(new GlobalVariables.UserSettingType((int)ep.GetHashCode(), ep.ToString(), 0));
+                GlobalVariables.User_settings_dictionary.Add(new GlobalVariables.UserSettingType(ep.GetHashCode(), ep.ToString(), 0));
             }
             // This call must come after the dictionaries above are filled, because it builds from
             // the same A2dIndex enum. It replaces any list built earlier.

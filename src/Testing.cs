@@ -124,8 +124,7 @@ namespace Server
 					var command_index = Current_test.Test_commands.FindIndex(new_command => new_command.Command_id == Current_test.Test_commands.Min(id => id.Command_id));
 					Current_test.Current_command = Current_test.Test_commands[command_index];
 					Current_test.Test_state = TestState.InProgress;
-					var sub_test_result = await Start_test();
-					command.Internal_test_result = sub_test_result;
+					command.Internal_test_result = await Start_test();
 					Current_test = original_test;
 					break;
 				case CommandFunctions.User_message:
