@@ -41,63 +41,63 @@ namespace Server
                     Ftp_server_dns_list.Add(new GlobalVariables.FtpParamType("ftp://fs-main.example:2120/Files/", "Remote Server FTP Connection OK" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>"));
                     Ftp_server_dns_list.Add(new GlobalVariables.FtpParamType("ftp://fs-backup1.example:2120/Files/", "Remote Server FTP Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>"));
                     Ftp_server_dns_list.Add(new GlobalVariables.FtpParamType("ftp://fs-backup2.example:2120/Files/", "Remote Server FTP Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL Connection OK" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:/RenbeLio/Robotools/Project/Files/Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_ROBOTOOLS");
-                    Application_local_folder_path = @"C:/RenbeLio/Robotools/Project/Files/";
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL Connection OK" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Local_sql_server_path = new GlobalVariables.SqlParamType(GlobalVariables.LOCAL_ROBOTOOLS_SQL_SERVER_PATH, String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", GlobalVariables.SQL_SERVER_ROBOTOOLS);
+                    Application_local_folder_path = GlobalVariables.ROBOTOOLS_LOCAL_FOLDER;
 
-                    // Removing the last character strips the trailing backslash, so "Test
-                    // Images\\" (12 characters) becomes "Test Images" (11 characters). The stored
-                    // folder names never end in a separator.
-                    Folders_to_download_from_remote_server.Add("Test Images\\".Remove("Test Images\\".Length - 1));
-                    Folders_to_download_from_remote_server.Add("Software Versions\\".Remove("Software Versions\\".Length - 1));
-                    Folders_to_download_from_remote_server.Add("Buttons Icon\\".Remove("Buttons Icon\\".Length - 1));
+                    // Removing the last character strips the trailing separator, so "Test
+                    // Images/" becomes "Test Images". The stored folder names never end in a
+                    // separator.
+                    Folders_to_download_from_remote_server.Add(GlobalVariables.TESTS_IMAGES_FOLDER_NAME.Remove(GlobalVariables.TESTS_IMAGES_FOLDER_NAME.Length - 1));
+                    Folders_to_download_from_remote_server.Add(GlobalVariables.SOFTWARE_VERSIONS_FOLDER_NAME.Remove(GlobalVariables.SOFTWARE_VERSIONS_FOLDER_NAME.Length - 1));
+                    Folders_to_download_from_remote_server.Add(GlobalVariables.BUTTONS_ICON_FOLDER_NAME.Remove(GlobalVariables.BUTTONS_ICON_FOLDER_NAME.Length - 1));
 
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_PRODUCT_LINE", "Model", (data) => { Insert_model_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Software Versions]", (data) => { Insert_software_versions_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_PRODUCT_LINE_DATABASE, GlobalVariables.SQL_SERVER_TABLE_NAME_MODEL, (data) => { Insert_model_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_SOFTWARE_VERSIONS, (data) => { Insert_software_versions_table_to_list(data); }));
                     // Only this table passes a list of column names; every other table uses the
                     // shorter constructor.
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Debug Parameters]", (data) => { Insert_debug_info_table_to_list(data); }, new List<string> { "Debug Type", "Row Prefix", "Debug Row Number" }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Test Types]", (data) => { Insert_tests_type_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Test Commands]", (data) => { Insert_test_commands_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Test Results]", (data) => { Insert_test_results_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Test Input Param]", (data) => { Insert_bit_input_param_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Output Param Name]", (data) => { Insert_bit_output_param_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Tests Error Messages]", (data) => { Insert_bit_error_messages_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Robot Messages]", (data) => { Insert_robot_user_messages_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_DEBUG_PARAMETERS, (data) => { Insert_debug_info_table_to_list(data); }, new List<string> { "Debug Type", "Row Prefix", "Debug Row Number" }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_TYPES, (data) => { Insert_tests_type_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_COMMANDS, (data) => { Insert_test_commands_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_RESULTS, (data) => { Insert_test_results_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_INPUT_PARAM, (data) => { Insert_bit_input_param_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_OUTPUT_PARAM_NAME, (data) => { Insert_bit_output_param_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_ERROR_MESSAGES, (data) => { Insert_bit_error_messages_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_ROBOT_MESSAGES, (data) => { Insert_robot_user_messages_table_to_list(data); }));
                     break;
                 // This variant adds no HTTP or FTP servers and no download folders, so those lists
                 // stay empty after the switch.
                 case GlobalVariables.ProjectType.Robotest:
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL connection error" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTESTS"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:/RenbeLio/Robotests/Project/Files/Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_ROBOTESTS");
-                    Application_local_folder_path = @"C:/RenbeLio/Robotests/Project/Files/";
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL connection error" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTESTS));
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Local_sql_server_path = new GlobalVariables.SqlParamType(GlobalVariables.LOCAL_ROBOTESTS_SQL_SERVER_PATH, String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", GlobalVariables.SQL_SERVER_ROBOTESTS);
+                    Application_local_folder_path = GlobalVariables.ROBOTESTS_LOCAL_FOLDER;
 
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTESTS", "[Test Types]", (data) => { Insert_tests_type_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTESTS", "[Test Commands]", (data) => { Insert_test_commands_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTESTS", "[Test Results]", (data) => { Insert_test_results_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTESTS", "[Test Devices]", (data) => { Insert_test_devices_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Software Versions]", (data) => { Insert_software_versions_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Test Input Param]", (data) => { Insert_bit_input_param_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Output Param Name]", (data) => { Insert_bit_output_param_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Tests Error Messages]", (data) => { Insert_bit_error_messages_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTESTS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_TYPES, (data) => { Insert_tests_type_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTESTS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_COMMANDS, (data) => { Insert_test_commands_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTESTS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_RESULTS, (data) => { Insert_test_results_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTESTS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_DEVICES, (data) => { Insert_test_devices_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_SOFTWARE_VERSIONS, (data) => { Insert_software_versions_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_INPUT_PARAM, (data) => { Insert_bit_input_param_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_OUTPUT_PARAM_NAME, (data) => { Insert_bit_output_param_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_ERROR_MESSAGES, (data) => { Insert_bit_error_messages_table_to_list(data); }));
                     break;
                 // Like Robotest, this variant leaves the HTTP, FTP and download-folder lists
                 // empty.
                 case GlobalVariables.ProjectType.Devtools:
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL connection error" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTESTS"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", "\\DMZ-SQL,1010", "SW_ROBOTOOLS"));
-                    Local_sql_server_path = new GlobalVariables.SqlParamType(@"C:/RenbeLio/RndTools/Project/Files/Local DB", String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", "SW_RNDTOOLS");
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-main.example", "SQL connection error" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTESTS));
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup1.example", "SQL Connection Forword to Backup Line 1" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Sql_server_dns_list.Add(new GlobalVariables.SqlParamType("sql-backup2.example", "SQL Connection Forword to Backup Line 2" + Environment.NewLine, "<SERVER_USER>", "<SERVER_PASSWORD>", GlobalVariables.SQL_SERVER_PORT, GlobalVariables.SQL_SERVER_ROBOTOOLS));
+                    Local_sql_server_path = new GlobalVariables.SqlParamType(GlobalVariables.LOCAL_RNDTOOLS_SQL_SERVER_PATH, String.Empty, "<SERVER_USER>", "<SERVER_PASSWORD>", "", GlobalVariables.SQL_SERVER_RNDTOOLS);
 
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOTOOLS", "[Software Versions]", (data) => { Insert_software_versions_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Test Input Param]", (data) => { Insert_bit_input_param_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Output Param Name]", (data) => { Insert_bit_output_param_table_to_list(data); }));
-                    Db_tables.Add(new GlobalVariables.DbTablesType("SW_ROBOT_BIT_TESTS", "[Tests Error Messages]", (data) => { Insert_bit_error_messages_table_to_list(data); }));
-                    Application_local_folder_path = @"C:/RenbeLio/RndTools/Project/Files/";
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_ROBOTOOLS, GlobalVariables.SQL_SERVER_TABLE_NAME_SOFTWARE_VERSIONS, (data) => { Insert_software_versions_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_INPUT_PARAM, (data) => { Insert_bit_input_param_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_OUTPUT_PARAM_NAME, (data) => { Insert_bit_output_param_table_to_list(data); }));
+                    Db_tables.Add(new GlobalVariables.DbTablesType(GlobalVariables.SQL_SERVER_SMART_BITS, GlobalVariables.SQL_SERVER_TABLE_NAME_TEST_ERROR_MESSAGES, (data) => { Insert_bit_error_messages_table_to_list(data); }));
+                    Application_local_folder_path = GlobalVariables.RNDTOOLS_LOCAL_FOLDER;
                     break;
             }
         }
