@@ -657,8 +657,8 @@ namespace Server
             }	 
             // With no server connected in this call there is nothing to query.
             if (!Remote_sql_server_connection) return -1;
-            Database_api.Database_initial_catalog = "SW_ROBOTESTS";
-            return Database_api.Get_last_column_value("[Test Types]", "[Test Id]") +1;
+            Database_api.Database_initial_catalog = SQL_SERVER_ROBOTESTS;
+            return Database_api.Get_last_column_value(SQL_SERVER_TABLE_NAME_TEST_TYPES, "[Test Id]") +1;
         }
 
 

@@ -640,7 +640,7 @@ namespace Server
                     Database_path = db_path + port,
                     Database_username = user_name,
                     Database_password = pass,
-                    Database_initial_catalog = "SW_ROBOTOOLS"
+                    Database_initial_catalog = SQL_SERVER_ROBOTOOLS
                 };
                 // The FTP timeout value is also used as the SQL connect timeout.
                 bool IsConnected = sql_api.Connect(Check_ftp_connection_timeout.ToString());
@@ -661,7 +661,7 @@ namespace Server
                 database.Database_path = db_path;
                 database.Database_username = user_name;
                 database.Database_password = pass;
-                database.Database_initial_catalog = "SW_ROBOTOOLS";
+                database.Database_initial_catalog = SQL_SERVER_ROBOTOOLS;
                 // The local database connect uses a fixed timeout of "3".
                 bool IsConnected = database.Connect("3");
                 database.Disconnect();

@@ -39,7 +39,7 @@ namespace Server
             }
             // Overrides the catalog set from Local_sql_server_path.Default_db above. If no server
             // in the list answered, Database_api keeps whatever instance it held before this call.
-            Database_api.Database_initial_catalog = "SW_ROBOTESTS";
+            Database_api.Database_initial_catalog = SQL_SERVER_ROBOTESTS;
 
             StringBuilder sb = new StringBuilder();
             // The whole batch for all tests runs as one transaction: any failing INSERT jumps to
