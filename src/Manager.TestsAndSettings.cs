@@ -512,7 +512,7 @@ namespace Server
                                 Application_local_folder_path + item.Path);
 
                             //cleanup the local db folder
-                            if (item.Path == "Local DB Tamplate.zip")
+                            if (item.Path == LOCAL_ZIP_FILE_NAME_LOCAL_DB_TAMPLATE)
                             {
                                 Delete_all_files(Application_local_folder_path + "Local DB/");
                             }
