@@ -221,13 +221,13 @@ namespace Server
                     // Passing true reads the enum even when no robot is connected, so the last
                     // connected robot's telemetry layout is used.
                     List<string> telemetrey_data_string = Get_enum_as_list(nameof(Rk_api.TelemetryIndex), true);
-                    foreach (string s in telemetrey_data_string)
+                    foreach (string telemetry_name in telemetrey_data_string)
                     {
                         // The outer index picks the Telemetry message in Response_info and the
                         // inner index picks the parameter; both come from enum values, so they
                         // must match the order of those lists.
-                        string s2 = Response_info[Get_index_of_enum_value(nameof(Rk_api.ApiMessageId), Rk_api.ApiMessageId.Telemetry.ToString())].api_parameters[Get_index_of_enum_value(nameof(Rk_api.TelemetryIndex), s)].parameter.ToString();
-                        File.AppendAllText(Application_local_folder_path + "Temp/system_view.txt", s + ": " + s2 + Environment.NewLine);
+                        string telemetry_value = Response_info[Get_index_of_enum_value(nameof(Rk_api.ApiMessageId), Rk_api.ApiMessageId.Telemetry.ToString())].api_parameters[Get_index_of_enum_value(nameof(Rk_api.TelemetryIndex), telemetry_name)].parameter.ToString();
+                        File.AppendAllText(Application_local_folder_path + "Temp/system_view.txt", telemetry_name + ": " + telemetry_value + Environment.NewLine);
                     }
                     // The attachment paths must match the ones Extract_files_to_zip and the lines
                     // above write.
