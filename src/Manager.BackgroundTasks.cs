@@ -186,7 +186,8 @@ namespace Server
 
         /// <summary>
         /// The connection thread and the background thread both read the robot's EEPROM; their
-        /// requests share the reply events, so one read runs at a time.
+        /// requests share the reply events, so one read runs at a time. Set_robot_type builds a
+        /// new robot API object under it too, as that object replaces the tables a read uses.
         /// </summary>
         private static readonly object Robot_eeprom_read_lock = new object();
 

@@ -75,6 +75,10 @@ namespace Server
                     is_robot_type_change = true;
                 if (robot_changed)
                 {
+                    // The new API object replaces the EEPROM string and parameter tables, so it is
+                    // built under the EEPROM read lock: a read still running ends on the tables it
+                    // began with, and the next one starts on the new ones.
+                    lock (Robot_eeprom_read_lock)
                     switch (robot_type)
                     {
                         case GlobalVariables.RobotType.RS_robot:
