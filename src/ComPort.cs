@@ -127,9 +127,11 @@ namespace Server.API
 
         private void Serial_port_data_received(object sender, SerialDataReceivedEventArgs e)
         {
+            SerialPort port = (SerialPort)sender;
+            System.IO.Stream stream = null;
             try
             {
-                SerialPort port = (SerialPort)sender;
+                stream = port.BaseStream;
                 int count = port.BytesToRead;
                 if (count <= 0)
                     return;
@@ -140,6 +142,12 @@ namespace Server.API
             catch (Exception ex)
             {
                 Manager.Catch_exception(ex, "Serial_port_data_received");
+                // A read that fails while the port stays open on the same stream means its device
+                // went away: the port then neither reads nor writes (on Linux its next write and
+                // its close wait for ever), so it is left behind as after a failed write.
+                lock (lockObj)
+                    if (port == serial_port && port.IsOpen && port.BaseStream == stream)
+                        Replace_serial_port(port.PortName, port.BaudRate);
             }
         }
 

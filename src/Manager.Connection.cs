@@ -156,7 +156,19 @@ namespace Server
             Client_up_pause_event.Set();
             Add_line_to_log_file(project_type.ToString() + " Version -", version);
         }
+        /// <summary>
+        /// The client, the background thread and the connection thread each check the connection;
+        /// a check replaces Database_api and reloads the station tables, so one runs at a time.
+        /// </summary>
+        private static readonly object Network_connection_check_lock = new object();
+
         public static bool Check_network_connection()
+        {
+            lock (Network_connection_check_lock)
+                return Check_network_connection_unlocked();
+        }
+
+        private static bool Check_network_connection_unlocked()
         {
             // Every status flag is cleared first. Flags for servers that are not reached therefore
             // read false after this call, even if an earlier call set them.
