@@ -140,23 +140,26 @@ namespace Server
                 case GlobalVariables.BackgroundThreadState.Download_loacl_db:
                     // The tables just loaded from SQL Server are copied into the local database,
                     // which the station falls back to when no SQL server answers.
-                    // A connection check on another thread may add tables meanwhile: a copy is
-                    // backed up, and only its tables leave the list.
-                    var tables_to_backup = Remote_sql_server_tables_to_backup.ToList();
-                    if (Remote_sql_server_connection)
+                    // A connection check on another thread clears Remote_sql_server_connection and
+                    // adds tables while it runs, so the backup waits for it to end.
+                    lock (Network_connection_check_lock)
                     {
-                        foreach (var table in tables_to_backup)
+                        var tables_to_backup = Remote_sql_server_tables_to_backup.ToList();
+                        if (Remote_sql_server_connection)
                         {
-                            new AccessOleDbAPI
+                            foreach (var table in tables_to_backup)
                             {
-                                Database_path = Local_sql_server_path.Dns_path,
-                                Database_username = Local_sql_server_path.User_name,
-                                Database_password = Local_sql_server_path.Password,
-                                Database_initial_catalog = table.Database_initial_catalog
-                            }.Backup_sql_table_to_mdb_files(table.Table, table.Table_name, true);
+                                new AccessOleDbAPI
+                                {
+                                    Database_path = Local_sql_server_path.Dns_path,
+                                    Database_username = Local_sql_server_path.User_name,
+                                    Database_password = Local_sql_server_path.Password,
+                                    Database_initial_catalog = table.Database_initial_catalog
+                                }.Backup_sql_table_to_mdb_files(table.Table, table.Table_name, true);
+                            }
                         }
+                        Remote_sql_server_tables_to_backup.RemoveAll(table => tables_to_backup.Contains(table));
                     }
-                    Remote_sql_server_tables_to_backup.RemoveAll(table => tables_to_backup.Contains(table));
                     break;
                 case GlobalVariables.BackgroundThreadState.Save_debug_param:
                     // Each queued debug row goes into the workbook; it leaves the queue only once

@@ -137,6 +137,9 @@ namespace Server
                         Check_for_notifications();
                         Robot_enable_get_settings();
                     }
+                    // A settings read that a lost link cut short runs again once the robot is back.
+                    else if (Robot_get_setting_enable)
+                        Robot_enable_get_settings();
                 }
                 if (is_robot_type_change || robot_changed)
                 {
@@ -158,7 +161,8 @@ namespace Server
         }
         /// <summary>
         /// The client, the background thread and the connection thread each check the connection;
-        /// a check replaces Database_api and reloads the station tables, so one runs at a time.
+        /// a check replaces Database_api and reloads the station tables, so one runs at a time,
+        /// and the background thread backs the loaded tables up under it too.
         /// </summary>
         private static readonly object Network_connection_check_lock = new object();
 
