@@ -92,6 +92,10 @@ namespace Server.API
     {
         private const int ROBOT_BAUD_RATE = 115200;
         private const int MULTIMETER_BAUD_RATE = 2400;
+        /// <summary>
+        /// Milliseconds a write may take; a port whose device went away would keep it for ever.
+        /// </summary>
+        private const int WRITE_TIMEOUT = 1000;
         private static readonly object lockObj = new object();
         private static ComPort instance;
         private SerialPort serial_port;
@@ -109,7 +113,7 @@ namespace Server.API
         /// </summary>
         private void Replace_serial_port(string port_name, int baud_rate)
         {
-            serial_port = new SerialPort(port_name, baud_rate, Parity.None, 8, StopBits.One);
+            serial_port = new SerialPort(port_name, baud_rate, Parity.None, 8, StopBits.One) { WriteTimeout = WRITE_TIMEOUT };
             serial_port.DataReceived += Serial_port_data_received;
             Communication_port = serial_port;
         }
@@ -141,13 +145,13 @@ namespace Server.API
             }
             catch (Exception ex)
             {
-                Manager.Catch_exception(ex, "Serial_port_data_received");
                 // A read that fails while the port stays open on the same stream means its device
                 // went away: the port then neither reads nor writes (on Linux its next write and
-                // its close wait for ever), so it is left behind as after a failed write.
+                // its close wait for ever), so it is left behind at once, as after a failed write.
                 lock (lockObj)
                     if (port == serial_port && port.IsOpen && port.BaseStream == stream)
                         Replace_serial_port(port.PortName, port.BaudRate);
+                Manager.Catch_exception(ex, "Serial_port_data_received");
             }
         }
 
@@ -212,15 +216,18 @@ namespace Server.API
 
         public override void Write(byte[] data, int offset, int count)
         {
+            SerialPort port = serial_port;
             try
             {
-                serial_port.Write(data, offset, count);
+                port.Write(data, offset, count);
             }
             catch (Exception ex)
             {
                 Manager.Catch_exception(ex, "Write");
+                // Only the port written to is left behind; one that took its place meanwhile stays.
                 lock (lockObj)
-                    Replace_serial_port(serial_port.PortName, serial_port.BaudRate);
+                    if (port == serial_port)
+                        Replace_serial_port(port.PortName, port.BaudRate);
             }
         }
 
