@@ -144,10 +144,9 @@ namespace Server
                     // adds tables while it runs, so the backup waits for it to end.
                     lock (Network_connection_check_lock)
                     {
-                        var tables_to_backup = Remote_sql_server_tables_to_backup.ToList();
                         if (Remote_sql_server_connection)
                         {
-                            foreach (var table in tables_to_backup)
+                            foreach (var table in Remote_sql_server_tables_to_backup)
                             {
                                 new AccessOleDbAPI
                                 {
@@ -158,7 +157,7 @@ namespace Server
                                 }.Backup_sql_table_to_mdb_files(table.Table, table.Table_name, true);
                             }
                         }
-                        Remote_sql_server_tables_to_backup.RemoveAll(table => tables_to_backup.Contains(table));
+                        Remote_sql_server_tables_to_backup.Clear();
                     }
                     break;
                 case GlobalVariables.BackgroundThreadState.Save_debug_param:
